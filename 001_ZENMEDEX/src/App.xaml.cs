@@ -1,0 +1,254 @@
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Input;
+using System.IO;
+using ZALREBEX.AccesoDatosConfig;
+using ZALREBEX.Avisos;
+
+using ZALREBEX.Log;
+using ZALREBEX.Licencia;
+using ZALREBEX.Definiciones;
+using ZENMEDEX.Properties;
+using System.Threading;
+using System.Globalization;
+
+namespace ZENMEDEX
+{
+    /// <summary>
+    /// Lógica de interacción para App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        #region Variables
+        public static string VerApp { get; } = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
+        public static string VerLib { get; } = System.Reflection.Assembly.GetAssembly(typeof(DatosConfig)).GetName().Version.ToString(3);
+
+        public static PropiedadesAppRES Settings { get; set; }
+        public static VentanaLog VLog;
+        public static NivelesAcceso NivelAcceso { get; set; } = NivelesAcceso.Desconocido;
+
+        public static Licencia Licencia;
+        #endregion
+        #region Eventos override
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+
+            Avisador.NombreAplicacion = Textos.NombreAplicación;
+            string ClaveDatos = ZALREBEX.SEC2.P1b();
+
+            string Idioma = "es";
+
+            //Parámetros de la aplicación
+
+            //Argumentos
+            //Para modo developer usar parámetro DEVELOPER o Desarrollador
+            if (e.Args.Length > 0)
+            {
+                if (e.Args[0].ToUpper() == "DEVELOPER" || e.Args[0].ToUpper() == "DESARROLLADOR")
+                {
+                    NivelAcceso = NivelesAcceso.Supervisor;
+                }
+            }
+
+            //SHIFT
+            if ((Keyboard.Modifiers & ModifierKeys.Shift) > 0)
+            {
+                NivelAcceso = NivelesAcceso.Supervisor;
+            }
+
+            if (!Directory.Exists(Parámetros.PathDatos))
+            {
+                Directory.CreateDirectory(Parámetros.PathDatos);
+            }
+
+            //Se cargan los parámetros de la aplicación
+            Settings = Propiedades.Lee<PropiedadesAppRES>(Parámetros.PathFicheroPropiedades);
+
+            //Primera ejecución
+            if (Settings.PrimeraEjecución)
+            {
+                Settings.PathDatos = Parámetros.PathDatos;
+                Settings.PathFicherosLog = Parámetros.PathCarpetaLog;
+                Settings.PathFicheroLicencia = Parámetros.PathFicheroLicencia;
+
+                Settings.PrimeraEjecución = false;
+                Settings.Guarda();
+
+                //Comprueba la existencia de la carpeta donde se guardarán los ficheros del log
+                //Del fichero de datos ya se ocupará DatosConfig en su primera ejecución
+
+                if (!Directory.Exists(Settings.PathFicherosLog))
+                {
+                    Directory.CreateDirectory(Settings.PathFicherosLog);
+                }
+            }
+
+            Licencia = new Licencia(Parámetros.PathFicheroLicencia, "ZALREBEX_RES");
+
+            #region Parámetros log
+            if (Settings.ActivarLog)
+            {
+                VLog = new VentanaLog();
+                VLog.ViewModel.TituloVentana = Textos.NombreAplicación + " - Log";
+                VLog.Title = VLog.ViewModel.TituloVentana;
+
+                Logger.PathFicherosLog = Settings.PathFicherosLog;
+                Logger.PrefijoNombrefichero = "ZALREBEX_RES_";
+                Logger.NombreApp = "1812-ZALREBEX_RES";
+                Logger.DescApp = "Aplicación envío eventos remotos para Millenniumm IP";
+                Logger.VersionApp = "App=" + VerApp +" Lib=" + VerLib;
+
+                switch (Settings.LogFormato)
+                {
+                    case "CSV":
+                        Logger.Separación = FormasSeparación.CSV;
+                        break;
+
+                    case "TAB":
+                    default:
+                        Logger.Separación = FormasSeparación.Tabulador;
+                        break;
+                }
+
+                Logger.TamañoMaximoFichero = Settings.LogMaxFileSize;
+                Logger.PeriodoAGuardar = new TimeSpan(Settings.LogCaducidad, 0, 0, 0);
+                Logger.NivelAGuardar = (NivelesLog)Settings.NivelLog;
+                Logger.OnError += Logger_OnError;
+                Logger.OnNuevaEntrada += VLog.ViewModel.NuevaLinea;
+
+                Logger.Start();
+            }
+            #endregion
+            Logger.Log(NivelesLog.Siempre, "Aplicación iniciada");
+
+            #region Config equipos
+            DatosConfig.TituloDialogos = Textos.NombreAplicación;
+            DatosConfig.PathFicheroConfig = Settings.PathDatos;
+            DatosConfig.NombreFicheroConfig = Settings.NombreFicheroDatos;
+            DatosConfig.FicheroConfigDefecto = Application.ResourceAssembly.GetManifestResourceStream("ZENMEDEX.ZALREBEX_RES_Data.db");
+            DatosConfig.Password = ClaveDatos;
+
+            DatosConfig.OnError += DatosConfig_OnError;
+            DatosConfig.OnLog += DatosConfig_OnLog;
+
+            DatosConfig.Abre(new VersionBaseDatos("RES_V1"));
+
+            if (DatosConfig.Abierta)
+            {
+                Idioma = DatosConfig.ParámetroString("Idioma", "");
+
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(Idioma);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(Idioma);
+
+                #region Login usario
+                if (NivelAcceso != NivelesAcceso.Supervisor)
+                {
+                    if (DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
+                    {
+                        VentanaAcceso VA = new VentanaAcceso();
+                        VA.ClaveAccesoAdmin = DatosConfig.ParámetroString("PasswordAdmin","");
+                        VA.ClaveAccesoUser = DatosConfig.ParámetroString("PasswordUsuario","");
+
+                        switch(DatosConfig.ParámetroString("UltimoAcceso","").ToUpper())
+                        {
+                            case "ADMIN":
+                                VA.NivelAcceso = NivelesAcceso.Normal;
+                                break;
+
+                            default:
+                            case "USER":
+                                VA.NivelAcceso = NivelesAcceso.Mínimo;
+                                break;
+                        }
+
+                        bool? Logeão = VA.ShowDialog();
+                        if (Logeão == true)
+                        {
+                            NivelAcceso = VA.NivelAcceso;
+
+                            if (NivelAcceso == NivelesAcceso.Normal)
+                            {
+                                DatosConfig.GuardaParámetro("UltimoAcceso", "Admin", true);
+                            }
+                            else
+                            {
+                                DatosConfig.GuardaParámetro("UltimoAcceso", "User", true);
+                            }
+                        }
+                        else
+                        {
+                            System.Environment.Exit(-2);
+                        }
+                    }
+                    else
+                    {
+                        NivelAcceso = NivelesAcceso.Normal;
+
+                        VentanaAcceso VA = new VentanaAcceso();
+                        VA.PedirClave = false;
+                        VA.ShowDialog();
+                    }
+                }
+
+
+                #endregion
+
+                VentanaPrincipal VP = new VentanaPrincipal();
+
+                if (Licencia.Valida)
+                {
+                    VP.NumMaxEquipos = Licencia.NumeroEquipos;
+                }
+
+                VP.Show();
+            }
+            else
+            {
+                Logger.Log(NivelesLog.Errores, "No se puede acceder al fichero de configuración");
+                Logger.Stop();
+                Avisador.AvisaError(Textos.msgErrFicheroConfig);
+                Environment.Exit(-1);
+            }
+            #endregion
+        }
+        #endregion
+
+        private void DatosConfig_OnError(string Error)
+        {
+            Avisador.AvisaError("ERROR GRAVE EN ACCESO A BBDD:\r\n" + Error);
+        }
+
+        private void DatosConfig_OnLog(NivelesLog Nivel, string Mensaje)
+        {
+            Logger.Log(Nivel, "Config->" + Mensaje);
+        }
+
+        private void Logger_OnError(string Error)
+        {
+            Avisador.AvisaError("ERROR GRAVE EN LOGGER:\r\n" + Error + "\r\nLogger detenido");
+        }
+
+        public static void MensajeError(string Origen, Exception Ex)
+        {
+            string Mensaje = string.Format(Textos.msgError, Origen, Ex.Message);
+            Avisador.AvisaError(Mensaje);
+            Logger.Log(NivelesLog.Errores, Mensaje);
+        }
+
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            DatosConfig.Cierra();
+        }
+
+        public static void LogTest()
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                Logger.Log(NivelesLog.Siempre, string.Format("Test log desde App - {0}", i));
+            }
+        }
+
+    }
+}

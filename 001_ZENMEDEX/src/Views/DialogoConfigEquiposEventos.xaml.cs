@@ -1,0 +1,34 @@
+using ZENMEDEX.ViewModels;
+using System.Windows;
+
+namespace ZENMEDEX.Views
+{
+    /// <summary>
+    /// Lógica de interacción para DialogoConfigEquiposEventos.xaml
+    /// </summary>
+    public partial class DialogoConfigEquiposEventos : Window
+    {
+        public DialogoConfigEquiposEventos()
+        {
+            InitializeComponent();
+            DataContextChanged += DialogoConfigEquipos_DataContextChanged;
+        }
+
+        /// <summary>
+        /// Runs on every DataContext change, so each new view model gets the view and its own
+        /// Closing handler; handlers from an earlier view model stay attached.
+        /// </summary>
+        private void DialogoConfigEquipos_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue != null)
+            {
+                // Any other DataContext type is ignored and gets no view reference.
+                if (DataContext is DialogoConfigEquiposEventosViewModel vm)
+                {
+                    vm.View = this;
+                    Closing += vm.View_Closing;
+                }
+            }
+        }
+    }
+}

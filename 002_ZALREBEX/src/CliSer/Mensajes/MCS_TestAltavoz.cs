@@ -1,0 +1,7 @@
+namespace ZALREBEX.CliSer.Mensajes {
+    /// <summary>
+    /// Device command that carries no data of its own.
+    /// </summary>
+    public class MCS_TestAltavoz : MsgCliSrvEquipo {
+    }
+}

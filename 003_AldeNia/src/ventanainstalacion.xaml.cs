@@ -4,6 +4,7 @@ using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo;
 using ZALREBEX.Equipo.Config;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.Log;
 using System;
 using System.Collections.Generic;

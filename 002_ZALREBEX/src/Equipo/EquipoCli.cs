@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
-using NAudio.Wave;
 using Newtonsoft.Json;
 using ZALREBEX.AccesoDatosConfig;
 using ZALREBEX.CliSer;
@@ -132,7 +131,7 @@ namespace ZALREBEX.Equipo
 
 				if (!Encontrado)
 				{
-					this.Log(Log.NivelesLog.Error, "Recibida respuesta no esperada", "MensajeRecibido");
+					this.Log(ZALREBEX.Log.NivelesLog.Error, "Recibida respuesta no esperada", "MensajeRecibido");
 				}
 
 				return;
@@ -165,7 +164,7 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
-				this.Log(Log.NivelesLog.Error, "Recibido mensaje no contemplado", "MensajeRecibido");
+				this.Log(ZALREBEX.Log.NivelesLog.Error, "Recibido mensaje no contemplado", "MensajeRecibido");
 			}
 		}
 
@@ -272,7 +271,7 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
-				this.Log(Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetHoraUTC'", "GetHoraUtcAsync");
+				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetHoraUTC'", "GetHoraUtcAsync");
 			}
 
 			return DateTime.MinValue;
@@ -299,7 +298,7 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
-				this.Log(Log.NivelesLog.Error, "Sin respuesta a 'MCS_LeeEstadoIO'", "LeeEstadoIOAsync");
+				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_LeeEstadoIO'", "LeeEstadoIOAsync");
 			}
 
 			return false;
@@ -384,7 +383,7 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
-				this.Log(Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetUrlManualUsuario'", "UrlManualUsuarioAsync");
+				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetUrlManualUsuario'", "UrlManualUsuarioAsync");
 			}
 			
 			return "";

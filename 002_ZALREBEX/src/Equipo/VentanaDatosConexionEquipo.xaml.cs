@@ -2,6 +2,7 @@ using ZALREBEX.BusquedaEquipos;
 using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo.Config;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.Equipo.Drivers;
 using System;
 using System.Net.NetworkInformation;

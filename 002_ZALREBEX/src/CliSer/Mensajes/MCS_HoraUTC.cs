@@ -9,9 +9,7 @@ namespace ZALREBEX.CliSer.Mensajes {
         public override bool EsperarRespuesta {
             get { return true; }
         }
-        public override SemaphoreSlim RespuestaRecibida {
-            get { return new SemaphoreSlim(0, 1); }
-        }
+        public override SemaphoreSlim RespuestaRecibida { get; } = new SemaphoreSlim(0, 1);
 
         public override Type TipoRespuesta {
             get { return typeof(MCS_RtaHoraUTC); }

@@ -15,6 +15,7 @@ namespace ZALREBEX.CliSer.Mensajes {
         /// Frame terminator appended by ToXml and removed by FromXml when present.
         /// </summary>
         public const char FinMensaje = '\x003';
+        public const byte EndOfTransmission = (byte)FinMensaje;   //El terminador como byte, para buscarlo en el buffer de recepción
         public int Id { get; set; } = -1;                   //Identificador del mensaje
         /// <summary>
         /// The XmlIgnore members below are never sent; each side takes them from its own class

@@ -194,7 +194,7 @@ namespace ZALREBEX.Equipo.Drivers {
 					// ReuseAddress lets this socket bind to the endpoint the sender already holds.
 					// The socket is IPv4 only.
 					Receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-					Receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.ReuseAddress, true);
+					Receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 					Receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.PacketInformation, true);
 					Receiver.Bind(LocalEP);
 				}

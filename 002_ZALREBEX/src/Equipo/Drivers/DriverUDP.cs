@@ -86,7 +86,11 @@ namespace ZALREBEX.Equipo.Drivers
 		/// <summary>
 		/// Timeout (ms) que se supone que usará el cliente desde que se envía un mensaje hasta que la respuesta tiene que estar aquí. Si se supera se cierra la conexión.
 		/// </summary>
-		public int MiliSegundosTimeout { get; set; } = 1500;
+		public int MiliSegundosTimeout {
+			get { return mMiliSegundosTimeout; }
+			set { mMiliSegundosTimeout = value; if (Conexion != null) Conexion.MilisegundosTimeout = value; }
+		}
+		private int mMiliSegundosTimeout = 1500;
 		/// <summary>
 		/// Máximo de mensajes que espera que no reciban respuesta hasta que cierra el socket y la conexión.
 		/// </summary>
@@ -118,8 +122,8 @@ namespace ZALREBEX.Equipo.Drivers
 
 			if (ConexionPosible) {
 				Conexion = new ConexionUDPAsync(conexion, PuertoAPI);
-				// Timeout and retry limits are copied once here. Changing the properties after
-				// construction does not reach the connection.
+				// Timeout and retry limits are copied here. A later MiliSegundosTimeout also reaches
+				// the connection; MaxMensajesNoRespondidos does not.
 				Conexion.MilisegundosTimeout = MiliSegundosTimeout;
 				Conexion.MaxMensajesNoRespondidos = MaxMensajesNoRespondidos;
 				Conexion.OnConectado += Conexion_CambioConectado;

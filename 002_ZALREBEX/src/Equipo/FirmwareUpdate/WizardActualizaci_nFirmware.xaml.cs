@@ -19,6 +19,7 @@ using ZALREBEX.BusquedaEquipos;
 using ZALREBEX.Equipo.SSH_SCP;
 using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.Codigo_fuente.Actualizador;
 using System.IO;
 using System.ComponentModel;

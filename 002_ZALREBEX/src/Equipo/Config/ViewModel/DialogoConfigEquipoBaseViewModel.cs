@@ -15,6 +15,7 @@ using Microsoft.Win32;
 
 using ZALREBEX.Avisos;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.ViewModel;
 using ZALREBEX.Definiciones;
 using ZALREBEX.Commands;

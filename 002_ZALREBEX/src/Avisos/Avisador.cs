@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -181,6 +181,11 @@ namespace ZALREBEX.Avisos
             return (VentanaTexto.DialogResult == true);
         }
         //----------------------------------------------------------------------------
+        public static bool PreguntaBool(string Prompt)
+        {
+            return PreguntaBool(Prompt, true);
+        }
+
         public static bool PreguntaBool(string Prompt, bool BotonDefectoSi, Window Owner = null)
         {
             return PreguntaBool(Prompt, BotonDefectoSi, SystemIcons.Question, Owner);

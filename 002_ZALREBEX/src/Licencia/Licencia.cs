@@ -1,6 +1,4 @@
 using ZALREBEX.Definiciones;
-using ZALREBEX.EntityFramework_GB_MIS;
-using ZALREBEX.EntityFramework_GB_MIS.Maestras;
 using ZALREBEX.Log;
 using System;
 

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,28 +9,6 @@ using System.Threading.Tasks;
 
 namespace ZALREBEX.Log
 {
-    public enum NivelesLog
-    {
-        InfraLowDebug=15,              // Para depuración de bajo nivel sólo usado en Dev
-        LowDebug = 20,              // Para depuración de bajo nivel sólo usado en Dev, entrada/salida de módulos y datos provenientes de la red.
-        Debug = 30,                 // Para controlar el funcionamiento de la aplicación
-        Encabezamiento = 50,        // Encabezamiento del archivo de log
-        Error = 60,                 // Para indicar errores
-        UserOperation = 70,         // Para indicar operaciones de usuario
-        ApplicationEvent = 80,      // Para registrar eventos habituales de la aplicación (arranque y cierre)
-        ImportantApplicationError = 90, // Para registrar errores que sólo debe mostrar en las versiones de explotación
-        NoLoggin = 1000             // Para que no escriba nada
-    }
-
-    /// <summary>
-    /// Formas de separar los parámetros de las líneas del log
-    /// </summary>
-    public enum FormasSeparación
-    {
-        Tabulador=0,
-        Coma=1
-    }
-
     public static class Logger
     {
 

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using System.Windows.Interop;
-using ZALREBEX.Windows;
 
 
 namespace ZALREBEX.Log

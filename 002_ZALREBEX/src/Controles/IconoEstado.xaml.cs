@@ -1,4 +1,4 @@
-using System.Windows;
+﻿using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -9,7 +9,7 @@ namespace ZALREBEX.Controles {
             "Icono",
             typeof(Iconos),
             typeof(Controles.IconoEstado),
-            new FrameworkPropertyMetadata(Iconos.Desconocido));
+            new FrameworkPropertyMetadata(Iconos.Desconocido, (d, e) => (d as IconoEstado).MuestraIcono((Iconos)e.NewValue)));
 
         /// <summary>
         /// Values the Icono dependency property can take; Desconocido is the registered default.
@@ -55,6 +55,24 @@ namespace ZALREBEX.Controles {
         }
         public IconoEstado() {
             InitializeComponent();
+            MuestraIcono(Icono);
+        }
+
+        /// <summary>
+        /// Dibuja el estado como un círculo del color que le corresponde.
+        /// </summary>
+        private void MuestraIcono(Iconos NuevoIcono) {
+            Color C;
+            switch (NuevoIcono) {
+                case Iconos.Ok: C = Colors.LimeGreen; break;
+                case Iconos.Warning: C = Colors.Gold; break;
+                case Iconos.WarningInterno: C = Colors.Orange; break;
+                case Iconos.Error: C = Colors.Red; break;
+                case Iconos.Reiniciando: C = Colors.DodgerBlue; break;
+                case Iconos.NoEncontrado: C = Colors.DimGray; break;
+                default: C = Colors.LightGray; break;
+            }
+            Imagen.Source = new DrawingImage(new GeometryDrawing(new SolidColorBrush(C), new Pen(Brushes.Black, 1), new EllipseGeometry(new Point(8, 8), 8, 8)));
         }
     }
 }

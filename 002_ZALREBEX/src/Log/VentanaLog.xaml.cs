@@ -1,4 +1,4 @@
-using ZALREBEX.Log;
+﻿using ZALREBEX.Log;
 using System.Windows;
 
 
@@ -15,6 +15,14 @@ namespace ZALREBEX.Log
             InitializeComponent();
 
             DataContext = ViewModel;
+            // Con AutoScroll, cada línea nueva lleva la vista al final
+            ViewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(VentanaLogViewModel.ContenidoLog) && ViewModel.AutoScroll)
+                {
+                    Dispatcher.BeginInvoke(new System.Action(() => Behaviors.ScrollViewerAutoScrollBottomBehavior.SetAutoScrollToBottom(Desplazamiento, true)));
+                }
+            };
         }
 
 

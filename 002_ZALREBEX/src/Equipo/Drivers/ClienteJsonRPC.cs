@@ -753,7 +753,7 @@ namespace ZALREBEX.Equipo.Drivers
         }
 
         /// <summary>
-        /// Obtiene los valores de todos los volúmenes de salida en JSON
+        /// Obtiene los valores de todos los volúmenes de salida ("GENVOL=50;...", el result de la respuesta JSON)
         /// </summary>
         /// <returns></returns>
         public async Task<string> ConsultaVolumenesAsync()
@@ -763,8 +763,8 @@ namespace ZALREBEX.Equipo.Drivers
                 HttpResponseMessage Rta = await RespuestaAProcedimientoAsync(new ProcConsultaVolumenes());
                 if (Rta != null)
                 {
-                    string ValoresComp = await Rta.Content.ReadAsStringAsync();
-                    return ValoresComp;
+                    Respuesta ValoresComp = await Rta.Content.ReadAsAsync<Respuesta>();
+                    return ValoresComp.result;
                 }
                 else
                 {

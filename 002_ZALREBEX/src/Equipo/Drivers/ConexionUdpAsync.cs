@@ -89,12 +89,10 @@ namespace ZALREBEX.Equipo.Drivers {
 					// its own copy with the actual sender.
 					ReceiverEP = new IPEndPoint(RemoteEP.Address, 0);
 					Sender = new Socket(DirIp.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-					Sender.BeginConnect(RemoteEP, SenderConnectCallback, Sender);
-					// Blocks until SenderConnectCallback sets the event. The event is never reset
-					// in this class, so after one success later calls do not wait here.
-					ConexionEstablecida.WaitOne();
-					// Read after the connect, once the local port has been assigned. The receiver
-					// binds to this same endpoint.
+					// A datagram connect only fixes the peer, so it is done at once (Mono never
+					// completes BeginConnect on a datagram socket).
+					Sender.Connect(RemoteEP);
+					// Read after the connect, once the local port has been assigned.
 					LocalEP = (IPEndPoint)Sender.LocalEndPoint;
 				}
 				catch (Exception) {
@@ -190,14 +188,10 @@ namespace ZALREBEX.Equipo.Drivers {
 		}
 		private async Task<bool> EsperaRespuestaAsync() {
 			try {
-				if (Receiver ==null) {
-					// ReuseAddress lets this socket bind to the endpoint the sender already holds.
-					// The socket is IPv4 only.
-					Receiver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-					Receiver.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-					Receiver.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.PacketInformation, true);
-					Receiver.Bind(LocalEP);
-				}
+				// The replies come back to the sender's own port, and a connected datagram socket
+				// gets them itself (a second socket bound there with ReuseAddress does not), so
+				// the current sender is the receiver.
+				Receiver = Sender;
 				bool Terminado = false;
 				while (!Terminado) {
 					EndPoint RemoteEP = ReceiverEP;

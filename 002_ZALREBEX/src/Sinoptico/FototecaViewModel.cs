@@ -2,7 +2,6 @@ using ZALREBEX.Avisos;
 using ZALREBEX.Commands;
 using ZALREBEX.Properties;
 using ZALREBEX.Sinoptico;
-using ZALREBEX.Utilidades;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1422,6 +1422,8 @@ namespace ZALREBEX.Sinoptico
                 PathIconoError = PathIconoError,
                 PathIconoReposo = PathIconoReposo,
                 PosicionNombre = PosicionNombre,
+                IconoCuadrado = IconoCuadrado,
+                PosicionIcono = PosicionIcono,
                 ResaltarAutomáticamente = ResaltarAutomáticamente,
                 TamañoNombre = TamañoNombre,
 
@@ -1477,6 +1479,8 @@ namespace ZALREBEX.Sinoptico
             Destino.PathIconoError = PathIconoError;
             Destino.PathIconoReposo = PathIconoReposo;
             Destino.PosicionNombre = PosicionNombre;
+            Destino.IconoCuadrado = IconoCuadrado;
+            Destino.PosicionIcono = PosicionIcono;
             Destino.ResaltarAutomáticamente = ResaltarAutomáticamente;
             Destino.TamañoNombre = TamañoNombre;
 

@@ -83,8 +83,8 @@ namespace ZALREBEX.Sinoptico
                         if (Fototeca != null)
                         {
                             Fondo = Fototeca.Bitmap(mPathfondo);
-                            AnchoFondo = Fototeca.Bitmap(mPathfondo).PixelWidth;
-                            AltoFondo = Fototeca.Bitmap(mPathfondo).PixelHeight;
+                            AnchoFondo = Fototeca.Bitmap(mPathfondo)?.PixelWidth ?? 0;
+                            AltoFondo = Fototeca.Bitmap(mPathfondo)?.PixelHeight ?? 0;
                             NotifyPropertyChanged();
                             DiseñoModificado = true;
                         }
@@ -113,8 +113,8 @@ namespace ZALREBEX.Sinoptico
                     if ((Fototeca != null) && !String.IsNullOrEmpty(mPathfondo))
                     {
                         mFondo = Fototeca.Bitmap(mPathfondo);
-                        AnchoFondo = Fototeca.Bitmap(mPathfondo).PixelWidth; //Actualizamos ancho y alto de la página según el fondo
-                        AltoFondo = Fototeca.Bitmap(mPathfondo).PixelHeight;
+                        AnchoFondo = Fototeca.Bitmap(mPathfondo)?.PixelWidth ?? 0; //Actualizamos ancho y alto de la página según el fondo
+                        AltoFondo = Fototeca.Bitmap(mPathfondo)?.PixelHeight ?? 0;
                     }
                 }
                 return mFondo; }

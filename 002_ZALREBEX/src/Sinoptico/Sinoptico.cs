@@ -180,8 +180,10 @@ namespace ZALREBEX.Sinoptico
             // Creamos el fichero ZIP
             try
             {
-                // File.Create truncates an existing file, so each save rewrites the whole archive.
-                ZipOutputStream strm = new ZipOutputStream(File.Create(Archivo));
+                // El ZIP se construye en memoria y sólo se escribe en el fichero una vez completo,
+                // así un guardado fallido deja intacto el fichero anterior.
+                MemoryStream Zip = new MemoryStream();
+                ZipOutputStream strm = new ZipOutputStream(Zip);
                 strm.SetLevel(3); // Un valor de entre 1..9, el 0 indica almacenar sin compresión
 
                 XmlSerializer xmlSer = new XmlSerializer(typeof(Sinoptico));
@@ -209,8 +211,9 @@ namespace ZALREBEX.Sinoptico
                     strm.CloseEntry();
                 }
 
-                strm.IsStreamOwner = true;  // Al hacer Close también cierra el FileStream
+                strm.IsStreamOwner = true;  // Al hacer Close también cierra el MemoryStream
                 strm.Close();
+                File.WriteAllBytes(Archivo, Zip.ToArray());
 
                 // Reached only after the archive is closed. A failed save leaves the pending flag
                 // set and FicheroSalvado unchanged.

@@ -861,11 +861,11 @@ namespace ZALREBEX.Sinoptico.Views
                     // the delete-vertex cursor.
                     if (this.Pagina.IndicadorSeleccionado.IdxVerticeSeleccionado == -1)
                     {
-                        Mouse.OverrideCursor = ZALREBEX.Cursores.CurVerticeAñadir;
+                        Mouse.OverrideCursor = ZALREBEX.Sinoptico.Cursores.CurVerticeAñadir;
                     }
                     else
                     {
-                        Mouse.OverrideCursor = ZALREBEX.Cursores.CurVerticeBorrar;
+                        Mouse.OverrideCursor = ZALREBEX.Sinoptico.Cursores.CurVerticeBorrar;
                     }
                 }
             }

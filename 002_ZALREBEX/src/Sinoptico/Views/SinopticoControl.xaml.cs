@@ -539,6 +539,7 @@ namespace ZALREBEX.Sinoptico.Views
                     {
                         var sinop = new Sinoptico() { Nombre = nombre };
                         Sinoptico = sinop;
+                        UltimoFichero = "";
                         ModoEdicion = ModosEdicion.Activa;
                     } else
                     {

@@ -29,10 +29,10 @@ namespace ZALREBEX.Sinoptico.Interaccion.Acciones
             {
                 case TiposAccion.AbrirMiniaturaEquipo:
                     return TextosSinopticoInteraccion.AccionAbrirMiniaturaEquipo;
-                // Only two action types have a translated name here. PruebaInternaBocina falls
-                // through to the unknown text.
                 case TiposAccion.AbrirwebPlayerEquipo:
                     return TextosSinopticoInteraccion.AccionAbrirWebPlayerEquipo;
+                case TiposAccion.PruebaInternaBocina:
+                    return TextosSinopticoInteraccion.AccionPruebaInternaBocina;
                 default:
                     return TextosSinopticoInteraccion.AccionDesconocida;
             }

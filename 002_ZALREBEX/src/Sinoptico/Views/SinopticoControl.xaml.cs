@@ -1,6 +1,5 @@
 using ZALREBEX.Avisos;
 using ZALREBEX.Commands;
-using ZALREBEX.Extensiones;
 using ZALREBEX.Sinoptico;
 using Newtonsoft.Json;
 using System;

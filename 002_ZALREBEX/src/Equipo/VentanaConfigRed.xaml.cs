@@ -1,5 +1,4 @@
 using ZALREBEX.AccesoDatosConfig;
-using ZALREBEX.Urls;
 using Microsoft.Win32;
 using System;
 using System.Net.NetworkInformation;

@@ -119,7 +119,7 @@ namespace ZALREBEX.Equipo
 
 							// The control named General is flagged so the view can treat it
 							// separately from the other volumes.
-							if (GV.NombreVolumen == Audio.NombreVolumen.General)
+							if (GV.NombreVolumen == Definiciones.NombresVolumen.General)
 							{
 								Volumen.General = true;
 							}

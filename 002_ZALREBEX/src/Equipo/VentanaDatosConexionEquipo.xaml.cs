@@ -174,9 +174,8 @@ namespace ZALREBEX.Equipo
 
             Mouse.OverrideCursor = null;
             Ap.Close();
-            // Once the ping succeeds, this point is reached on both the success and the failure
-            // path, so callers must check DatosEquipo as well as DialogResult.
-            this.DialogResult = true;
+            // Only a successful lookup closes the dialog with a true result.
+            this.DialogResult = Ok;
             this.Close();
         }
 
@@ -221,7 +220,7 @@ namespace ZALREBEX.Equipo
                         MyFichero = await Cli.DescargaFicheroConfigAsync("/etc/config/supervisor").ConfigureAwait(true);
                         // The mode is taken from the "services" section, and a missing file ends
                         // the SSH attempt.
-                        if (MyFichero != null) DatosEquipo.Modo = Conversiones.ParseModoTrabajo(MyFichero.GetValorOpcion("services", "mode"));
+                        if (MyFichero != null) DatosEquipo.Modo = Definiciones.Conversiones.ParseModoTrabajo(MyFichero.GetValorOpcion("services", "mode"));
                         else Correcto = false;
                     }
 
@@ -290,7 +289,7 @@ namespace ZALREBEX.Equipo
                     {
                         var Dato= Partes.Split(':');
                         if (Dato[0] == "model") DatosEquipo.Modelo = DefModelos.StringToIdModelo(Dato[1]);
-                        if (Dato[0] == "mode") DatosEquipo.Modo= Conversiones.ParseModoTrabajo(Dato[1]);
+                        if (Dato[0] == "mode") DatosEquipo.Modo= Definiciones.Conversiones.ParseModoTrabajo(Dato[1]);
                         if (Dato[0] == "name") DatosEquipo.Nombre = Dato[1];
                     }                    
                 }

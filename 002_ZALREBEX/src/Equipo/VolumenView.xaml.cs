@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ZALREBEX.Commands;
-using ZALREBEX.Ventanas.Views;
-using ZALREBEX.Lenguajes;
 using ZALREBEX.Avisos;
 using ZALREBEX.Properties;
 using ZALREBEX.Log;

@@ -217,6 +217,7 @@ namespace ZALREBEX.Dialogos.ViewModels
             if (MaxNumEquipos > 0)
             {
                 TextoInfo = string.Format(TextosVentanaBúsqueda.txtNumEquiposEnBDConLimite, NumEquiposSeleccionados.ToString(), MaxNumEquipos.ToString());
+                LimiteEquiposSuperado = NumEquiposSeleccionados > MaxNumEquipos;
                 // The error state only follows LimiteEquiposSuperado when a limit is set; with no
                 // limit HayErroresEnDialogo is not touched here.
                 HayErroresEnDialogo = LimiteEquiposSuperado;

@@ -22,6 +22,11 @@ namespace ZALREBEX.Equipo.Views
             }
         }
 
+        private void btnMute_Click(object sender, RoutedEventArgs e)
+        {
+            (this.DataContext as EquipoViewModel)?.CmdMute.Execute(null);
+        }
+
         private void VM_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "DuracionIndicadorActividad")
@@ -53,7 +58,7 @@ namespace ZALREBEX.Equipo.Views
 
             ColorAnimation animacionNueva = animacionActual.Clone();
             // The new blink period is the view model's DuracionIndicadorActividad.
-            animacionNueva.Duration = new Duration((this.DataContext as EquipoViewModelV2).DuracionIndicadorActividad);
+            animacionNueva.Duration = new Duration((this.DataContext as EquipoViewModel).DuracionIndicadorActividad);
             storyboardNuevo.Children.Clear();
             storyboardNuevo.Children.Add(animacionNueva);
 

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 
 
 using ZALREBEX.Equipo.ViewModels;
-using GARTEZA;
 
 
 namespace ZALREBEX.Equipo.Views

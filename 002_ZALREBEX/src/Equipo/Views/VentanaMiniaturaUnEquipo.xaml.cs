@@ -25,6 +25,7 @@ namespace ZALREBEX.Equipo.Views
         {
             Contenedorminiatura.Children.Clear();
             Contenedorminiatura.Children.Add(M);
+            DataContext = M.DataContext;
         }
 
         private void btnCerrar_Click(object sender, RoutedEventArgs e)

@@ -4,6 +4,7 @@ using ZALREBEX.Equipo.Config;
 using ZALREBEX.Equipo.Config.UCI;
 using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.Equipo.Drivers;
+using ZALREBEX.Equipo.SSH_SCP;
 using System;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
@@ -47,7 +48,7 @@ namespace ZALREBEX.Equipo
             string NumSerie = "";
 
             //Comprueba entrada de datos
-            if (DefModelos.StringToIdModelo(tbModelo.Text) == DefModelos.Enum_ModelosEquipos.Desconocido)
+            if (DefModelos.StringToIdModelo(tbModelo.Text) == IdsModelo.Mod_Desconocido)
             {
                 Avisos.Avisador.AvisaError(Properties.TextosVentanaDatosConexionEquipo.msgErrorModelo, false);
                 SalirYNo = true;
@@ -92,8 +93,8 @@ namespace ZALREBEX.Equipo
                     else
                     {
                         LanzaOnLog(Log.NivelesLog.Warning, "No se ha podido localizar por UDPfinder el equipo con nº de serie " + NumSerie);
-                        // The fallback record is built only if the user agrees. It has no IP, mode
-                        // or firmware version.
+                        // The fallback record is built only if the user agrees. It has no IP or
+                        // mode, and takes the model's minimum firmware version.
                         if (Avisos.Avisador.PreguntaBool(string.Format(Properties.TextosVentanaDatosConexionEquipo.msgErrorEquipoNoEncontrado, NumSerie), false))
                         {
                             //Crea DatosEquipo de forma manual
@@ -106,6 +107,7 @@ namespace ZALREBEX.Equipo
                             DatosEquipo.Nombre = "NORVEZA-" + tbModelo.Text + "-" + n.ToString("0000");
                             DatosEquipo.NúmeroSerie = NumSerie;
                             DatosEquipo.Modelo=DefModelos.StringToIdModelo(tbModelo.Text);
+                            DatosEquipo.VersiónFirmware = VersiónFirmwareEquipo.VersiónMínimaPorModelo(DatosEquipo.Modelo, Definiciones.TiposAplicacion.Lite);
                         }
                     }
                 }
@@ -221,7 +223,7 @@ namespace ZALREBEX.Equipo
                         MyFichero = await Cli.DescargaFicheroConfigAsync("/etc/config/supervisor").ConfigureAwait(true);
                         // The mode is taken from the "services" section, and a missing file ends
                         // the SSH attempt.
-                        if (MyFichero != null) DatosEquipo.Modo = Definiciones.Conversiones.ParseModoTrabajo(MyFichero.GetValorOpcion("services", "mode"));
+                        if (MyFichero != null) DatosEquipo.Modo = Conversiones.ParseModoTrabajo(MyFichero.GetValorOpcion("services", "mode"));
                         else Correcto = false;
                     }
 
@@ -249,7 +251,7 @@ namespace ZALREBEX.Equipo
                             // Unknown model text is treated as a failure, so the caller falls back
                             // to HTTP.
                             DatosEquipo.Modelo = DefModelos.StringToIdModelo(Texto);
-                            if (DatosEquipo.Modelo == DefModelos.Enum_ModelosEquipos.Desconocido)
+                            if (DatosEquipo.Modelo == IdsModelo.Mod_Desconocido)
                                 Correcto = false;
                         }
                         else Correcto = false;
@@ -290,7 +292,7 @@ namespace ZALREBEX.Equipo
                     {
                         var Dato= Partes.Split(':');
                         if (Dato[0] == "model") DatosEquipo.Modelo = DefModelos.StringToIdModelo(Dato[1]);
-                        if (Dato[0] == "mode") DatosEquipo.Modo= Definiciones.Conversiones.ParseModoTrabajo(Dato[1]);
+                        if (Dato[0] == "mode") DatosEquipo.Modo= Conversiones.ParseModoTrabajo(Dato[1]);
                         if (Dato[0] == "name") DatosEquipo.Nombre = Dato[1];
                     }                    
                 }

@@ -279,16 +279,7 @@ namespace ZALREBEX.Equipo.ViewModels
         {
             try
             {
-                Window V;
-                if (Equipo.Modelo.EsConsola)
-                {
-                    V = new Config.View.DialogoConfigConsola() { DataContext = new Config.ViewModel.DialogoConfigConsolaViewModel() { Equipo = Equipo } };
-                }
-                else
-                {
-                    V = new Config.View.DialogoConfigEquipo() { DataContext = new Config.ViewModel.DialogoConfigEquipoViewModel() { Equipo = Equipo } };
-                }
-                V.Owner = VentanaPadre;
+                Window V = null;
                 V.ShowDialog();
             }
             catch (Exception ex)

@@ -2,7 +2,9 @@ using ZALREBEX.BusquedaEquipos;
 using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo.Config;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 using ZALREBEX.Equipo.Drivers;
+using ZALREBEX.Equipo.SSH_SCP;
 using System;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
@@ -46,7 +48,7 @@ namespace ZALREBEX.Equipo
             string NumSerie = "";
 
             //Comprueba entrada de datos
-            if (DefModelos.StringToIdModelo(tbModelo.Text) == DefModelos.Enum_ModelosEquipos.Desconocido)
+            if (DefModelos.StringToIdModelo(tbModelo.Text) == IdsModelo.Mod_Desconocido)
             {
                 Avisos.Avisador.AvisaError(Properties.TextosVentanaDatosConexionEquipo.msgErrorModelo, false);
                 SalirYNo = true;
@@ -91,8 +93,8 @@ namespace ZALREBEX.Equipo
                     else
                     {
                         LanzaOnLog(Log.NivelesLog.Warning, "No se ha podido localizar por UDPfinder el equipo con nº de serie " + NumSerie);
-                        // The fallback record is built only if the user agrees. It has no IP, mode
-                        // or firmware version.
+                        // The fallback record is built only if the user agrees. It has no IP or
+                        // mode, and takes the model's minimum firmware version.
                         if (Avisos.Avisador.PreguntaBool(string.Format(Properties.TextosVentanaDatosConexionEquipo.msgErrorEquipoNoEncontrado, NumSerie), false))
                         {
                             //Crea DatosEquipo de forma manual
@@ -105,6 +107,7 @@ namespace ZALREBEX.Equipo
                             DatosEquipo.Nombre = "NORVEZA-" + tbModelo.Text + "-" + n.ToString("0000");
                             DatosEquipo.NúmeroSerie = NumSerie;
                             DatosEquipo.Modelo=DefModelos.StringToIdModelo(tbModelo.Text);
+                            DatosEquipo.VersiónFirmware = VersiónFirmwareEquipo.VersiónMínimaPorModelo(DatosEquipo.Modelo, Definiciones.TiposAplicacion.Lite);
                         }
                     }
                 }
@@ -174,9 +177,8 @@ namespace ZALREBEX.Equipo
 
             Mouse.OverrideCursor = null;
             Ap.Close();
-            // Once the ping succeeds, this point is reached on both the success and the failure
-            // path, so callers must check DatosEquipo as well as DialogResult.
-            this.DialogResult = true;
+            // Only a successful lookup closes the dialog with a true result.
+            this.DialogResult = Ok;
             this.Close();
         }
 
@@ -249,7 +251,7 @@ namespace ZALREBEX.Equipo
                             // Unknown model text is treated as a failure, so the caller falls back
                             // to HTTP.
                             DatosEquipo.Modelo = DefModelos.StringToIdModelo(Texto);
-                            if (DatosEquipo.Modelo == DefModelos.Enum_ModelosEquipos.Desconocido)
+                            if (DatosEquipo.Modelo == IdsModelo.Mod_Desconocido)
                                 Correcto = false;
                         }
                         else Correcto = false;

@@ -1,14 +1,21 @@
+using ZALREBEX.AccesoDatosConfig;
 using ZALREBEX.Avisos;
 using ZALREBEX.Commands;
+using ZALREBEX.Equipo.ViewModels;
 using ZALREBEX.Sinoptico;
+using ZALREBEX.Sinoptico.Interaccion.Acciones;
+using ZALREBEX.Sinoptico.Interaccion.Estados;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
  
 namespace ZALREBEX.Sinoptico.Views
 {
@@ -74,6 +81,66 @@ namespace ZALREBEX.Sinoptico.Views
                     NotifyPropertyChanged(nameof(HaySinóptico));
                     NotifyPropertyChanged(nameof(NombreSinoptico));
                     NotifyPropertyChanged(nameof(HayPáginaSeleccionada));
+                    CreaInteracción();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Equipos que da el programa anfitrión. Sus condiciones dan el estado de los indicadores
+        /// (DatosConfig.ActivadoresSinoptico) y sobre ellos actúan los clics (DatosConfig.AccionesSinoptico)
+        /// </summary>
+        public ObservableCollection<EquipoViewModelV2> Equipos
+        {
+            get { return GestorAccionesIndicador.ListaViewModelsEquipos; }
+            set
+            {
+                GestorAccionesIndicador.ListaViewModelsEquipos = value;
+                CreaInteracción();
+            }
+        }
+
+        private List<CalculadorEstadoIndicador> CalculadoresEstado = new List<CalculadorEstadoIndicador>();
+        private DispatcherTimer TimerEstados;
+
+        /// <summary>
+        /// Crea las acciones y los calculadores de estado de los indicadores del sinóptico con los equipos
+        /// del anfitrión. Hay que llamarla cada vez que cambie la configuración de la BD.
+        /// </summary>
+        public void CreaInteracción()
+        {
+            GestorAccionesIndicador.Sinoptico = Sinoptico;
+            GestorAccionesIndicador.CreaAccionesIndicadores();
+            CalculadoresEstado.Clear();
+            if (Sinoptico == null || Equipos == null)
+                return;
+            var ListaEquipos = Equipos.Select(VM => VM.Equipo).ToList();
+            foreach (var Pag in Sinoptico.Paginas)
+            {
+                foreach (var Ind in Pag.Indicadores)
+                {
+                    CalculadoresEstado.Add(new CalculadorEstadoIndicador(Ind, DatosConfig.ActivadoresSinoptico, ListaEquipos));
+                }
+            }
+            if (TimerEstados == null)
+            {
+                TimerEstados = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
+                TimerEstados.Tick += TimerEstados_Tick;
+                TimerEstados.Start();
+            }
+        }
+
+        /// <summary>
+        /// Tarea de comprobación: fuera de la edición y de las pruebas, el estado de cada indicador
+        /// sale de las condiciones de sus equipos
+        /// </summary>
+        private void TimerEstados_Tick(object sender, EventArgs e)
+        {
+            if (!EdicionActiva)
+            {
+                foreach (var C in CalculadoresEstado)
+                {
+                    C.ActualizaEstadoIndicador();
                 }
             }
         }
@@ -286,6 +353,8 @@ namespace ZALREBEX.Sinoptico.Views
                     break;
                 case AccionesMenu.ArchivoFinEdición:
                     ModoEdicion = ModosEdicion.Inactiva;
+                    // Los indicadores añadidos o cambiados en la edición pasan a tener sus estados y acciones
+                    CreaInteracción();
                     break;
                 case AccionesMenu.ArchivoSalir:
                     CierraAplicación();

@@ -174,9 +174,10 @@ namespace GARDEMEX
         /// </summary>
         public void Stop()
         {
-            if (Enviando && MainLoop != null)
+            if (Enviando)
             {
-                MainLoop.Quit();
+                // Si el bucle aún no corre, CalculaProgreso lo cierra en cuanto arranca.
+                MainLoop?.Quit();
                 Enviando = false;
             }
         }
@@ -260,9 +261,9 @@ namespace GARDEMEX
                     return;
                 }
 
-                // Bucle principal y marca como enviando
+                // Bucle principal
                 MainLoop = new GLib.MainLoop();
-                Enviando = true;
+                GLib.Timeout.Add(IntervaloRefrescoProgreso, CalculaProgreso);
                 MainLoop.Run();
 
                 // Salida
@@ -337,6 +338,12 @@ namespace GARDEMEX
         private bool CalculaProgreso()
         {
             long pos, dur;
+            // Stop llegó antes de que corriera el bucle
+            if (!Enviando)
+            {
+                MainLoop.Quit();
+                return false;
+            }
             // Progreso is updated only when both queries succeed and are non-negative. For
             // example, a position of 30 s in a 120 s file gives 25.
             if (((Gst.Element)Pipeline).QueryPosition(Format.Time, out pos) && pos >= 0)

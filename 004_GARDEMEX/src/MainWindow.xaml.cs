@@ -11,8 +11,6 @@ using System.Diagnostics;
 using GARDEMEX.Properties;
 using System.ComponentModel;
 using System.Xml;
-using Norveza.ShortcutKeys;
-using Norveza.SoundFX;
 using NAudio.CoreAudioApi;
 using System.Runtime.CompilerServices;
 
@@ -51,6 +49,7 @@ namespace GARDEMEX
         public MainWindow()
         {
             InitializeComponent();
+            DataContext = new MainWindowViewModel();
             Title = TextosGenerales.TituloVentanaPrincipal + " v" + System.Windows.Forms.Application.ProductVersion;
             Task.Run(() => CheckVersion());
 
@@ -67,6 +66,10 @@ namespace GARDEMEX
 
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
+            // Modo avanzado: muestra la dirección de destino
+            var miStreamer = (MainWindowViewModel)this.DataContext;
+            miStreamer.VisibilitySimple = Visibility.Collapsed;
+            miStreamer.VisibilityAdv = Visibility.Visible;
         }
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -80,6 +83,7 @@ namespace GARDEMEX
         {
             var Ventana = new VentanaConfiguración();
             Ventana.Owner = this;
+            Ventana.OnLog += VentanaConfiguracion_OnLog;
             Ventana.ShowDialog();
         }
 
@@ -113,19 +117,15 @@ namespace GARDEMEX
         {
             var miStreamer = (MainWindowViewModel)this.DataContext;
             miStreamer.Stop();
-            TextoModoDemo = "Properties.Textos.msgDemoExpirada";
+            TextoModoDemo = Properties.TextosGenerales.msgDemoExpirada;
             ZALREBEX.Avisos.Avisador.AvisaInfo(this, Properties.TextosGenerales.msgDemoExpirada);
             Application.Current.Shutdown();
         }
 
         private void Licencia_SegundoPasado(object sender, EventArgs e)
         {
-            string sTiempo;
-            if (App.Licencia.TiempoRestante.Hours > 0)
-                sTiempo = App.Licencia.TiempoRestante.ToString(@"hh\:mm\:ss");
-            else
-                sTiempo = App.Licencia.TiempoRestante.ToString(@"mm\:ss");
-            TextoModoDemo = string.Format(Properties.TextosGenerales.msgDemoProgreso, sTiempo);
+            TimeSpan Tiempo = App.Licencia.TiempoRestante;
+            TextoModoDemo = string.Format(Properties.TextosGenerales.msgDemoProgreso, Tiempo.Days, Tiempo.Hours, Tiempo.Minutes);
         }
         #endregion
 

@@ -1,11 +1,9 @@
 using GARDEMEX.Properties;
-using Log;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
 using System;
 using System.Diagnostics;
 using System.Windows;
-using Norveza.ShortcutKeys;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using ZALREBEX.Commands;

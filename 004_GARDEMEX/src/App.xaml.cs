@@ -100,7 +100,7 @@ namespace GARDEMEX
                 Logger.PrefijoNombrefichero = "GARDEMEX_";
                 Logger.NombreApp = "GARDEMEX";
                 Logger.DescApp = "Aplicación envío Audio para Millenniumm IP";
-                Logger.Separación = FormasSeparación.Días;
+                Logger.Separación = FormasSeparación.Tabulador;
                 Logger.TamañoMaximoFichero = 100;
                 Logger.PeriodoAGuardar = new TimeSpan(10, 0, 0, 0);
                 Logger.NivelAGuardar = NivelesLog.Info;

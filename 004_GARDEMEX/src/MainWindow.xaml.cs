@@ -108,7 +108,7 @@ namespace GARDEMEX
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            ZALREBEX.Log.Logger.Log(ZALREBEX.Log.NivelesLog.Aviso, "Aplicación cerrada");
+            ZALREBEX.Log.Logger.Log(ZALREBEX.Log.NivelesLog.Warning, "Aplicación cerrada");
             ZALREBEX.Log.Logger.Stop();
             Application.Current.Shutdown();
         }

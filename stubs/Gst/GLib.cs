@@ -1,5 +1,6 @@
 // Sustituto de gstreamer-sharp (espacio de nombres GLib): solo los miembros que llama
-// 004_GARDEMEX/src/AudioStreamer.cs, hechos por P/Invoke sobre libglib-2.0 y libgobject-2.0.
+// 004_GARDEMEX/src/AudioStreamer.cs, hechos por P/Invoke sobre libglib-2.0 y libgobject-2.0
+// (nombres de Windows; Gst.dll.config los lleva a los de Debian en Mono).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -8,8 +9,8 @@ namespace GLib
 {
     internal static class Nativo
     {
-        private const string LibGLib = "libglib-2.0.so.0";
-        private const string LibGObject = "libgobject-2.0.so.0";
+        private const string LibGLib = "glib-2.0-0";
+        private const string LibGObject = "gobject-2.0-0";
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate bool FuncionFuente(IntPtr Datos);

@@ -1,6 +1,7 @@
 // Sustituto de gstreamer-sharp (espacio de nombres Gst): solo los miembros que llama
 // 004_GARDEMEX/src/AudioStreamer.cs, hechos por P/Invoke sobre libgstreamer-1.0 de Debian
-// (paquetes libgstreamer1.0-0, gstreamer1.0-plugins-base y gstreamer1.0-plugins-good).
+// (paquetes libgstreamer1.0-0, gstreamer1.0-plugins-base y gstreamer1.0-plugins-good; nombres de
+// Windows en DllImport, que Gst.dll.config lleva a los de Debian en Mono).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -9,7 +10,7 @@ namespace Gst
 {
     internal static class Nativo
     {
-        private const string Lib = "libgstreamer-1.0.so.0";
+        private const string Lib = "gstreamer-1.0-0";
 
         [DllImport(Lib)] public static extern void gst_init(IntPtr Argc, IntPtr Argv);
         [DllImport(Lib)] public static extern void gst_deinit();

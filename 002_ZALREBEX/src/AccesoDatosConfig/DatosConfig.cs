@@ -369,7 +369,7 @@ namespace ZALREBEX.AccesoDatosConfig
         /// </summary>
         public static bool ParámetroBool(string NombreParámetro, bool ValorPorDefecto = false)
         {
-            string aux = ParámetroString(NombreParámetro);
+            string aux = ParámetroString(NombreParámetro, null);
             bool retorno = ValorPorDefecto;
 
             if (aux != null)

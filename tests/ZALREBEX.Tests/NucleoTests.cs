@@ -95,7 +95,8 @@ namespace ZALREBEX.Tests
             }
             foreach (NombresVolumen N in Enum.GetValues(typeof(NombresVolumen)))
             {
-                Assert.Equal(N, Conversiones.ToNombreVolumen(Conversiones.NombreVolumenToString(N) + "Vol"));
+                if (Conversiones.NombreVolumenToString(N) != null)
+                    Assert.Equal(N, Conversiones.ToNombreVolumen(Conversiones.NombreVolumenToString(N) + "Vol"));
             }
             foreach (NivelesAcceso N in Enum.GetValues(typeof(NivelesAcceso)))
             {

@@ -268,7 +268,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 							{
 								UCI_ConfigFile Config = new UCI_ConfigFile(Fichero, "supervisor");
 								string Modo = Config.GetValorOpcion("services", "mode");
-								DatosEquipo.Modo = Conversiones.ParseModoTrabajo(Modo);
+								DatosEquipo.Modo = Definiciones.Conversiones.ParseModoTrabajo(Modo);
 							}
 
 							// -->Modelo

@@ -101,6 +101,14 @@ namespace ZALREBEX.Equipo.SSH_SCP
             }
         }
 
+        /// <summary>
+        /// Sube el contenido de Datos al fichero remoto. Si no puede, lanza la excepción
+        /// </summary>
+        public async Task SubeFicheroAsync(Stream Datos, string Fichero)
+        {
+            await Task.Run(() => ClienteScp.Upload(Datos, Fichero)).ConfigureAwait(false);
+        }
+
         public void Dispose()
         {
             ClienteScp?.Dispose();

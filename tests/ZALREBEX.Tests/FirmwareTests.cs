@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Xunit;
+using System.Linq;
+using ZALREBEX.BusquedaEquipos;
 using ZALREBEX.Codigo_fuente.Actualizador;
 using ZALREBEX.Equipo.FirmwareUpdate;
 
@@ -71,6 +75,57 @@ namespace ZALREBEX.Tests
             {
                 Thread.CurrentThread.CurrentUICulture = Cultura;
             }
+        }
+
+        static FirmwareUpdater UpdaterConProceso(params string[] Lineas)
+        {
+            var P = new PaqueteActualización();
+            P.OpcionesBool.Add("A", new OpcionBool("A|true|es|A|a"));
+            P.OpcionesBool.Add("B", new OpcionBool("B|false|es|B|b"));
+            P.ParametrosInt.Add("N", new ParametroInt("N|0|9|0|es|N|n"));
+            P.Mensajes.Add("M1", new TextoLocalizable("M1|es|Uno", false));
+            P.Mensajes.Add("M2", new TextoLocalizable("M2|es|Dos", false));
+            P.Comandos = Lineas.Select(L => new LineaComando(L)).ToList();
+            return new FirmwareUpdater { Paquete = P, DatosEquipo = new DatosBasicosEquipo { DirIP = "127.0.0.1" } };
+        }
+
+        [Fact]
+        public async Task FirmwareUpdater_ProcesoSigueOpcionesYParametros()
+        {
+            var U = UpdaterConProceso(
+                "SI A", "MUESTRA M1", "SINO B", "VERIFICARVERSION", "FINSINO", "FINSI",
+                "SI B", "VERIFICARVERSION", "SI A", "VERIFICARVERSION", "FINSI", "FINSI",
+                "SINOCERO N", "VERIFICARVERSION", "FINSI",
+                "SICERO N", "MUESTRA M2", "FINSI");
+            Assert.True(U.ValoresOpcionesBool["A"]);
+            int Verificaciones = 0;
+            U.OnVerificarVersion += (s, e) => Verificaciones++;
+            await U.EjecutaProcesoAsync(CancellationToken.None);
+            Assert.Equal(1, Verificaciones);
+            Assert.Equal("Dos", U.Estado);
+
+            U.ValoresOpcionesBool["A"] = false;
+            U.ValoresParametrosInt["N"] = 3;
+            await U.EjecutaProcesoAsync(CancellationToken.None);
+            Assert.Equal(2, Verificaciones);
+            Assert.Equal("uci set x=3;y=0;z=%C%", U.SustituyeValores("uci set x=%N%;y=%A%;z=%C%"));
+
+            await Assert.ThrowsAsync<Exception>(() => UpdaterConProceso("SI A", "FINSI", "FINSI").EjecutaProcesoAsync(CancellationToken.None));
+        }
+
+        [Fact]
+        public async Task FirmwareUpdater_SinConexionAvisaErrorYTermina()
+        {
+            var U = UpdaterConProceso("EJECUTAYESPERA reboot");
+            U.AccederPorIP = true;
+            var Sucesos = new List<string>();
+            U.OnError += (s, Mensaje) => Sucesos.Add("error");
+            U.OnTerminado += (s, e) => Sucesos.Add("terminado");
+            var Semaforo = new SemaphoreSlim(1, 1);
+            await U.ActualizaAsync(Semaforo, CancellationToken.None);
+            Assert.Equal(new[] { "error", "terminado" }, Sucesos);
+            Assert.True(U.ErrorDetectado);
+            Assert.Equal(1, Semaforo.CurrentCount);
         }
 
         /// <summary>

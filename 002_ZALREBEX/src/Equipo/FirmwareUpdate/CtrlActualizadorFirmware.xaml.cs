@@ -134,7 +134,6 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
                     ContenedorOpcionesPaquete.Children.Add(lbl);
 
                     CheckBox chk = XamlReader.Parse(XamlWriter.Save(cbMuestra)) as CheckBox;
-                    chk.Name = opc.Nombre;
                     if (opc.TextoInterfaz.TieneToolTip)
                     {
                         chk.ToolTip = opc.TextoInterfaz.ToolTip;
@@ -157,7 +156,6 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
                     ContenedorOpcionesPaquete.Children.Add(lbl);
 
                     TextBox iud = XamlReader.Parse(XamlWriter.Save(iudMuestra)) as TextBox;
-                    iud.Name = par.Nombre;
                     iud.Text = par.ValorInicial.ToString();
                     iud.Tag = par.Nombre;
                     iud.PreviewTextInput += Iud_PreviewTextInput;

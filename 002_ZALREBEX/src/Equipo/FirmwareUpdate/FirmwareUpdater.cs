@@ -135,7 +135,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
         #region Actualización
         /// <summary>
         /// Ejecuta el proceso del paquete en el equipo. El semáforo limita las actualizaciones en paralelo.
-        /// Al final, incluso tras un error, lanza OnTerminado.
+        /// Al final, incluso tras un error, lanza OnTerminado, salvo si se ha llamado a Dispose.
         /// </summary>
         public async Task ActualizaAsync(SemaphoreSlim Semaforo, CancellationToken Token)
         {
@@ -166,21 +166,22 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
                     }
                 }
             }
-            catch (OperationCanceledException)
-            {
-                ErrorDetectado = true;
-                Estado = "Cancelado";
-                LanzaOnLog(NivelesLog.Warning, "Actualización cancelada");
-            }
-            catch (Exception exc)
+            catch (Exception exc) when (!(exc is OperationCanceledException) && !CanceladorPropio.IsCancellationRequested)
             {
                 ErrorDetectado = true;
                 Estado = "Error: " + exc.Message;
                 LanzaOnLog(NivelesLog.Error, exc.Message);
                 OnError?.Invoke(this, exc.Message);
             }
+            catch (Exception)
+            {
+                ErrorDetectado = true;
+                Estado = "Cancelado";
+                LanzaOnLog(NivelesLog.Warning, "Actualización cancelada");
+            }
             NumMuestra++;
-            OnTerminado?.Invoke(this, EventArgs.Empty);
+            // Tras Dispose (cierre del asistente) ya no se avisa a nadie
+            if (!CanceladorPropio.IsCancellationRequested) OnTerminado?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -188,7 +189,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
         /// FINSI o FINSINO cierran el último bloque abierto. Un bloque dentro de otro que no se ejecuta
         /// tampoco se ejecuta.
         /// </summary>
-        private async Task EjecutaProcesoAsync(CancellationToken Token)
+        internal async Task EjecutaProcesoAsync(CancellationToken Token)
         {
             Stack<bool> Bloques = new Stack<bool>();
             foreach (LineaComando Linea in Paquete.Comandos)

@@ -269,7 +269,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 							{
 								UCI_ConfigFile Config = new UCI_ConfigFile(Fichero, "supervisor");
 								string Modo = Config.GetValorOpcion("services", "mode");
-								DatosEquipo.Modo = Definiciones.Conversiones.ParseModoTrabajo(Modo);
+								DatosEquipo.Modo = Conversiones.ParseModoTrabajo(Modo);
 							}
 
 							// -->Modelo

@@ -7,35 +7,14 @@ namespace ZALREBEX.Commands
     /// Comando que delega en una acción y, opcionalmente, en un predicado que dice si se puede ejecutar.
     /// Nadie lanza CanExecuteChanged a mano: se reevalúa con CommandManager.RequerySuggested.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action<object> mAccion;
-        private readonly Predicate<object> mPuedeEjecutar;
-
-        public RelayCommand(Action<object> Accion) : this(Accion, null)
+        public RelayCommand(Action<object> Accion) : base(Accion)
         {
         }
 
-        public RelayCommand(Action<object> Accion, Predicate<object> PuedeEjecutar)
+        public RelayCommand(Action<object> Accion, Predicate<object> PuedeEjecutar) : base(Accion, PuedeEjecutar)
         {
-            mAccion = Accion ?? throw new ArgumentNullException(nameof(Accion));
-            mPuedeEjecutar = PuedeEjecutar;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return mPuedeEjecutar == null || mPuedeEjecutar(parameter);
-        }
-
-        public void Execute(object parameter)
-        {
-            mAccion(parameter);
         }
     }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo.Config.Calendarios;
 using ZALREBEX.Equipo.Config.UCI;
+using Conversiones = ZALREBEX.Equipo.Config.UCI.Conversiones;
 
 namespace ZALREBEX.Equipo.Config.Eventos {
     /// <summary>

@@ -23,6 +23,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 
     using UCI;
 
+    using Validacion = ZALREBEX.Validacion;
+
     /// <summary>
     /// ViewModel para el diálogo de configuración de Consolas SIP.
     /// </summary>
@@ -810,8 +812,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                         case "Services": return DialogoConfigEquipo.txtTipoGrupoServicios;
                     }
 
-                    // Type values other than the three known ones show as physical. That includes
-                    // the lowercase "physical" that the default constructor writes.
+                    // Type values other than the three known ones show as physical.
                     return DialogoConfigEquipo.txtTipoGrupoFisico;
                 }
                 set
@@ -882,7 +883,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 };
 
                 // Opciones por defecto
-                SeccFrame.AñadeOpcion("type", "physical");
+                SeccFrame.AñadeOpcion("type", "Physical");
                 SeccFrame.AñadeOpcion("name", "");
                 SeccFrame.AñadeOpcion("zones", "");
 

@@ -22,6 +22,7 @@ using ZALREBEX.OpenWrt;
 using ZALREBEX.Properties;
 using ZALREBEX.AccesoDatosConfig;
 using TimeZone = ZALREBEX.OpenWrt.TimeZone;
+using Conversiones = ZALREBEX.Definiciones.Conversiones;
 
 
 namespace ZALREBEX.Equipo.Config.ViewModel
@@ -105,7 +106,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         /// <summary>
         /// Indica si los datos han sido cargados
         /// </summary>
-        public SemaphoreSlim DatosCargados { get; } = new SemaphoreSlim(0, 1);
+        public SemaphoreSlim DatosCargados { get; } = new SemaphoreSlim(0);
 
         /// <summary>
         /// Lista de zonas horarias disponibles
@@ -324,11 +325,11 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 // Lista is the copy returned by the file; the file itself is cleared with
                 // BorraListaEnFichero and rebuilt item by item below.
                 Lista.Clear();
-                BorraListaEnFichero("system", "timeserver", "server");
+                BorraListaEnFichero("system", "timeserver", "ntp", "server");
                 foreach (var s in ServidoresNTP)
                 {
                     Lista.Add(s.Direccion);
-                    AñadeElementoListaEnFichero("system", "timeserver", "server", s.Direccion);
+                    GetFichero("system")?.GetSeccion("timeserver", "ntp")?.AñadeElementoLista("server", s.Direccion);
                 }
             }
             else
@@ -336,7 +337,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 // If the file had no list, only the first server is written; the rest are written
                 // on the next change, once the list exists.
                 if (ServidoresNTP.Count > 0)
-                    AñadeElementoListaEnFichero("system", "timeserver", "server", ServidoresNTP[0].Direccion);
+                    GetFichero("system")?.GetSeccion("timeserver", "ntp")?.AñadeElementoLista("server", ServidoresNTP[0].Direccion);
             }
             SePuedenAñadirServidoresNTP = (mServidoresNTP.Count < MaxNumServidoresNTP);
         }

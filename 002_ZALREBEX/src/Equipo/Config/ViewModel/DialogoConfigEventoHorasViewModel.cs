@@ -1,7 +1,6 @@
 using ZALREBEX.Commands;
 using ZALREBEX.Equipo.Config.Eventos;
 using ZALREBEX.Equipo.Config.View;
-using ZALREBEX.Equipo.Config.ViewModel.Evento;
 using ZALREBEX.ViewModel;
 using System;
 using System.Collections.Generic;

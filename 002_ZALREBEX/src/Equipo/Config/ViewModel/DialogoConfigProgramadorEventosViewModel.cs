@@ -810,6 +810,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     // instance.
                     Int32 Idx = Eventos.IndexOf(EventoSeleccionado);
                     Eventos.Remove(EventoSeleccionado);
+                    VMEvento.TmpEvento.PropertyChanged += Evento_PropertyChanged;
                     Eventos.Insert(Idx, VMEvento.TmpEvento);
                     EventoSeleccionado = VMEvento.TmpEvento;
                     DatosCambiados = true;
@@ -938,6 +939,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             // Nothing is added when the dialog is closed without saving.
             if (VMEvento.DatosGuardados)
             {
+                VMEvento.TmpEvento.PropertyChanged += Evento_PropertyChanged;
                 Eventos.Add(VMEvento.TmpEvento);
                 EventoSeleccionado = VMEvento.TmpEvento;
                 DatosCambiados = true;

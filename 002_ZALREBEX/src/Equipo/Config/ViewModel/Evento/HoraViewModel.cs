@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 
-namespace ZALREBEX.Equipo.Config.ViewModel.Evento;
+namespace ZALREBEX.Equipo.Config.ViewModel;
 
 public class HoraViewModel : INotifyPropertyChanged, IDataErrorInfo
 {

@@ -158,8 +158,8 @@ namespace ZALREBEX.Equipo.Config
                 }
 
                 // Verificamos si los datos recibidos son coherentes
-                if (NuevoPaquete.ModeloOrigen == IdsModelo.NONE
-                    || NuevoPaquete.ModoTrabajoOrigen == ModosTrabajo.NONE
+                if (NuevoPaquete.ModeloOrigen == IdsModelo.Mod_Desconocido
+                    || NuevoPaquete.ModoTrabajoOrigen == ModosTrabajo.Desconocido
                     || NuevoPaquete.VersionFirmware == null
                     || NuevoPaquete.FechaCreacion == DateTime.MinValue
                     || NuevoPaquete.FicherosConfig.Count == 0)

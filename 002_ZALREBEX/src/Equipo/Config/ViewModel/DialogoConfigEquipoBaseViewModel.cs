@@ -23,7 +23,6 @@ using ZALREBEX.OpenWrt;
 using ZALREBEX.Properties;
 using ZALREBEX.AccesoDatosConfig;
 using TimeZone = ZALREBEX.OpenWrt.TimeZone;
-using Conversiones = ZALREBEX.Definiciones.Conversiones;
 
 
 namespace ZALREBEX.Equipo.Config.ViewModel
@@ -798,8 +797,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     //Aquí hay que controlar que la configuración está hecha para el equipo y su modo de trabajo actuales
                     if (Paquete.ModeloOrigen != Equipo.Modelo.IdModelo)
                     {
-                        string EquipoPaquete = DefModelos.TextoEnPantallaModelo(Paquete.ModeloOrigen);
-                        string EquipoActual = DefModelos.TextoEnPantallaModelo(Equipo.Modelo.IdModelo);
+                        string EquipoPaquete = DefModelos.TextoEnPantallaModelo(Paquete.ModeloOrigen, "");
+                        string EquipoActual = DefModelos.TextoEnPantallaModelo(Equipo.Modelo.IdModelo, Equipo.Nombre);
                         string Mensaje = string.Format(DialogoConfigEquipo.msgImportCfgModeloNoValido, EquipoPaquete, EquipoActual);
                         Avisador.AvisaError(View, Mensaje);
                         return;

@@ -21,7 +21,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
     /// </summary>
     public class DialogoConfigEquipoViewModel : DialogoConfigEquipoBaseViewModel
     {
-        public override ModosTrabajo ModoTrabajo => Equipo != null ? Equipo.Modo : ModosTrabajo.NONE;
+        public override ModosTrabajo ModoTrabajo => Equipo != null ? Equipo.Modo : ModosTrabajo.Desconocido;
 
         public override string LogId => "DiagCfgEquipo";
 

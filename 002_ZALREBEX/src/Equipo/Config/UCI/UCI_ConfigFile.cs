@@ -83,9 +83,16 @@ namespace ZALREBEX.Equipo.Config.UCI
                 foreach (string Linea in Datos)
                 {
                     string LineaTrabajar = Linea.Trim();
-                    // Any '#' cuts the line, even one inside quotes, so a quoted value containing
-                    // '#' is truncated.
-                    int PosComen = LineaTrabajar.IndexOf('#');
+                    // A '#' starts a comment only outside quotes, so a quoted value may contain it.
+                    int PosComen = -1;
+                    char Comilla = '\0';
+                    for (int i = 0; i < LineaTrabajar.Length && PosComen < 0; i++)
+                    {
+                        char c = LineaTrabajar[i];
+                        if (Comilla != '\0') { if (c == Comilla) Comilla = '\0'; }
+                        else if ((c == '\'' || c == '"') && (i == 0 || LineaTrabajar[i - 1] == ' ')) Comilla = c;
+                        else if (c == '#') PosComen = i;
+                    }
                     if (PosComen >= 0)
                     {
                         LineaTrabajar = LineaTrabajar.Substring(0, PosComen);

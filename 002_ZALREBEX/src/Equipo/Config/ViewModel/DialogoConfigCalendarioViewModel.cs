@@ -46,7 +46,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             public string Nombre { get; }
             public bool Activo
             {
-                get => Padre.Cal.DiaSemanaActivo[(int)Padre.Cal.DiaEnPos(Pos)];
+                get => !Padre.Cal.Dias.First(d => d.PosDiaSemana == Pos).DesactivadoPorDiaSemana;
                 set
                 {
                     Padre.Cal.CambiarActivacionDiaSemana(Pos, !value);
@@ -154,8 +154,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             if (Cal != null && FechaInicio != null && FechaFin != null && FechaFin.Value.Date >= FechaInicio.Value.Date)
             {
                 CalendarioEventos Nuevo = new CalendarioEventos(Cal.Nombre, FechaInicio.Value.Date, FechaFin.Value.Date, PrimerDiaSemana);
-                for (int i = 0; i < 7; i++)
-                    Nuevo.CambiarActivacionDiaSemana(Nuevo.PosEnSemana((DayOfWeek)i), !Cal.DiaSemanaActivo[i]);
+                for (int p = 0; p < 7; p++)
+                    Nuevo.CambiarActivacionDiaSemana(p, Cal.Dias.First(d => d.PosDiaSemana == p).DesactivadoPorDiaSemana);
                 foreach (Dia D in Cal.Dias.Where(d => d.Incluido && d.ActivadoPorUsuario.HasValue))
                 {
                     Dia N = Nuevo.Dias.Find(n => n.Incluido && n.IgualA(D.Date));

@@ -44,26 +44,6 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 
         public DialogoConfigEquipoViewModel() : base() { }
 
-        public DialogoConfigEquipoViewModel(EquipoBase Equipo) : base()
-        {
-            this.Equipo = Equipo;
-        }
-
-        /// <summary>
-        /// Abre el diálogo de configuración que corresponde al equipo: el de consola o el general
-        /// </summary>
-        public static void MuestraDialogo(EquipoBase Equipo, Window Owner)
-        {
-            bool EsConsola = Equipo.Modelo.EsConsola;
-            Window Dialogo = EsConsola ? new DialogoConfigConsola() : (Window)new DialogoConfigEquipo();
-            DialogoConfigEquipoBaseViewModel VM = EsConsola ? new DialogoConfigConsolaViewModel() : (DialogoConfigEquipoBaseViewModel)new DialogoConfigEquipoViewModel();
-            Dialogo.Owner = Owner;
-            Dialogo.Title = DatosConfig.TituloDialogos;
-            Dialogo.DataContext = VM;
-            VM.Equipo = Equipo;
-            Dialogo.ShowDialog();
-        }
-
         public override async Task CargaDatosAsync()
         {
             await base.CargaDatosAsync();

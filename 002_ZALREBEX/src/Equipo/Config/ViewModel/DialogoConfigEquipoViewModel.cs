@@ -53,7 +53,9 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         internal override async Task RecargaConfigAsync()
         {
             await base.RecargaConfigAsync();
-            await CargaServiciosAsync();
+            // Si el usuario no quiso perder sus cambios no se ha recargado nada
+            if (!DatosCambiados)
+                await CargaServiciosAsync();
         }
 
         /// <summary>
@@ -73,7 +75,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     ServiciosActivadosInicial[Srv.Key] = Activado;
                     ServicioViewModel S = new ServicioViewModel(Srv.Key) { Activado = Activado, ComandoConfigurar = ComandoConfigurar(Srv.Key) };
                     S.PropertyChanged += (s, e) => DatosCambiados = true;
-                    Servicios.Add(S);
+                    if (S.Visible)
+                        Servicios.Add(S);
                 }
             }
         }

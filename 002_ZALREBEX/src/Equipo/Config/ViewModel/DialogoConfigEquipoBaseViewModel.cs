@@ -106,7 +106,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         /// <summary>
         /// Indica si los datos han sido cargados
         /// </summary>
-        public SemaphoreSlim DatosCargados { get; } = new SemaphoreSlim(0, 1);
+        public SemaphoreSlim DatosCargados { get; } = new SemaphoreSlim(0);
 
         /// <summary>
         /// Lista de zonas horarias disponibles
@@ -325,11 +325,11 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 // Lista is the copy returned by the file; the file itself is cleared with
                 // BorraListaEnFichero and rebuilt item by item below.
                 Lista.Clear();
-                BorraListaEnFichero("system", "timeserver", "server");
+                BorraListaEnFichero("system", "timeserver", "ntp", "server");
                 foreach (var s in ServidoresNTP)
                 {
                     Lista.Add(s.Direccion);
-                    AñadeElementoListaEnFichero("system", "timeserver", "server", s.Direccion);
+                    GetFichero("system")?.GetSeccion("timeserver", "ntp")?.AñadeElementoLista("server", s.Direccion);
                 }
             }
             else
@@ -337,7 +337,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 // If the file had no list, only the first server is written; the rest are written
                 // on the next change, once the list exists.
                 if (ServidoresNTP.Count > 0)
-                    AñadeElementoListaEnFichero("system", "timeserver", "server", ServidoresNTP[0].Direccion);
+                    GetFichero("system")?.GetSeccion("timeserver", "ntp")?.AñadeElementoLista("server", ServidoresNTP[0].Direccion);
             }
             SePuedenAñadirServidoresNTP = (mServidoresNTP.Count < MaxNumServidoresNTP);
         }
@@ -797,8 +797,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     //Aquí hay que controlar que la configuración está hecha para el equipo y su modo de trabajo actuales
                     if (Paquete.ModeloOrigen != Equipo.Modelo.IdModelo)
                     {
-                        string EquipoPaquete = DefModelos.TextoEnPantallaModelo(Paquete.ModeloOrigen);
-                        string EquipoActual = DefModelos.TextoEnPantallaModelo(Equipo.Modelo.IdModelo);
+                        string EquipoPaquete = DefModelos.TextoEnPantallaModelo(Paquete.ModeloOrigen, "");
+                        string EquipoActual = DefModelos.TextoEnPantallaModelo(Equipo.Modelo.IdModelo, Equipo.Nombre);
                         string Mensaje = string.Format(DialogoConfigEquipo.msgImportCfgModeloNoValido, EquipoPaquete, EquipoActual);
                         Avisador.AvisaError(View, Mensaje);
                         return;

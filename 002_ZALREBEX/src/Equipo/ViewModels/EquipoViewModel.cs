@@ -279,7 +279,16 @@ namespace ZALREBEX.Equipo.ViewModels
         {
             try
             {
-                Window V = null;
+                Window V;
+                if (Equipo.Modelo.EsConsola)
+                {
+                    V = new Config.View.DialogoConfigConsola() { DataContext = new Config.ViewModel.DialogoConfigConsolaViewModel() { Equipo = Equipo } };
+                }
+                else
+                {
+                    V = new Config.View.DialogoConfigEquipo() { DataContext = new Config.ViewModel.DialogoConfigEquipoViewModel() { Equipo = Equipo } };
+                }
+                V.Owner = VentanaPadre;
                 V.ShowDialog();
             }
             catch (Exception ex)

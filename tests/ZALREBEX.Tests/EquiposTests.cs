@@ -271,9 +271,13 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
-        public void ConfigEquipo_ServiciosAfectadosSegúnUcitrack()
+        public async Task ConfigEquipo_ServiciosAfectadosSegúnUcitrack_YSinSshNoHayConfig()
         {
-            var C = new ConfigEquipo(new EquipoCli());
+            var C = new ConfigEquipo(new EquipoCli() { DirIP = "127.0.0.1" });
+            // Sin la clave de root (ZALREBEX_SEC2) no hay conexión SSH: la lectura lo anota y no da la configuración por leída
+            await C.LeeConfiguraciónAsync(true, true);
+            Assert.False(C.ConfigLeida);
+            Assert.Single(C.ErroresConfiguración);
             Assert.Empty(C.ServiciosAfectados("supervisor"));
             C.FicherosConfig.Add(new UCI_ConfigFile(Ucitrack, "/etc/config/ucitrack"));
             Assert.Equal(new List<string> { "supervisor", "mixer", "player" }, C.ServiciosAfectados("supervisor"));

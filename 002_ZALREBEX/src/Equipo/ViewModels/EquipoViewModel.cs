@@ -358,6 +358,10 @@ namespace ZALREBEX.Equipo.ViewModels
             if (await Equipo.ReiniciarEquipoAsync())
             {
                 Avisador.AvisaInfo(string.Format(TextosEquipo.msgEquipoReiniciado, Equipo.NombreEnPantalla));
+                // El reinicio corta las comunicaciones al menos un minuto; después se vuelve a consultar el estado
+                await Task.Delay(TimeSpan.FromMinutes(1));
+                Equipo.Reiniciando = false;
+                await Equipo.SolicitaRefrescoEstadoAsync(true);
             }
             else
             {

@@ -61,5 +61,23 @@ namespace ZALREBEX.Tests
                 Equipo.Dispose();
             }
         }
+
+        [Fact]
+        public void ConfigRed_LeeYCambiaLosDatosDeRedDelEquipo()
+        {
+            using (var Dispositivo = new DispositivoIP.Dispositivo())
+            using (var Finder = new BusquedaEquipos.UDPFinder() { DirIpEnvío = "127.0.0.1" })
+            {
+                Dispositivo.Arranca();
+                // Lo que hacen VentanaConfigRed y VentanaDatosConexionEquipo con el número de serie del equipo
+                BusquedaEquipos.DatosEquipoUdpFinder Datos = Finder.ConsultaEquipo(Dispositivo.NúmeroSerie);
+                Assert.Equal("dhcp", Datos.Protocolo);
+                Assert.Null(Finder.ConsultaEquipo("30FFFF"));
+
+                Assert.True(Finder.CambiaDatosRedEquipo(Dispositivo.NúmeroSerie, new BusquedaEquipos.DatosEquipoUdpFinder() { Protocolo = "static", DirIP = "127.0.0.1", MáscaraSubred = "255.255.255.0", Gateway = "127.0.0.1", DNSServer = "" }));
+                Assert.Equal("static", Dispositivo.Protocolo);
+                Assert.Equal("255.255.255.0", Dispositivo.Máscara);
+            }
+        }
     }
 }

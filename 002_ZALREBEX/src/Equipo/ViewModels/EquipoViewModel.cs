@@ -405,7 +405,6 @@ namespace ZALREBEX.Equipo.ViewModels
                 case nameof(EquipoBase.ServicioAudioActivo):
                     NotifyPropertyChanged(nameof(VolumenActivo));
                     NotifyPropertyChanged(nameof(HayVolumenActivo));
-                    NotifyPropertyChanged(nameof(Actividad));
                     break;
                 case nameof(EquipoBase.Nombre):
                 case nameof(EquipoBase.Modo):
@@ -425,6 +424,7 @@ namespace ZALREBEX.Equipo.ViewModels
             NotifyPropertyChanged(nameof(ToolTipEstado));
             NotifyPropertyChanged(nameof(TextoEstado));
             NotifyPropertyChanged(nameof(Reiniciando));
+            NotifyPropertyChanged(nameof(Actividad));
         }
 
         private void Ventana_OnLog(object Sender, NivelesLog Nivel, string Mensaje)

@@ -108,7 +108,7 @@ namespace AldeNia
       System.Windows.Application.Current.MainWindow = this;
       lblSinEquipos.Visibility = Visibility.Collapsed;
       BtnConfiguración.Visibility = App.NivelAcceso > 0 ? Visibility.Visible : Visibility.Collapsed;
-      BtnVerVentanaLog.Visibility = (App.NivelAcceso == ZALREBEX.Definiciones.NivelesAcceso.Técnico) ? Visibility.Visible : Visibility.Collapsed;
+      BtnVerVentanaLog.Visibility = (App.NivelAcceso == ZALREBEX.Definiciones.NivelesAcceso.Desarrollador) ? Visibility.Visible : Visibility.Collapsed;
       BtnFirmwareUpdater.Visibility = App.NivelAcceso > 0 ? Visibility.Visible : Visibility.Collapsed;
       BtnInstalacion.Visibility = App.NivelAcceso > 0 ? Visibility.Visible : Visibility.Collapsed;
 
@@ -131,7 +131,7 @@ namespace AldeNia
 
     private void Window_ContentRendered(object sender, EventArgs e)
     {
-      if(App.VLog != null && App.NivelAcceso == ZALREBEX.Definiciones.NivelesAcceso.Técnico)
+      if(App.VLog != null && App.NivelAcceso == ZALREBEX.Definiciones.NivelesAcceso.Desarrollador)
       {
         App.VLog.Show();
       }
@@ -175,7 +175,7 @@ namespace AldeNia
       {
         (l.DataContext as EquipoViewModelV2).Dispose();
       }
-      Logger.Log(NivelesLog.Mínimo, "Aplicación cerrada");
+      Logger.Log(NivelesLog.InfraLowDebug, "Aplicación cerrada");
       Logger.Stop();
       if(App.VLog != null)
       {
@@ -443,7 +443,7 @@ namespace AldeNia
         DatosConfig.Equipos[Equipo.NúmeroSerie].DirIp = Equipo.DirIP;
         DatosConfig.Equipos[Equipo.NúmeroSerie].Modo = Equipo.Modo;
         DatosConfig.GuardaEquipos();
-        Logger.Log(NivelesLog.Timming, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
+        Logger.Log(NivelesLog.LowDebug, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
       }
     }
 
@@ -454,7 +454,7 @@ namespace AldeNia
     private void Equipo_OnConfiguracionCambiadaV2(object sender, EventArgs e)
     {
       new AvisadorProgeso(this, Textos.NombreAplicación, Textos.msgConfigRedCambiada, DatosConfig.ParámetroInt("TiempoEsperaRecargaTrasCambiosRed", -1)).MuestraAsync();
-      Logger.Log(NivelesLog.Timming, "Reinicio de búsqueda de equipos por cambio en configuración de red de alguno de ellos");
+      Logger.Log(NivelesLog.LowDebug, "Reinicio de búsqueda de equipos por cambio en configuración de red de alguno de ellos");
       CargaEquiposAsync(true);
     }
 

@@ -17,7 +17,7 @@ namespace AldeNia
 		public static VentanaLog VLog;
 		public static ZALREBEX.Licencia.Licencia Licencia;
 
-		public new static ZALREBEX.Definiciones.NivelesAcceso NivelAcceso { get; set; } = ZALREBEX.Definiciones.NivelesAcceso.Ninguno;
+		public new static ZALREBEX.Definiciones.NivelesAcceso NivelAcceso { get; set; } = ZALREBEX.Definiciones.NivelesAcceso.Desconocido;
 
 		public new static PropiedadesAppLite Settings { get; set; }
 
@@ -37,11 +37,11 @@ namespace AldeNia
 			if (e.Args.Length > 0)
 			{
 				if (e.Args[0].ToUpper() == "DEVELOPER" || e.Args[0].ToUpper() == "DESARROLLADOR")
-					NivelAcceso = NivelesAcceso.Developer;
+					NivelAcceso = NivelesAcceso.Desarrollador;
 			}
 
 			if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
-				NivelAcceso = NivelesAcceso.Developer;
+				NivelAcceso = NivelesAcceso.Desarrollador;
 
 
 			//-------------------------------------------------------------
@@ -76,8 +76,8 @@ namespace AldeNia
 				Logger.PathFicherosLog = Settings.PathFicherosLog;
 				switch (Settings.LogFormato)
 				{
-					case "CSV": Logger.Separación = FormasSeparación.CSV; break;
-					default: Logger.Separación = FormasSeparación.Tabular; break;
+					case "CSV": Logger.Separación = FormasSeparación.Coma; break;
+					default: Logger.Separación = FormasSeparación.Tabulador; break;
 				}
 
 				Logger.TamañoMaximoFichero = Settings.LogMaxFileSize;
@@ -87,7 +87,7 @@ namespace AldeNia
 				Logger.OnNuevaEntrada += VLog.ViewModel.NuevaLinea;
 				Logger.Start();
 			}
-			Logger.Log(NivelesLog.Information, "Aplicación iniciada");
+			Logger.Log(NivelesLog.Info, "Aplicación iniciada");
 
 			//-------------------------------------------------------------
 			//      Apertura del fichero de configuración
@@ -113,7 +113,7 @@ namespace AldeNia
 				//-------------------------------------------------------------
 				//      Muestra la ventana de verificación de usuario
 				//-------------------------------------------------------------
-				if (NivelAcceso != ZALREBEX.Definiciones.NivelesAcceso.Developer)
+				if (NivelAcceso != ZALREBEX.Definiciones.NivelesAcceso.Desarrollador)
 				{
 					if (ZALREBEX.AccesoDatosConfig.DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
 					{
@@ -124,7 +124,7 @@ namespace AldeNia
 						switch (ZALREBEX.AccesoDatosConfig.DatosConfig.ParámetroString("UltimoAcceso", "").ToUpper())
 						{
 							case "ADMIN": V_Acceso.NivelAcceso = ZALREBEX.Definiciones.NivelesAcceso.Admin; break;
-							default: V_Acceso.NivelAcceso = ZALREBEX.Definiciones.NivelesAcceso.User; break;
+							default: V_Acceso.NivelAcceso = ZALREBEX.Definiciones.NivelesAcceso.Usuario; break;
 						}
 
 						var R = V_Acceso.ShowDialog();
@@ -193,7 +193,7 @@ namespace AldeNia
 		{
 			for (int i = 0; i < 100; i++)
 			{
-				Logger.Log(NivelesLog.Information, string.Format("Test log desde App - {0}", i));
+				Logger.Log(NivelesLog.Info, string.Format("Test log desde App - {0}", i));
 			}
 		}
 	}

@@ -1,6 +1,4 @@
-using NORVEZA_Aplicaciones;
 using ZALREBEX.AccesoDatosConfig;
-using ZALREBEX.SecurityService;
 
 namespace AldeNia
 {

@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
-using static ZALREBEX.Log;
+using ZALREBEX.Log;
 
 namespace AldeNia
 {

@@ -380,6 +380,7 @@ namespace AldeNia
         }
       }
       ContenedorEquipos.Children.Clear();
+      ListaMiniaturas.Clear();
     }
 
     private async Task CompruebaPresenciaEquiposAsync()
@@ -943,6 +944,9 @@ namespace AldeNia
     private bool IsFirmwareUpdated(string model, string version)
     {
       model = model.Replace("Mod_", "");
+      // Una versión vacía o no numérica no se puede comparar: no se marca como desactualizada
+      if (!System.Version.TryParse(version, out _))
+        return true;
       foreach (var firmware in lastFirmwares.Firmwares)
       {
         foreach (var device in firmware.Devices)

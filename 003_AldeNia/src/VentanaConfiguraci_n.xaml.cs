@@ -65,6 +65,9 @@ namespace AldeNia
             tbTiempoSalvarVolumen.Text = DatosConfig.ParámetroInt("VolTiempoConfirmación", 120).ToString("0");           
             tbTimeoutJsonRPC.Text = DatosConfig.ParámetroInt("JsonRPC_Timeout", 20).ToString("0");
             cbAvisarCambiosAcceso.IsChecked = DatosConfig.ParámetroBool("AvisarCambioDatos", false);
+            cbBuscarEquipos.IsChecked = DatosConfig.ParámetroBool("BuscarEquiposAlArrancar", true);
+            cbBuscarPorZeroConf.IsChecked = DatosConfig.ParámetroBool("BuscarPorZeroConf", true);
+            cbBuscarPorUDPFinder.IsChecked = DatosConfig.ParámetroBool("BuscarPorUDPFinder", true);
            
 
             tbZeroConfEspera.Text = DatosConfig.ParámetroInt("ZeroConf_TiempoEspera", 2).ToString("0");
@@ -286,19 +289,19 @@ namespace AldeNia
             DatosConfig.GuardaParámetro("TiempoRefrescoEstado", tbTiempoRefrescoEstado.Text);
 
             //Comunicaciones Avanzada
-            DatosConfig.GuardaParámetro("BuscarEquiposAlArrancar", "true");
+            DatosConfig.GuardaParámetro("BuscarEquiposAlArrancar", cbBuscarEquipos.IsChecked.ToString());
             DatosConfig.GuardaParámetro("VolTiempoValidación", tbTiempoValidarVol.Text);
             DatosConfig.GuardaParámetro("TiempoEsperaRecargaTrasCambiosRed", tbTiempoRetardoRecarga.Text);
             DatosConfig.GuardaParámetro("VolTiempoConfirmación", tbTiempoSalvarVolumen.Text);
             DatosConfig.GuardaParámetro("JsonRPC_Timeout", tbTimeoutJsonRPC.Text);
             DatosConfig.GuardaParámetro("AvisarCambioDatos", cbAvisarCambiosAcceso.IsChecked.ToString());
 
-            DatosConfig.GuardaParámetro("BuscarPorZeroConf", "true");
+            DatosConfig.GuardaParámetro("BuscarPorZeroConf", cbBuscarPorZeroConf.IsChecked.ToString());
             DatosConfig.GuardaParámetro("ZeroConf_TiempoEspera", tbZeroConfEspera.Text);
             DatosConfig.GuardaParámetro("ZeroConf_Reintentos", tbZeroConfReintentos.Text);
             DatosConfig.GuardaParámetro("ZeroConf_TiempoReintentos", tbZeroConfTimReintento.Text);
 
-            DatosConfig.GuardaParámetro("BuscarPorUDPFinder", "true");
+            DatosConfig.GuardaParámetro("BuscarPorUDPFinder", cbBuscarPorUDPFinder.IsChecked.ToString());
             DatosConfig.GuardaParámetro("UDPFinder_TiempoEsperaQueryAll", tbUdpFinderEspera.Text + "000"); //Ojo el parámetro se guarda en milisegundos pero se muestra en segundos
             DatosConfig.GuardaParámetro("UDPFinder_DirIpEnvío", tbUdpFinderAddress.Text);
 

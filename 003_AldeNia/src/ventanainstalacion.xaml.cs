@@ -107,7 +107,7 @@ namespace AldeNia
                     index++;
                     Equipo.Start();
                     await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
-                    ImportarConfiguracion(Equipo);
+                    await ImportarConfiguracion(Equipo);
                     if (stopBackup)
                     {
                         break;
@@ -149,7 +149,7 @@ namespace AldeNia
         }
 
         /// <summary>Importa la configuración de un equipo</summary>
-        private void ImportarConfiguracion(EquipoIP Equipo)
+        private async Task ImportarConfiguracion(EquipoIP Equipo)
         {
             // Selección del fichero
 
@@ -218,6 +218,8 @@ namespace AldeNia
                 List<UCI_ConfigFile> Salida = new List<UCI_ConfigFile>();
                 foreach (UCI_ConfigFile f in Destino)
                     Salida.Add(f);
+                // Ficheros cambiados, que hay que enviar al equipo
+                List<UCI_ConfigFile> Enviar = new List<UCI_ConfigFile>();
 
                 // Edita los ficheros de configuración
                 foreach (UCI_ConfigFile f in Salida)
@@ -240,6 +242,7 @@ namespace AldeNia
 
                             f.SetValorOpcion("system", "zonename", FicheroOrigen.GetValorOpcion("system", "zonename"), true);
                             f.SetValorOpcion("system", "timezone", FicheroOrigen.GetValorOpcion("system", "timezone"), true);
+                            Enviar.Add(f);
                         }
                         continue;
                     }
@@ -255,6 +258,15 @@ namespace AldeNia
                     {
                         Destino.Remove(f);
                         Destino.Add(FicheroDestino);
+                        Enviar.Add(FicheroDestino);
+                    }
+                }
+                foreach (UCI_ConfigFile f in Enviar)
+                {
+                    if (!await Equipo.Configurador.GuardaConfigAsync(f, true))
+                    {
+                        Avisador.AvisaError(this, ZALREBEX.Properties.TextosEquipoConfig.errEnviandoConfig, nameof(ImportarConfiguracion));
+                        return;
                     }
                 }
                 Avisador.AvisaInfo(this, ZALREBEX.Properties.DialogoConfigEquipo.msgImportacionOK);

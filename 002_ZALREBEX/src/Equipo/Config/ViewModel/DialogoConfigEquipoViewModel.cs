@@ -44,26 +44,6 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 
         public DialogoConfigEquipoViewModel() : base() { }
 
-        public DialogoConfigEquipoViewModel(EquipoBase Equipo) : base()
-        {
-            this.Equipo = Equipo;
-        }
-
-        /// <summary>
-        /// Abre el diálogo de configuración que corresponde al equipo: el de consola o el general
-        /// </summary>
-        public static void MuestraDialogo(EquipoBase Equipo, Window Owner)
-        {
-            bool EsConsola = Equipo.Modelo.EsConsola;
-            Window Dialogo = EsConsola ? new DialogoConfigConsola() : (Window)new DialogoConfigEquipo();
-            DialogoConfigEquipoBaseViewModel VM = EsConsola ? new DialogoConfigConsolaViewModel() : (DialogoConfigEquipoBaseViewModel)new DialogoConfigEquipoViewModel();
-            Dialogo.Owner = Owner;
-            Dialogo.Title = DatosConfig.TituloDialogos;
-            Dialogo.DataContext = VM;
-            VM.Equipo = Equipo;
-            Dialogo.ShowDialog();
-        }
-
         public override async Task CargaDatosAsync()
         {
             await base.CargaDatosAsync();
@@ -73,7 +53,9 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         internal override async Task RecargaConfigAsync()
         {
             await base.RecargaConfigAsync();
-            await CargaServiciosAsync();
+            // Si el usuario no quiso perder sus cambios no se ha recargado nada
+            if (!DatosCambiados)
+                await CargaServiciosAsync();
         }
 
         /// <summary>
@@ -93,7 +75,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     ServiciosActivadosInicial[Srv.Key] = Activado;
                     ServicioViewModel S = new ServicioViewModel(Srv.Key) { Activado = Activado, ComandoConfigurar = ComandoConfigurar(Srv.Key) };
                     S.PropertyChanged += (s, e) => DatosCambiados = true;
-                    Servicios.Add(S);
+                    if (S.Visible)
+                        Servicios.Add(S);
                 }
             }
         }

@@ -10,6 +10,7 @@ using ZALREBEX.Log;
 using ZALREBEX.Licencia;
 using ZALREBEX.Definiciones;
 using ZENMEDEX.Properties;
+using AldeNia;
 using System.Threading;
 using System.Globalization;
 
@@ -33,7 +34,8 @@ namespace ZENMEDEX
         #region Eventos override
         protected override void OnStartup(StartupEventArgs e)
         {
-            Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            //Hasta que se muestre la ventana principal, cerrar otra ventana (acceso) no termina la aplicación
+            Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
             Avisador.NombreAplicacion = Textos.NombreAplicación;
             string ClaveDatos = ZALREBEX.SEC2.P1b();
@@ -48,14 +50,14 @@ namespace ZENMEDEX
             {
                 if (e.Args[0].ToUpper() == "DEVELOPER" || e.Args[0].ToUpper() == "DESARROLLADOR")
                 {
-                    NivelAcceso = NivelesAcceso.Supervisor;
+                    NivelAcceso = NivelesAcceso.Desarrollador;
                 }
             }
 
             //SHIFT
             if ((Keyboard.Modifiers & ModifierKeys.Shift) > 0)
             {
-                NivelAcceso = NivelesAcceso.Supervisor;
+                NivelAcceso = NivelesAcceso.Desarrollador;
             }
 
             if (!Directory.Exists(Parámetros.PathDatos))
@@ -103,7 +105,7 @@ namespace ZENMEDEX
                 switch (Settings.LogFormato)
                 {
                     case "CSV":
-                        Logger.Separación = FormasSeparación.CSV;
+                        Logger.Separación = FormasSeparación.Coma;
                         break;
 
                     case "TAB":
@@ -121,7 +123,7 @@ namespace ZENMEDEX
                 Logger.Start();
             }
             #endregion
-            Logger.Log(NivelesLog.Siempre, "Aplicación iniciada");
+            Logger.Log(NivelesLog.Aplicacion, "Aplicación iniciada");
 
             #region Config equipos
             DatosConfig.TituloDialogos = Textos.NombreAplicación;
@@ -143,7 +145,7 @@ namespace ZENMEDEX
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(Idioma);
 
                 #region Login usario
-                if (NivelAcceso != NivelesAcceso.Supervisor)
+                if (NivelAcceso != NivelesAcceso.Desarrollador)
                 {
                     if (DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
                     {
@@ -154,12 +156,12 @@ namespace ZENMEDEX
                         switch(DatosConfig.ParámetroString("UltimoAcceso","").ToUpper())
                         {
                             case "ADMIN":
-                                VA.NivelAcceso = NivelesAcceso.Normal;
+                                VA.NivelAcceso = NivelesAcceso.Admin;
                                 break;
 
                             default:
                             case "USER":
-                                VA.NivelAcceso = NivelesAcceso.Mínimo;
+                                VA.NivelAcceso = NivelesAcceso.Usuario;
                                 break;
                         }
 
@@ -168,7 +170,7 @@ namespace ZENMEDEX
                         {
                             NivelAcceso = VA.NivelAcceso;
 
-                            if (NivelAcceso == NivelesAcceso.Normal)
+                            if (NivelAcceso == NivelesAcceso.Admin)
                             {
                                 DatosConfig.GuardaParámetro("UltimoAcceso", "Admin", true);
                             }
@@ -184,7 +186,7 @@ namespace ZENMEDEX
                     }
                     else
                     {
-                        NivelAcceso = NivelesAcceso.Normal;
+                        NivelAcceso = NivelesAcceso.Admin;
 
                         VentanaAcceso VA = new VentanaAcceso();
                         VA.PedirClave = false;
@@ -202,11 +204,12 @@ namespace ZENMEDEX
                     VP.NumMaxEquipos = Licencia.NumeroEquipos;
                 }
 
+                Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
                 VP.Show();
             }
             else
             {
-                Logger.Log(NivelesLog.Errores, "No se puede acceder al fichero de configuración");
+                Logger.Log(NivelesLog.Error, "No se puede acceder al fichero de configuración");
                 Logger.Stop();
                 Avisador.AvisaError(Textos.msgErrFicheroConfig);
                 Environment.Exit(-1);
@@ -234,7 +237,7 @@ namespace ZENMEDEX
         {
             string Mensaje = string.Format(Textos.msgError, Origen, Ex.Message);
             Avisador.AvisaError(Mensaje);
-            Logger.Log(NivelesLog.Errores, Mensaje);
+            Logger.Log(NivelesLog.Error, Mensaje);
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
@@ -246,7 +249,7 @@ namespace ZENMEDEX
         {
             for (int i = 0; i < 100; i++)
             {
-                Logger.Log(NivelesLog.Siempre, string.Format("Test log desde App - {0}", i));
+                Logger.Log(NivelesLog.Aplicacion, string.Format("Test log desde App - {0}", i));
             }
         }
 

@@ -10,6 +10,7 @@ using ZALREBEX.Log;
 using ZENMEDEX.ViewModels;
 using ZALREBEX.Equipo.Views;
 using ZENMEDEX.Views;
+using AldeNia;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -64,7 +65,7 @@ namespace ZENMEDEX
         {
             get
             {
-                return App.NivelAcceso == NivelesAcceso.Normal || App.NivelAcceso == NivelesAcceso.Supervisor;
+                return App.NivelAcceso == NivelesAcceso.Admin || App.NivelAcceso == NivelesAcceso.Desarrollador;
             }
         }
         #endregion
@@ -106,7 +107,7 @@ namespace ZENMEDEX
         /// <param name="e"></param>
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            if (App.VLog != null && App.NivelAcceso == NivelesAcceso.Supervisor)
+            if (App.VLog != null && App.NivelAcceso == NivelesAcceso.Desarrollador)
             {
                 App.VLog.Show();
             }
@@ -159,7 +160,7 @@ namespace ZENMEDEX
                 ((EquipoViewModel)IEquipo.DataContext).Dispose();
             }
 
-            Logger.Log(NivelesLog.Siempre, "Aplicación cerrada");
+            Logger.Log(NivelesLog.Aplicacion, "Aplicación cerrada");
             Logger.Stop();
 
             if (App.VLog != null)
@@ -212,7 +213,7 @@ namespace ZENMEDEX
             }
             catch (Exception ex)
             {
-                OnLog(NivelesLog.Errores, "Excepción: " + ex.Message);
+                OnLog(NivelesLog.Error, "Excepción: " + ex.Message);
             }
         }
 
@@ -226,7 +227,7 @@ namespace ZENMEDEX
                     NuevoEquipoIP.MilisegundosTimeoutDriver = DatosConfig.ParámetroInt("JsonRPC_Timeout", 20) * 1000;
                     break;
 
-                case ProtocolosComunicacion.DriverUDP:
+                case ProtocolosComunicacion.UDP:
                     NuevoEquipoIP.MilisegundosTimeoutDriver = DatosConfig.ParámetroInt("DriverUDP_Timeout", 2000);
                     break;
             }
@@ -257,10 +258,11 @@ namespace ZENMEDEX
             //Dispose antes de eliminarlos
 
             ListaViewModelsEquipo.Clear();
+            ListaControles.Clear();
 
             foreach (var MiniControl in ContenedorEquipos.Children)
             {
-                if (MiniControl.GetType() == typeof(MiniaturaEquipo))
+                if (MiniControl.GetType() == typeof(ControlEquipoEventos))
                 {
                     EquipoViewModel VM = ((FrameworkElement)MiniControl).DataContext as EquipoViewModel;
                     VM.Equipo.Dispose();
@@ -339,7 +341,7 @@ namespace ZENMEDEX
                 DatosConfig.Equipos[Equipo.NúmeroSerie].DirIp = Equipo.DirIP;
                 DatosConfig.Equipos[Equipo.NúmeroSerie].Modo = Equipo.Modo;
                 DatosConfig.GuardaEquipos();
-                Logger.Log(NivelesLog.AvisosyErrores, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
+                Logger.Log(NivelesLog.Warning, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
             }
         }
 

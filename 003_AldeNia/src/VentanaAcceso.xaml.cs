@@ -1,4 +1,3 @@
-using ZALREBEX.Aplicaciones;
 using ZALREBEX.Definiciones;
 using Microsoft.VisualStudio.Threading;
 using System;
@@ -25,11 +24,11 @@ namespace AldeNia
             /// </summary>
             public NivelesAcceso NivelAcceso
             {
-                get => cbNivelAcceso.SelectedIndex == 0 ? NivelesAcceso.Administrador :
-                       cbNivelAcceso.SelectedIndex == 1 ? NivelesAcceso.Usuario : NivelesAcceso.Ninguno;
+                get => cbNivelAcceso.SelectedIndex == 0 ? NivelesAcceso.Admin :
+                       cbNivelAcceso.SelectedIndex == 1 ? NivelesAcceso.Usuario : NivelesAcceso.Desconocido;
                 set
                 {
-                    if (value == NivelesAcceso.Administrador)
+                    if (value == NivelesAcceso.Admin)
                     {
                         cbNivelAcceso.SelectedIndex = 0;
                         Password = ClaveAccesoAdmin;
@@ -130,7 +129,7 @@ namespace AldeNia
                     case 0:
                         // Assigning the level sets SelectedIndex to the value it already holds,
                         // which raises no new SelectionChanged, so this does not recurse.
-                        NivelAcceso = NivelesAcceso.Administrador;
+                        NivelAcceso = NivelesAcceso.Admin;
                         Password = ClaveAccesoAdmin;
                         break;
                     case 1:

@@ -1,5 +1,4 @@
 using ZALREBEX.AccesoDatosConfig;
-using ZALREBEX.Cadenas;
 using ZALREBEX.Log;
 using System;
 using System.Collections.Generic;

@@ -71,7 +71,7 @@ namespace ZENMEDEX.ViewModels
         if (mBuscarAlInicio != value)
         {
           mBuscarAlInicio = value;
-          NotifyPropertyChanged();
+          NotifyPropertyChanged(nameof(BuscarAlInicio));
         }
       }
     }
@@ -96,7 +96,7 @@ namespace ZENMEDEX.ViewModels
         if (mComprobacionTerminada != value)
         {
           mComprobacionTerminada = value;
-          NotifyPropertyChanged();
+          NotifyPropertyChanged(nameof(ComprobacionTerminada));
         }
       }
     }
@@ -112,7 +112,7 @@ namespace ZENMEDEX.ViewModels
         if (mBtnBuscarHabilitado != value)
         {
           mBtnBuscarHabilitado = value;
-          NotifyPropertyChanged();
+          NotifyPropertyChanged(nameof(BtnBuscarHabilitado));
         }
       }
     }
@@ -128,7 +128,7 @@ namespace ZENMEDEX.ViewModels
         if (mTxtNumEquipos != value)
         {
           mTxtNumEquipos = value;
-          NotifyPropertyChanged();
+          NotifyPropertyChanged(nameof(TxtNumEquipos));
         }
       }
     }
@@ -191,7 +191,7 @@ namespace ZENMEDEX.ViewModels
         if (mIndiceEquipoSeleccionado != value)
         {
           mIndiceEquipoSeleccionado = value;
-          NotifyPropertyChanged();
+          NotifyPropertyChanged(nameof(IndiceEquipoSeleccionado));
         }
       }
     }
@@ -508,7 +508,7 @@ namespace ZENMEDEX.ViewModels
         EquiposEncontrados = new List<DefEquipoAmpliada>();
         for (int i = 0; i < BuscadorEquipos.ListaEquipos.Count; i++)
         {
-          DefEquipoAmpliada EqA = new DefEquipoAmpliada(BuscadorEquipos.ListaEquipos[i], TiposAplicacion.AplicaciónMonitorización);
+          DefEquipoAmpliada EqA = new DefEquipoAmpliada(BuscadorEquipos.ListaEquipos[i], TiposAplicacion.RemoteEventSender);
           // Devices without a serial number are still kept but never marked as present in the
           // database.
           if (EqA.NúmeroSerie != null)

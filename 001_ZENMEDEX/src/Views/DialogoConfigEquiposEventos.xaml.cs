@@ -30,5 +30,13 @@ namespace ZENMEDEX.Views
                 }
             }
         }
+
+        /// <summary>
+        /// Pasa la selección de la lista al view model, que muestra los eventos del primer equipo seleccionado
+        /// </summary>
+        private void DgEquipos_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            (DataContext as DialogoConfigEquiposEventosViewModel)?.CmdSeleccionCambiada.Execute(dgEquipos.SelectedItems);
+        }
     }
 }

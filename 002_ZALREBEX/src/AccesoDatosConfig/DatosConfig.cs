@@ -767,6 +767,8 @@ namespace ZALREBEX.AccesoDatosConfig
                 {
                     cmd.ExecuteNonQuery();
                 }
+                //La lista en memoria queda igual que la tabla, para que el siguiente guardado no devuelva los borrados
+                LeeEquipos();
             }
             catch (Exception ex)
             {

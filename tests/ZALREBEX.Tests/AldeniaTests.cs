@@ -53,6 +53,9 @@ namespace ZALREBEX.Tests
             DatosConfig.Abre(new VersionBaseDatos("Lite_V5"));
         }
 
+        /// <summary>
+        /// Equipos sin versión de firmware conocida: EquipoIP.Start no abre conexión con ellos
+        /// </summary>
         private static void AñadeEquipos(int Número, Func<int, string> Filtros)
         {
             for (int i = 0; i < Número; i++)
@@ -61,7 +64,7 @@ namespace ZALREBEX.Tests
                 DatosConfig.Equipos.Add(NS, new DatosEquipoBD
                 {
                     NumeroSerie = NS, Nombre = "Sala" + i, Modo = ModosTrabajo.Cliente, Modelo = IdsModelo.Mod_1601,
-                    DirIp = "127.0.0.1", VersionFirmware = i == 0 ? "" : "1.8.2", Filtros = Filtros(i)
+                    DirIp = "127.0.0.1", VersionFirmware = "", Filtros = Filtros(i)
                 });
             }
             DatosConfig.GuardaEquipos();

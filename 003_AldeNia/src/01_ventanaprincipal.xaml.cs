@@ -175,7 +175,7 @@ namespace AldeNia
       {
         (l.DataContext as EquipoViewModelV2).Dispose();
       }
-      Logger.Log(NivelesLog.InfraLowDebug, "Aplicación cerrada");
+      Logger.Log(NivelesLog.Aplicacion, "Aplicación cerrada");
       Logger.Stop();
       if(App.VLog != null)
       {

@@ -358,6 +358,10 @@ namespace ZALREBEX.Equipo.ViewModels
             if (await Equipo.ReiniciarEquipoAsync())
             {
                 Avisador.AvisaInfo(string.Format(TextosEquipo.msgEquipoReiniciado, Equipo.NombreEnPantalla));
+                // El reinicio corta las comunicaciones al menos un minuto; después se vuelve a consultar el estado
+                await Task.Delay(TimeSpan.FromMinutes(1));
+                Equipo.Reiniciando = false;
+                await Equipo.SolicitaRefrescoEstadoAsync(true);
             }
             else
             {
@@ -401,7 +405,6 @@ namespace ZALREBEX.Equipo.ViewModels
                 case nameof(EquipoBase.ServicioAudioActivo):
                     NotifyPropertyChanged(nameof(VolumenActivo));
                     NotifyPropertyChanged(nameof(HayVolumenActivo));
-                    NotifyPropertyChanged(nameof(Actividad));
                     break;
                 case nameof(EquipoBase.Nombre):
                 case nameof(EquipoBase.Modo):
@@ -421,6 +424,7 @@ namespace ZALREBEX.Equipo.ViewModels
             NotifyPropertyChanged(nameof(ToolTipEstado));
             NotifyPropertyChanged(nameof(TextoEstado));
             NotifyPropertyChanged(nameof(Reiniciando));
+            NotifyPropertyChanged(nameof(Actividad));
         }
 
         private void Ventana_OnLog(object Sender, NivelesLog Nivel, string Mensaje)

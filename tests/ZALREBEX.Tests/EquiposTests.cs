@@ -39,27 +39,6 @@ namespace ZALREBEX.Tests
             BuscadorEquipos.TiempoEsperaZeroConf = 1;
         }
 
-        private static readonly Lazy<DispositivoIP.Dispositivo> mEquipo = new Lazy<DispositivoIP.Dispositivo>(() =>
-        {
-            // Sus puertos son los fijos del equipo: si otra ejecución los tiene, se espera a que los suelte
-            var D = new DispositivoIP.Dispositivo { PuertoMdns = PuertoMdns };
-            for (DateTime Fin = DateTime.UtcNow.AddSeconds(60); ; System.Threading.Thread.Sleep(500))
-            {
-                try
-                {
-                    D.Arranca();
-                    return D;
-                }
-                catch (Exception) when (DateTime.UtcNow < Fin)
-                {
-                    D.Dispose();
-                }
-            }
-        });
-
-        /// <summary>El stand-in del equipo, uno para toda la ejecución (sus puertos son fijos)</summary>
-        public static DispositivoIP.Dispositivo Equipo => mEquipo.Value;
-
         public static async Task EsperaAsync(Func<bool> Condición, int Milisegundos = 10000)
         {
             for (DateTime Fin = DateTime.UtcNow.AddMilliseconds(Milisegundos); !Condición() && DateTime.UtcNow < Fin;)
@@ -71,15 +50,47 @@ namespace ZALREBEX.Tests
     }
 
     /// <summary>
+    /// El stand-in del equipo mientras corre la clase de pruebas. Sus puertos son los fijos del equipo:
+    /// si otra ejecución los tiene, se espera a que los suelte
+    /// </summary>
+    public sealed class EquipoEnPruebas : IDisposable
+    {
+        public DispositivoIP.Dispositivo Equipo { get; } = new DispositivoIP.Dispositivo { PuertoMdns = RedPruebas.PuertoMdns };
+
+        public EquipoEnPruebas()
+        {
+            for (DateTime Fin = DateTime.UtcNow.AddSeconds(60); ; System.Threading.Thread.Sleep(500))
+            {
+                try
+                {
+                    Equipo.Arranca();
+                    return;
+                }
+                catch (Exception) when (DateTime.UtcNow < Fin)
+                {
+                    Equipo.Dispose();
+                }
+            }
+        }
+
+        public void Dispose() => Equipo.Dispose();
+    }
+
+    /// <summary>
     /// Equipos contra el stand-in DispositivoIP: drivers UDP y JSON-RPC, búsqueda y enlace cliente/servidor.
     /// Comparten DatosConfig y el stand-in, así que no corren a la vez que la colección DatosConfig.
     /// </summary>
     [Collection("DatosConfig")]
-    public class EquiposTests
+    public class EquiposTests : IClassFixture<EquipoEnPruebas>
     {
-        private static DispositivoIP.Dispositivo D => RedPruebas.Equipo;
+        private readonly DispositivoIP.Dispositivo D;
 
-        private static EquipoIP CreaEquipo(string Versión)
+        public EquiposTests(EquipoEnPruebas Fixture)
+        {
+            D = Fixture.Equipo;
+        }
+
+        private EquipoIP CreaEquipo(string Versión)
         {
             return new EquipoIP(D.NúmeroSerie, "127.0.0.1", "Sin nombre", "", true, IdsModelo.Mod_1601, ModosTrabajo.Cliente, "", Versión);
         }

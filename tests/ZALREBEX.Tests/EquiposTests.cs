@@ -39,6 +39,9 @@ namespace ZALREBEX.Tests
             BuscadorEquipos.TiempoEsperaZeroConf = 1;
         }
 
+        /// <summary>El stand-in del equipo mientras corre la colección DatosConfig (lo pone EquipoEnPruebas)</summary>
+        public static DispositivoIP.Dispositivo Equipo { get; internal set; }
+
         public static async Task EsperaAsync(Func<bool> Condición, int Milisegundos = 10000)
         {
             for (DateTime Fin = DateTime.UtcNow.AddMilliseconds(Milisegundos); !Condición() && DateTime.UtcNow < Fin;)
@@ -50,7 +53,13 @@ namespace ZALREBEX.Tests
     }
 
     /// <summary>
-    /// El stand-in del equipo mientras corre la clase de pruebas. Sus puertos son los fijos del equipo:
+    /// Las pruebas que tocan DatosConfig (estático) no corren a la vez; las de equipos tienen además el stand-in
+    /// </summary>
+    [CollectionDefinition("DatosConfig")]
+    public class ColecciónDatosConfig : ICollectionFixture<EquipoEnPruebas> { }
+
+    /// <summary>
+    /// El stand-in del equipo mientras corre la colección DatosConfig. Sus puertos son los fijos del equipo:
     /// si otra ejecución los tiene, se espera a que los suelte
     /// </summary>
     public sealed class EquipoEnPruebas : IDisposable
@@ -64,6 +73,7 @@ namespace ZALREBEX.Tests
                 try
                 {
                     Equipo.Arranca();
+                    RedPruebas.Equipo = Equipo;
                     return;
                 }
                 catch (Exception) when (DateTime.UtcNow < Fin)
@@ -73,7 +83,11 @@ namespace ZALREBEX.Tests
             }
         }
 
-        public void Dispose() => Equipo.Dispose();
+        public void Dispose()
+        {
+            RedPruebas.Equipo = null;
+            Equipo.Dispose();
+        }
     }
 
     /// <summary>
@@ -81,7 +95,7 @@ namespace ZALREBEX.Tests
     /// Comparten DatosConfig y el stand-in, así que no corren a la vez que la colección DatosConfig.
     /// </summary>
     [Collection("DatosConfig")]
-    public class EquiposTests : IClassFixture<EquipoEnPruebas>
+    public class EquiposTests
     {
         private readonly DispositivoIP.Dispositivo D;
 

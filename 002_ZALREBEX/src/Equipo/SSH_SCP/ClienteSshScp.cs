@@ -51,7 +51,8 @@ namespace ZALREBEX.Equipo.SSH_SCP
         {
             using (SshCommand Cmd = ClienteSsh.CreateCommand(Comando))
             {
-                await Cmd.ExecuteAsync().ConfigureAwait(false);
+                // Un comando que no termina (p.e. ntpd contra un servidor mudo) se cancela al minuto
+                await Cmd.ExecuteAsync(new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(60)).Token).ConfigureAwait(false);
                 var Resultado = new ResultadoComando { Comando = Comando, CodigoRetorno = Cmd.ExitStatus ?? -1, Respuesta = Cmd.Result, Error = Cmd.Error };
                 if (RegistrarComandos)
                 {

@@ -231,13 +231,13 @@ namespace ZALREBEX.Tests
     /// <summary>
     /// Reglas bajo los trabajos de equipos: versiones, fechas, mensajes CliSer, UCI y servicios afectados.
     /// </summary>
-    [Collection("DatosConfig")]
     public class EquiposReglasTests
     {
         [Fact]
         public async Task DriverUDP_ElTimeoutCambiadoLlegaALaConexión()
         {
-            // Un equipo que no contesta: la espera es la del driver, no la de 1500 ms con que se creó
+            // Un equipo que no contesta (fuera de la colección DatosConfig, sin el stand-in): la espera es la del driver,
+            // no la de 1500 ms con que se creó
             using (var Mudo = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, ZALREBEX.Equipo.Drivers.DriverUDP.PuertoAPI)))
             {
                 var Driver = new ZALREBEX.Equipo.Drivers.DriverUDP("Mudo", "127.0.0.1") { MiliSegundosTimeout = 200 };

@@ -1,4 +1,4 @@
-﻿using ZALREBEX.Log;
+using ZALREBEX.Log;
 using System.Windows;
 
 

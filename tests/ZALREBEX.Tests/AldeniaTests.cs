@@ -92,8 +92,6 @@ namespace ZALREBEX.Tests
         [Fact]
         public async Task CargaEquipos_ComprobaciónPorFiltroYPágina_CuentaSóloLosDeLaPágina()
         {
-            if (Environment.GetEnvironmentVariable("ZEROCONF_DESTINO") == null)
-                Environment.SetEnvironmentVariable("ZEROCONF_DESTINO", "127.0.0.1:15354");
             Arranca();
             // 50 equipos: los pares en "Planta1,Sala", los impares en "Planta2"
             AñadeEquipos(50, i => i % 2 == 0 ? "Planta1,Sala" : "Planta2");

@@ -7,7 +7,7 @@ using ZALREBEX.Definiciones;
 using ZALREBEX.Equipo;
 using ZALREBEX.Equipo.ViewModels;
 
-// El stand-in del equipo escucha en puertos fijos (12010, 80): las clases que lo arrancan no pueden correr a la vez
+// El stand-in del equipo (RedPruebas.Equipo, puertos fijos 12010 y 80) es uno para toda la ejecución y guarda estado: las pruebas no corren a la vez
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ZALREBEX.Tests
@@ -18,25 +18,19 @@ namespace ZALREBEX.Tests
     /// </summary>
     public class EquipoWindowsTests
     {
-        private static async Task<bool> EsperaAsync(Func<bool> Condicion)
-        {
-            for (int i = 0; i < 100 && !Condicion(); i++)
-            {
-                await Task.Delay(100);
-            }
-            return Condicion();
-        }
-
         [Fact]
         public async Task Miniatura_AccionesLleganAlEquipo()
         {
-            using (var Dispositivo = new DispositivoIP.Dispositivo() { Versión = "1.0" })
+            var Dispositivo = RedPruebas.Equipo;
+            string Versión = Dispositivo.Versión;
+            Dispositivo.Versión = "1.0";
+            try
             {
-                Dispositivo.Arranca();
+                int Reinicios = Dispositivo.Reinicios;
                 var Equipo = new EquipoIP(new DatosEquipoBD() { NumeroSerie = Dispositivo.NúmeroSerie, Nombre = Dispositivo.Nombre, DirIp = "127.0.0.1", Modelo = IdsModelo.Mod_1601, Modo = ModosTrabajo.Cliente, VersionFirmware = Dispositivo.Versión });
                 var VM = new EquipoViewModelV2(Equipo);
                 VM.Start();
-                Assert.True(await EsperaAsync(() => Equipo.Conectado));
+                await RedPruebas.EsperaAsync(() => Equipo.Conectado);
 
                 // Test de altavoz 160X
                 await VM.EnviaTestAltavoz160XAsync();
@@ -56,27 +50,39 @@ namespace ZALREBEX.Tests
                 Assert.Equal(40, Dispositivo.Volúmenes["Gen"]);
 
                 Assert.True(await Equipo.ReiniciarEquipoAsync());
-                Assert.Equal(1, Dispositivo.Reinicios);
+                Assert.Equal(Reinicios + 1, Dispositivo.Reinicios);
                 VM.Dispose();
                 Equipo.Dispose();
+            }
+            finally
+            {
+                Dispositivo.Versión = Versión;
             }
         }
 
         [Fact]
         public void ConfigRed_LeeYCambiaLosDatosDeRedDelEquipo()
         {
-            using (var Dispositivo = new DispositivoIP.Dispositivo())
-            using (var Finder = new BusquedaEquipos.UDPFinder() { DirIpEnvío = "127.0.0.1" })
+            var Dispositivo = RedPruebas.Equipo;
+            string Protocolo = Dispositivo.Protocolo, Máscara = Dispositivo.Máscara;
+            try
             {
-                Dispositivo.Arranca();
-                // Lo que hacen VentanaConfigRed y VentanaDatosConexionEquipo con el número de serie del equipo
-                BusquedaEquipos.DatosEquipoUdpFinder Datos = Finder.ConsultaEquipo(Dispositivo.NúmeroSerie);
-                Assert.Equal("dhcp", Datos.Protocolo);
-                Assert.Null(Finder.ConsultaEquipo("30FFFF"));
+                using (var Finder = new BusquedaEquipos.UDPFinder() { DirIpEnvío = "127.0.0.1" })
+                {
+                    // Lo que hacen VentanaConfigRed y VentanaDatosConexionEquipo con el número de serie del equipo
+                    BusquedaEquipos.DatosEquipoUdpFinder Datos = Finder.ConsultaEquipo(Dispositivo.NúmeroSerie);
+                    Assert.Equal("dhcp", Datos.Protocolo);
+                    Assert.Null(Finder.ConsultaEquipo("30FFFF"));
 
-                Assert.True(Finder.CambiaDatosRedEquipo(Dispositivo.NúmeroSerie, new BusquedaEquipos.DatosEquipoUdpFinder() { Protocolo = "static", DirIP = "127.0.0.1", MáscaraSubred = "255.255.255.0", Gateway = "127.0.0.1", DNSServer = "" }));
-                Assert.Equal("static", Dispositivo.Protocolo);
-                Assert.Equal("255.255.255.0", Dispositivo.Máscara);
+                    Assert.True(Finder.CambiaDatosRedEquipo(Dispositivo.NúmeroSerie, new BusquedaEquipos.DatosEquipoUdpFinder() { Protocolo = "static", DirIP = "127.0.0.1", MáscaraSubred = "255.255.255.0", Gateway = "127.0.0.1", DNSServer = "" }));
+                    Assert.Equal("static", Dispositivo.Protocolo);
+                    Assert.Equal("255.255.255.0", Dispositivo.Máscara);
+                }
+            }
+            finally
+            {
+                Dispositivo.Protocolo = Protocolo;
+                Dispositivo.Máscara = Máscara;
             }
         }
     }

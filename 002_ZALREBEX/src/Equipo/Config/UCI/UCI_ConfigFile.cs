@@ -69,7 +69,7 @@ namespace ZALREBEX.Equipo.Config.UCI
         }
 
         /// <summary>
-        /// Parses line by line: text after '#' is dropped, blank lines are skipped, and each
+        /// Parses line by line: text after a '#' outside quotes is dropped, blank lines are skipped, and each
         /// "option" or "list" line goes to the most recent "config" section.
         /// </summary>
         private void Interpreta(string Contenido)

@@ -35,6 +35,8 @@ namespace DispositivoIP
         public string UrlManual { get; set; } = "https://127.0.0.1/manual";
         public string ZonasPaging { get; set; } = "";
         public bool WebPlayer { get; private set; }
+        /// <summary>Equipo que no contesta a las tramas UDP</summary>
+        public bool Mudo { get; set; }
         public int Reinicios { get; private set; }
         public TimeSpan ZonaHoraria { get; set; } = TimeSpan.FromHours(1);
         private TimeSpan DesfaseHora = TimeSpan.Zero;
@@ -77,7 +79,7 @@ namespace DispositivoIP
             Task.Run(() => EscuchaUdpAsync(Udp, Trama =>
             {
                 string[] P = Encoding.UTF8.GetString(Trama).Split(';');
-                string R = P.Length >= 3 ? Ejecuta(P[1], P[2], P.Skip(3).ToArray()) : null;
+                string R = P.Length >= 3 && !Mudo ? Ejecuta(P[1], P[2], P.Skip(3).ToArray()) : null;
                 return R == null ? null : Encoding.UTF8.GetBytes(P[0] + ";" + R);
             }));
             Task.Run(() => EscuchaUdpAsync(Mdns, RespuestaMdns));

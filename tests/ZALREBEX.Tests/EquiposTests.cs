@@ -39,8 +39,26 @@ namespace ZALREBEX.Tests
             BuscadorEquipos.TiempoEsperaZeroConf = 1;
         }
 
-        /// <summary>El stand-in del equipo mientras corre la colección DatosConfig (lo pone EquipoEnPruebas)</summary>
-        public static DispositivoIP.Dispositivo Equipo { get; internal set; }
+        private static readonly Lazy<DispositivoIP.Dispositivo> mEquipo = new Lazy<DispositivoIP.Dispositivo>(() =>
+        {
+            // Sus puertos son los fijos del equipo: si otra ejecución los tiene, se espera a que los suelte
+            var D = new DispositivoIP.Dispositivo { PuertoMdns = PuertoMdns };
+            for (DateTime Fin = DateTime.UtcNow.AddSeconds(60); ; System.Threading.Thread.Sleep(500))
+            {
+                try
+                {
+                    D.Arranca();
+                    return D;
+                }
+                catch (Exception) when (DateTime.UtcNow < Fin)
+                {
+                    D.Dispose();
+                }
+            }
+        });
+
+        /// <summary>El stand-in del equipo, uno para toda la ejecución (sus puertos son fijos)</summary>
+        public static DispositivoIP.Dispositivo Equipo => mEquipo.Value;
 
         public static async Task EsperaAsync(Func<bool> Condición, int Milisegundos = 10000)
         {
@@ -53,56 +71,13 @@ namespace ZALREBEX.Tests
     }
 
     /// <summary>
-    /// Las pruebas que tocan DatosConfig (estático) no corren a la vez; las de equipos tienen además el stand-in
-    /// </summary>
-    [CollectionDefinition("DatosConfig")]
-    public class ColecciónDatosConfig : ICollectionFixture<EquipoEnPruebas> { }
-
-    /// <summary>
-    /// El stand-in del equipo mientras corre la colección DatosConfig. Sus puertos son los fijos del equipo:
-    /// si otra ejecución los tiene, se espera a que los suelte
-    /// </summary>
-    public sealed class EquipoEnPruebas : IDisposable
-    {
-        public DispositivoIP.Dispositivo Equipo { get; } = new DispositivoIP.Dispositivo { PuertoMdns = RedPruebas.PuertoMdns };
-
-        public EquipoEnPruebas()
-        {
-            for (DateTime Fin = DateTime.UtcNow.AddSeconds(60); ; System.Threading.Thread.Sleep(500))
-            {
-                try
-                {
-                    Equipo.Arranca();
-                    RedPruebas.Equipo = Equipo;
-                    return;
-                }
-                catch (Exception) when (DateTime.UtcNow < Fin)
-                {
-                    Equipo.Dispose();
-                }
-            }
-        }
-
-        public void Dispose()
-        {
-            RedPruebas.Equipo = null;
-            Equipo.Dispose();
-        }
-    }
-
-    /// <summary>
     /// Equipos contra el stand-in DispositivoIP: drivers UDP y JSON-RPC, búsqueda y enlace cliente/servidor.
     /// Comparten DatosConfig y el stand-in, así que no corren a la vez que la colección DatosConfig.
     /// </summary>
     [Collection("DatosConfig")]
     public class EquiposTests
     {
-        private readonly DispositivoIP.Dispositivo D;
-
-        public EquiposTests(EquipoEnPruebas Fixture)
-        {
-            D = Fixture.Equipo;
-        }
+        private static DispositivoIP.Dispositivo D => RedPruebas.Equipo;
 
         private EquipoIP CreaEquipo(string Versión)
         {
@@ -236,9 +211,9 @@ namespace ZALREBEX.Tests
         [Fact]
         public async Task DriverUDP_ElTimeoutCambiadoLlegaALaConexión()
         {
-            // Un equipo que no contesta (fuera de la colección DatosConfig, sin el stand-in): la espera es la del driver,
-            // no la de 1500 ms con que se creó
-            using (var Mudo = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, ZALREBEX.Equipo.Drivers.DriverUDP.PuertoAPI)))
+            // Un equipo que no contesta: la espera es la del driver, no la de 1500 ms con que se creó
+            RedPruebas.Equipo.Mudo = true;
+            try
             {
                 var Driver = new ZALREBEX.Equipo.Drivers.DriverUDP("Mudo", "127.0.0.1") { MiliSegundosTimeout = 200 };
                 var Reloj = System.Diagnostics.Stopwatch.StartNew();
@@ -246,6 +221,10 @@ namespace ZALREBEX.Tests
                 Assert.InRange(Reloj.ElapsedMilliseconds, 150, 1000);
                 Assert.NotEqual(true, Driver.Conectado);
                 Driver.Dispose();
+            }
+            finally
+            {
+                RedPruebas.Equipo.Mudo = false;
             }
         }
 

@@ -72,7 +72,7 @@ namespace ZALREBEX.Tests
 
     /// <summary>
     /// Equipos contra el stand-in DispositivoIP: drivers UDP y JSON-RPC, búsqueda y enlace cliente/servidor.
-    /// Comparten DatosConfig y el stand-in, así que no corren a la vez que la colección DatosConfig.
+    /// Usan DatosConfig (estático), así que van en la colección DatosConfig.
     /// </summary>
     [Collection("DatosConfig")]
     public class EquiposTests

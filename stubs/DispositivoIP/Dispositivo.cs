@@ -207,44 +207,52 @@ namespace DispositivoIP
                 HttpListenerContext Ctx;
                 try { Ctx = await Http.GetContextAsync(); }
                 catch (Exception) { return; }
-                try
-                {
-                    JObject Peticion = JObject.Parse(new StreamReader(Ctx.Request.InputStream).ReadToEnd());
-                    string Método = (string)Peticion["method"];
-                    string[] Par = Peticion["params"]?.Type == JTokenType.Array ? Peticion["params"].Select(t => (string)t).ToArray() : new string[0];
-                    object Resultado;
-                    if (Ctx.Request.Url.AbsolutePath.EndsWith("/auth"))
-                    {
-                        Resultado = null;
-                        if (Método == "login" && Par.Length == 2 && Par[0] == "admin" && Par[1] == PasswordAdmin)
-                        {
-                            string Clave = Guid.NewGuid().ToString("N");
-                            Sesiones[Clave] = true;
-                            Resultado = Clave;
-                        }
-                    }
-                    else if (!Sesiones.ContainsKey(Ctx.Request.QueryString["auth"] ?? ""))
-                    {
-                        Ctx.Response.StatusCode = 403;
-                        Ctx.Response.Close();
-                        continue;
-                    }
-                    else if (Método == "ipc_command")
-                    {
-                        string[] Partes = Par[0].Split('-');
-                        Resultado = Ejecuta(Partes[0], Partes[1], Partes.Skip(2).ToArray());
-                    }
-                    else
-                    {
-                        Resultado = Ejecuta("general", Método, Par);
-                    }
-                    byte[] Datos = Encoding.UTF8.GetBytes(new JObject { ["id"] = Peticion["id"], ["jsonrpc"] = "2.0", ["result"] = Resultado == null ? null : JToken.FromObject(Resultado) }.ToString());
-                    Ctx.Response.ContentType = "application/json";
-                    Ctx.Response.OutputStream.Write(Datos, 0, Datos.Length);
-                }
-                catch (Exception) { Ctx.Response.StatusCode = 500; }
-                Ctx.Response.Close();
+                // Cada petición aparte: una que se queda a medias no para a las demás
+                _ = Task.Run(() => AtiendeHttp(Ctx));
             }
+        }
+
+        private void AtiendeHttp(HttpListenerContext Ctx)
+        {
+            // Una conexión por petición, como uhttpd con CGI: el cliente no reutiliza una conexión que se está cerrando
+            Ctx.Response.KeepAlive = false;
+            try
+            {
+                JObject Peticion = JObject.Parse(new StreamReader(Ctx.Request.InputStream).ReadToEnd());
+                string Método = (string)Peticion["method"];
+                string[] Par = Peticion["params"]?.Type == JTokenType.Array ? Peticion["params"].Select(t => (string)t).ToArray() : new string[0];
+                object Resultado;
+                if (Ctx.Request.Url.AbsolutePath.EndsWith("/auth"))
+                {
+                    Resultado = null;
+                    if (Método == "login" && Par.Length == 2 && Par[0] == "admin" && Par[1] == PasswordAdmin)
+                    {
+                        string Clave = Guid.NewGuid().ToString("N");
+                        Sesiones[Clave] = true;
+                        Resultado = Clave;
+                    }
+                }
+                else if (!Sesiones.ContainsKey(Ctx.Request.QueryString["auth"] ?? ""))
+                {
+                    Ctx.Response.StatusCode = 403;
+                    Ctx.Response.Close();
+                    return;
+                }
+                else if (Método == "ipc_command")
+                {
+                    string[] Partes = Par[0].Split('-');
+                    Resultado = Ejecuta(Partes[0], Partes[1], Partes.Skip(2).ToArray());
+                }
+                else
+                {
+                    Resultado = Ejecuta("general", Método, Par);
+                }
+                byte[] Datos = Encoding.UTF8.GetBytes(new JObject { ["id"] = Peticion["id"], ["jsonrpc"] = "2.0", ["result"] = Resultado == null ? null : JToken.FromObject(Resultado) }.ToString());
+                Ctx.Response.ContentType = "application/json";
+                Ctx.Response.OutputStream.Write(Datos, 0, Datos.Length);
+            }
+            catch (Exception) { Ctx.Response.StatusCode = 500; }
+            try { Ctx.Response.Close(); } catch (Exception) { }
         }
 
         /// <summary>

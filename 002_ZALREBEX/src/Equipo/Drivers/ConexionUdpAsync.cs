@@ -61,6 +61,7 @@ namespace ZALREBEX.Equipo.Drivers {
 		private ManualResetEvent EnvioTerminado = new ManualResetEvent(false);
 		private byte[] BufferRecepcion = new byte[1024];
 		private object ReceiveLock = new object();
+		private readonly object EnvioLock = new object();
 
 		public ConexionUDPAsync(string URI, int Puerto) {
 			this.URI = URI;
@@ -157,11 +158,16 @@ namespace ZALREBEX.Equipo.Drivers {
 		}
 		#endregion
 		public async Task<string> RespuestaAsync(string Orden) {
-			if (IdComando++ > 9999) {
-				IdComando = 0;
+			Task<string> Tarea;
+			// The status timer and the callers send from different threads: each order is chained
+			// behind the previous one under the lock, and awaits its own task.
+			lock (EnvioLock) {
+				if (IdComando++ > 9999) {
+					IdComando = 0;
+				}
+				Tarea = TareaEnvioPendiente = ProcEnvioEsperaAsync(IdComando, Orden);
 			}
-			TareaEnvioPendiente = ProcEnvioEsperaAsync(IdComando, Orden);
-			return await TareaEnvioPendiente;
+			return await Tarea;
 		}
 		private async Task<string> ProcEnvioEsperaAsync(int Id, string Orden) {
 			if (TareaEnvioPendiente != null) {

@@ -568,8 +568,9 @@ namespace ZALREBEX.Equipo
             bool CambiosEstado = false;
             // Waits up to the driver timeout for any check already in progress. If the wait runs
             // out, this call returns without touching state, so overlapping checks never run the
-            // driver at the same time.
-            if (!PermisoComprobarEstado.WaitOne(MilisegundosTimeoutDriver))
+            // driver at the same time. The wait runs off the caller's thread: the check in progress
+            // may need that thread (the UI's) to finish.
+            if (!await Task.Run(() => PermisoComprobarEstado.WaitOne(MilisegundosTimeoutDriver)))
                 {
                 this.Log(NivelesLog.Debug, "TimeOut esperando PermisoComprobarEstado", "ConsultaEstadoAsync");
                 return;

@@ -2,13 +2,6 @@ namespace ZENMEDEX
 {
     internal static class Parámetros
     {
-        #region Constantes
-
-        public const string Compañía = "NORVEZA";
-        public const string NombreApp = "ZENMEDEX";
-
-        #endregion Constantes
-
         #region Variables públicas
 
         /// <summary>

@@ -14,8 +14,6 @@ namespace Zeroconf
 {
     public interface IService
     {
-        string Name { get; }
-        int Port { get; }
         IReadOnlyList<IReadOnlyDictionary<string, string>> Properties { get; }
     }
 
@@ -28,8 +26,6 @@ namespace Zeroconf
 
     internal class Servicio : IService
     {
-        public string Name { get; set; }
-        public int Port { get; set; }
         public List<IReadOnlyDictionary<string, string>> Propiedades { get; } = new List<IReadOnlyDictionary<string, string>>();
         public IReadOnlyList<IReadOnlyDictionary<string, string>> Properties => Propiedades;
     }
@@ -142,7 +138,6 @@ namespace Zeroconf
             for (int i = Lee16(D, 4); i > 0; i--) { LeeNombre(D, ref Pos); Pos += 4; }
             int NumRegistros = Lee16(D, 6) + Lee16(D, 8) + Lee16(D, 10);
             var Instancias = new List<string>();
-            var Puertos = new Dictionary<string, int>();
             var Destinos = new Dictionary<string, string>();
             var Textos = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
             var Direcciones = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -161,7 +156,6 @@ namespace Zeroconf
                         break;
                     case TipoSRV:
                         int S = Datos + 6;
-                        Puertos[Nombre] = Lee16(D, Datos + 4);
                         Destinos[Nombre] = LeeNombre(D, ref S);
                         break;
                     case TipoTXT:
@@ -184,7 +178,7 @@ namespace Zeroconf
                 string Objetivo;
                 string Dir = Destinos.TryGetValue(Instancia, out Objetivo) && Direcciones.ContainsKey(Objetivo) ? Direcciones[Objetivo] : DirOrigen;
                 var H = new Host { DisplayName = Instancia.Substring(0, Instancia.IndexOf('.')), IPAddress = Dir };
-                var Srv = new Servicio { Name = Instancia, Port = Puertos.ContainsKey(Instancia) ? Puertos[Instancia] : 0 };
+                var Srv = new Servicio();
                 Srv.Propiedades.Add(Textos.ContainsKey(Instancia) ? Textos[Instancia] : new Dictionary<string, string>());
                 H.Servicios[Protocolo] = Srv;
                 Hosts[Dir + "|" + Instancia] = H;

@@ -241,6 +241,7 @@ namespace ZALREBEX.Equipo.Drivers {
 			if (Receiver != null) {
 				Receiver.Close();
 				Receiver.Dispose();
+				if (Sender == Receiver) { Sender = null; }	// el mismo socket: cerrado, no se vuelve a enviar por él
 				Receiver = null;
 			}
 		}

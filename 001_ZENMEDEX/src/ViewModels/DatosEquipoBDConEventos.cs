@@ -149,6 +149,7 @@ namespace ZENMEDEX.ViewModels
         private void Evento_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             NotifyPropertyChanged(nameof(Eventos));
+            NotifyPropertyChanged(nameof(TieneEventos));
         }
     }
 }

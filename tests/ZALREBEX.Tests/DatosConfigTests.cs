@@ -112,14 +112,30 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
-        public void LiteV3_SeActualizaAV5_AñadiendoFiltros()
+        public void FicheroAusente_ConPassword_LaCopiaQuedaCifradaConEsaClave()
+        {
+            DatosConfig.Password = "clave";
+            AbreDesdeDefecto(BdLite, "Lite_V5");
+
+            Assert.True(DatosConfig.Abierta);
+            Assert.Equal(new VersionBaseDatos("Lite_V5"), DatosConfig.Version);
+            DatosConfig.Cierra();
+            SQLiteConnection.ClearAllPools();
+
+            DatosConfig.Password = "";
+            DatosConfig.Abre("Lite_V5");
+            Assert.False(DatosConfig.Abierta);
+        }
+
+        [Fact]
+        public void LiteV1_SeActualizaEnCadenaAV5()
         {
             Directory.CreateDirectory(Carpeta);
             File.Copy(RutaRepo(BdLite), DatosConfig.FicheroConfig);
             using (SQLiteConnection C = new SQLiteConnection("data source=" + DatosConfig.FicheroConfig + ";Password=;"))
             {
                 C.Open();
-                new SQLiteCommand("ALTER TABLE Equipos DROP COLUMN Filtros; UPDATE Parámetros SET Valor='Lite_V3' WHERE Parámetro='VersionBD';", C).ExecuteNonQuery();
+                new SQLiteCommand("ALTER TABLE Equipos DROP COLUMN Filtros; ALTER TABLE Equipos DROP COLUMN Simulado; DELETE FROM Parámetros WHERE Parámetro='VersionBD';", C).ExecuteNonQuery();
             }
             DatosConfig.FicheroConfigDefecto = null;
 
@@ -128,7 +144,7 @@ namespace ZALREBEX.Tests
             Assert.True(DatosConfig.Abierta);
             Assert.Equal(new VersionBaseDatos("Lite_V5"), DatosConfig.Version);
             Assert.Equal("Lite_V5", DatosConfig.ParámetroString("VersionBD"));
-            Assert.Equal(0L, new SQLiteCommand("SELECT COUNT(Filtros) FROM Equipos", DatosConfig.BdConfig).ExecuteScalar());
+            Assert.Equal(0L, new SQLiteCommand("SELECT COUNT(Filtros) + COUNT(Simulado) FROM Equipos", DatosConfig.BdConfig).ExecuteScalar());
         }
 
         [Fact]

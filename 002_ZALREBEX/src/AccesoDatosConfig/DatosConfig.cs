@@ -33,9 +33,9 @@ namespace ZALREBEX.AccesoDatosConfig
 
         private static Dictionary<string, Parámetro> TablaParámetros;
         private const string TablaAccionesSinoptico = "AccionesSinoptico";
-        public static List<DatosAccionSinopticoBD> AccionesSinoptico;
+        public static List<DatosAccionSinopticoBD> AccionesSinoptico = new List<DatosAccionSinopticoBD>();
         private const string TablaActivadoresSinoptico = "ActivadoresSinoptico";
-        public static List<DatosActivadorSinopticoBD> ActivadoresSinoptico;
+        public static List<DatosActivadorSinopticoBD> ActivadoresSinoptico = new List<DatosActivadorSinopticoBD>();
         public static Dictionary<string, DatosEquipoBD> Equipos;
         private static AutoResetEvent PermisoGuardarEquipos = new AutoResetEvent(true);
         private const string TablaEventosRemotos = "EventosRemotos";
@@ -91,6 +91,15 @@ namespace ZALREBEX.AccesoDatosConfig
                         FicheroConfigDefecto.CopyTo(canalDestino);
                         FicheroConfigDefecto.Close();
                         canalDestino.Close();                                 
+                        // The default copy is a plain file: it is keyed with Password before it is opened.
+                        if (!string.IsNullOrEmpty(Password))
+                        {
+                            using (SQLiteConnection copia = new SQLiteConnection("data source=" + FicheroConfig + ";"))
+                            {
+                                copia.Open();
+                                copia.ChangePassword(Password);
+                            }
+                        }
                         LanzaOnLog(Log.NivelesLog.Warning, "No se ha encontrado el archivo de configuración '" + FicheroConfig + "'. Se crea con los valores por defecto. Esto es normal en la primera ejecución.");
                     }
                 }
@@ -99,6 +108,8 @@ namespace ZALREBEX.AccesoDatosConfig
                 // must match the password the file was created with.
                 BdConfig = new SQLiteConnection("data source=" + FicheroConfig + ";Password="+Password + ";");
                 BdConfig.Open();
+                // A wrong Password reads as "file is not a database": it stops here, not as a Lite_V1 file to upgrade.
+                new SQLiteCommand("SELECT COUNT(*) FROM sqlite_master", BdConfig).ExecuteScalar();
 
                 LeeTablaParámetros();
 
@@ -122,7 +133,7 @@ namespace ZALREBEX.AccesoDatosConfig
                     // taken past VersionDeseada.
                     if (Version.Version == 1)
                     {
-                        if (VersionDeseada.Version == 2 || VersionDeseada.Version == 3)
+                        if (VersionDeseada.Version > 1)
                         {
                             // If VersionBD already exists, CreaParámetro only updates its value.
                             // Otherwise the row is inserted into the database.
@@ -140,7 +151,7 @@ namespace ZALREBEX.AccesoDatosConfig
 
                     if (Version.Version == 2)
                     {
-                        if (VersionDeseada.Version == 3)
+                        if (VersionDeseada.Version > 2)
                         {
                             // Existing rows get 0 through the column default, so older devices
                             // read back as not simulated.

@@ -46,10 +46,10 @@ namespace ZALREBEX.Controles {
                     } else {
                         OnEscalaCambiadanInternamente?.Invoke(this, EventArgs.Empty);                        
                     }
-                    // The flag is cleared only when the value changes, so an internal set to the
-                    // same value leaves it true for the next set.
-                    CambioEscalaInterno = false;
                 }
+                // The flag is cleared whatever the value, so an internal set to the same value
+                // does not leave it true for the next set.
+                CambioEscalaInterno = false;
             }
         }
 

@@ -832,7 +832,12 @@ namespace ZALREBEX.Sinoptico.Views
 
         private void MI_Abrir_Click(object sender, RoutedEventArgs e)
         {
-            Avisos.Avisador.AvisaInfo($"Aquí abriremos la ventana de control del equipo asociado al indicador '{this.IndicadorSeleccionado.Nombre}'");
+            // Abre la miniatura del equipo que enlaza el indicador seleccionado
+            var Enlace = AccesoDatosConfig.DatosConfig.ActivadoresSinoptico.Find(E => E.IdIndicador == this.IndicadorSeleccionado.Identificador);
+            if (Enlace != null)
+            {
+                Interaccion.Acciones.GestorAccionesIndicador.AbrirMiniaturaEquipo(Enlace.NumeroSerieEquipo);
+            }
         }
 
         private void MFE_Pegar_Click(object sender, RoutedEventArgs e)

@@ -21,7 +21,7 @@ namespace ZALREBEX.Sinoptico.Interaccion.Acciones
         /// Opens a modal window centred on the main window. The call blocks until the user closes
         /// it.
         /// </summary>
-        private static void AbrirMiniaturaEquipo(string NumSerieEquipo)
+        internal static void AbrirMiniaturaEquipo(string NumSerieEquipo)
         {
             var VM = BuscaViewModelEquipo(NumSerieEquipo);
             if (VM != null)

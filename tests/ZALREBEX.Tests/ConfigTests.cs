@@ -84,6 +84,12 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public void TiposEvento_LaListaDelDialogoOfreceRadio()
+        {
+            Assert.Contains(Properties.TextosEquipoConfig.TipoEventoRadio, (string[])new EnumeradorTiposEventoExtension().ProvideValue(null));
+        }
+
+        [Fact]
         public void UCI_AlmohadillaEntreComillasNoEsComentario()
         {
             UCI_ConfigFile F = new UCI_ConfigFile("config general # comentario\n\toption name 'Sala #2' # otro\n\toption it it's#no\n", null);

@@ -180,6 +180,9 @@ namespace ZALREBEX.Equipo
                 {
                     string DatosCambio=""; 
                     UDPFinder UF = new UDPFinder();
+                    // Misma dirección y espera que en LeeConfiguracion: el cambio va adonde se leyó el equipo
+                    UF.TimeOutGetNetConfig = DatosConfig.ParámetroInt("UDPFinder_TiempoEsperaQueryAll", -1);
+                    UF.DirIpEnvío = DatosConfig.ParámetroString("UDPFinder_DirIpEnvío", "");
                     DatosEquipoUdpFinder DatosEquipo = new DatosEquipoUdpFinder();
                     // For DHCP, only the protocol is set. The other address fields stay at their
                     // defaults on the new object.

@@ -16,8 +16,8 @@ namespace ZALREBEX.Equipo.Config.Eventos
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             var vars = new List<string>();
-            // Labels follow the enum's declaration order. Values without a case here add nothing
-            // to the list.
+            // Labels follow the enum's declaration order. Desconocido and COMMAND_OTRO have no case
+            // here and add nothing to the list.
             foreach ( var item in Enum.GetValues(typeof(TiposEvento)) )
             {
                 switch ((TiposEvento)item)
@@ -30,6 +30,9 @@ namespace ZALREBEX.Equipo.Config.Eventos
                         break;
                     case TiposEvento.PLAYLIST:
                         vars.Add(TextosEquipoConfig.TipoEventoPlaylist);
+                        break;
+                    case TiposEvento.I_RADIO:
+                        vars.Add(TextosEquipoConfig.TipoEventoRadio);
                         break;
                     case TiposEvento.COMMAND_VOLUMEN:
                         vars.Add(TextosEquipoConfig.TipoEventoComandoVolumen);

@@ -44,6 +44,14 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 
         public DialogoConfigEquipoViewModel() : base() { }
 
+        /// <summary>
+        /// Supervisión de línea: sólo el modelo 136X trae en su estado el de la línea
+        /// </summary>
+        public bool TieneLinea136X => Equipo != null && Equipo.Modelo.IdModelo == IdsModelo.Mod_136X;
+        public RelayCommand CmdCalibrarLinea136X => new RelayCommand(o => { _ = Equipo.EnviaCalibracionLinea136XAsync(); });
+        public RelayCommand CmdBorrarCalibracionLinea136X => new RelayCommand(o => { _ = Equipo.EnviaBorrarCalibracionLinea136XAsync(); });
+        public RelayCommand CmdTestLinea136X => new RelayCommand(o => { _ = Equipo.EnviaPruebaLinea136XAsync(); });
+
         public override async Task CargaDatosAsync()
         {
             await base.CargaDatosAsync();

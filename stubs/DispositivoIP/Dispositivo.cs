@@ -109,6 +109,8 @@ namespace DispositivoIP
                     return $"serialnumber:{NúmeroSerie};model:{Modelo};mode:{Modo};name:{Nombre};version:{Versión};amplifier:OK;zone:{Zona};supervisor:Initialized:0;mixer:Initialized:0;";
                 case "general;output":
                     if (P0.StartsWith("EVENT_")) { Eventos.Enqueue(P0); }
+                    // La zona es un solo estado: el que da 'status', cambia 'zone_on' y lee 'input'
+                    else if (P0 == "ZONE") { Zona = Par.Length > 1 ? Par[1] : "ON"; }
                     else { Salidas[P0] = Par.Length > 1 ? Par[1] : "ON"; }
                     return "OK";
                 case "mixer;zone_on":
@@ -118,7 +120,7 @@ namespace DispositivoIP
                     Volúmenes[P0] = int.Parse(Par[1]);
                     return "OK";
                 case "general;input":
-                    return Entradas.TryGetValue(P0, out string E) ? E : "OFF";
+                    return P0 == "ZONE" ? Zona : Entradas.TryGetValue(P0, out string E) ? E : "OFF";
                 case "general;get_all_inputs":
                     return string.Concat(Entradas.Select(e => e.Key + "=" + e.Value + ";"));
                 case "general;get_all_volumes":
@@ -144,7 +146,8 @@ namespace DispositivoIP
                     return P0 == NúmeroSerie ? DatosRed() : null;
                 case "finder;set_net":
                     if (P0 != NúmeroSerie) { return null; }
-                    foreach (string Dato in Par.Skip(1))
+                    // Con DHCP se queda con los datos de red que tiene: aquí no hay servidor DHCP que le dé otros
+                    foreach (string Dato in Par.Skip(1).Where(d => d.StartsWith("proto=") || !Par.Contains("proto=dhcp")))
                     {
                         string[] KV = Dato.Split(new[] { '=' }, 2);
                         switch (KV[0])

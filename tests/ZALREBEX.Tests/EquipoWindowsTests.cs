@@ -22,7 +22,7 @@ namespace ZALREBEX.Tests
         public async Task Miniatura_AccionesLleganAlEquipo()
         {
             var Dispositivo = RedPruebas.Equipo;
-            string Versión = Dispositivo.Versión;
+            string Versión = Dispositivo.Versión, Zona = Dispositivo.Zona;
             Dispositivo.Versión = "1.0";
             try
             {
@@ -36,9 +36,11 @@ namespace ZALREBEX.Tests
                 await VM.EnviaTestAltavoz160XAsync();
                 Assert.Contains(Dispositivo.Órdenes, o => o.StartsWith("general;test"));
 
-                // Silencio: apaga la zona del equipo
+                // Silencio: apaga la zona del equipo, la miniatura lo lee de su estado y la segunda pulsación la enciende
                 await VM.CambiaMuteAsync();
-                Assert.Equal("OFF", Dispositivo.Salidas["ZONE"]);
+                await RedPruebas.EsperaAsync(() => VM.Silenciado);
+                await VM.CambiaMuteAsync();
+                await RedPruebas.EsperaAsync(() => !VM.Silenciado);
 
                 // On/Off: el volumen general va a cero y vuelve a su valor
                 GestorVolumen General = Equipo.GestoresVolumen[NombresVolumen.General];
@@ -57,6 +59,7 @@ namespace ZALREBEX.Tests
             finally
             {
                 Dispositivo.Versión = Versión;
+                Dispositivo.Zona = Zona;
             }
         }
 

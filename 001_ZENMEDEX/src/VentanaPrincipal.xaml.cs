@@ -340,6 +340,7 @@ namespace ZENMEDEX
                 DatosConfig.Equipos[Equipo.NúmeroSerie].Nombre = Equipo.Nombre;
                 DatosConfig.Equipos[Equipo.NúmeroSerie].DirIp = Equipo.DirIP;
                 DatosConfig.Equipos[Equipo.NúmeroSerie].Modo = Equipo.Modo;
+                DatosConfig.Equipos[Equipo.NúmeroSerie].VersionFirmware = Equipo.VersionFirmware.ToString();
                 DatosConfig.GuardaEquipos();
                 Logger.Log(NivelesLog.Warning, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
             }

@@ -220,7 +220,7 @@ namespace AldeNia
             int pos = 0;
             foreach (var ed in DatosConfig.Equipos.Values)
             {
-              if(ed.Filtros.Contains(FiltroSeleccionado))
+              if(ed.Filtros.Split(',').Contains(FiltroSeleccionado))
               {
                 if(pos < IndiceZonasMostradas * ZonasMaximasMostradas)
                 {
@@ -375,8 +375,8 @@ namespace AldeNia
         if (c.GetType() == typeof(MiniaturaEquipoV2))
         {
           var vm = (c as MiniaturaEquipoV2).DataContext as EquipoViewModelV2;
-          vm.Equipo.Dispose();
           vm.Dispose();
+          vm.Equipo.Dispose();
         }
       }
       ContenedorEquipos.Children.Clear();
@@ -443,6 +443,7 @@ namespace AldeNia
         DatosConfig.Equipos[Equipo.NúmeroSerie].Nombre = Equipo.Nombre;
         DatosConfig.Equipos[Equipo.NúmeroSerie].DirIp = Equipo.DirIP;
         DatosConfig.Equipos[Equipo.NúmeroSerie].Modo = Equipo.Modo;
+        DatosConfig.Equipos[Equipo.NúmeroSerie].VersionFirmware = Equipo.VersionFirmware.ToString();
         DatosConfig.GuardaEquipos();
         Logger.Log(NivelesLog.LowDebug, "Actualizados cambios en BD para el equipo " + Equipo.Nombre);
       }

@@ -157,10 +157,8 @@ namespace AldeNia
 
             foreach (var f in Directory.GetFiles(folderName, "*.edc", SearchOption.TopDirectoryOnly))
             {
-                // Matching is by substring and takes the first hit in the listing. "Sala1" also
-                // matches "Sala10.edc", so which file is picked depends on the order GetFiles
-                // returns.
-                if (f.Contains(Equipo.Nombre))
+                // El paquete es el de nombre igual al del equipo (Sala1.edc, no Sala10.edc)
+                if (Path.GetFileNameWithoutExtension(f) == Equipo.Nombre)
                 {
                     filename = f;
                     break;

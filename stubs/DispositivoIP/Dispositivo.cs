@@ -34,6 +34,8 @@ namespace DispositivoIP
         public string Zona { get; set; } = "ON";
         public string UrlManual { get; set; } = "https://127.0.0.1/manual";
         public string ZonasPaging { get; set; } = "";
+        /// <summary>Filtros que da al buscador UDPFinder</summary>
+        public string Filtros { get; set; } = "";
         public bool WebPlayer { get; private set; }
         /// <summary>Equipo que no contesta a las tramas UDP</summary>
         public bool Mudo { get; set; }
@@ -164,7 +166,7 @@ namespace DispositivoIP
 
         private string DatosRed()
         {
-            return $"serialnumber={NúmeroSerie};name={Nombre};model={Modelo};mode={Modo};version={Versión};ip={DirIP};mac={Mac};mask={Máscara};gateway={Gateway};dns={Dns};proto={Protocolo}";
+            return $"serialnumber={NúmeroSerie};name={Nombre};model={Modelo};mode={Modo};version={Versión};ip={DirIP};mac={Mac};mask={Máscara};gateway={Gateway};dns={Dns};proto={Protocolo};filters={Filtros}";
         }
 
         /// <summary>

@@ -93,8 +93,8 @@ namespace ZALREBEX.Tests
         public async Task CargaEquipos_ComprobaciónPorFiltroYPágina_CuentaSóloLosDeLaPágina()
         {
             Arranca();
-            // 50 equipos: los pares en "Planta1,Sala", los impares en "Planta2"
-            AñadeEquipos(50, i => i % 2 == 0 ? "Planta1,Sala" : "Planta2");
+            // 50 equipos: los pares en "Planta1,Sala", los impares en "Planta10" (que el filtro "Planta1" no coge)
+            AñadeEquipos(50, i => i % 2 == 0 ? "Planta1,Sala" : "Planta10");
             DatosConfig.Cierra();
             Arranca();
             DatosConfig.GuardaParámetro("UDPFinder_DirIpEnvío", "127.0.0.1");

@@ -169,6 +169,44 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public async Task BuscaEquipos_HalladoPorZeroConfYUDPFinder_LlevaLosFiltrosDelFinder()
+        {
+            D.Filtros = "Planta1,Sala";
+            try
+            {
+                await BuscadorEquipos.BuscaEquiposAsync();
+                Assert.Equal("Planta1,Sala", Assert.Single(BuscadorEquipos.ListaEquipos, e => e.NúmeroSerie == D.NúmeroSerie).Filtros);
+            }
+            finally
+            {
+                D.Filtros = "";
+            }
+        }
+
+        [Fact]
+        public async Task BuscaEquipos_SóloLanzaLasBúsquedasActivas()
+        {
+            int Consultas = D.Órdenes.Count(o => o.StartsWith("finder;query_all"));
+            try
+            {
+                // Sin UDPFinder lo halla ZeroConf sin que salga la consulta del buscador
+                BuscadorEquipos.BuscarPorUDPFinder = false;
+                await BuscadorEquipos.BuscaEquiposAsync();
+                Assert.Single(BuscadorEquipos.ListaEquipos, e => e.NúmeroSerie == D.NúmeroSerie);
+                Assert.Equal(Consultas, D.Órdenes.Count(o => o.StartsWith("finder;query_all")));
+
+                BuscadorEquipos.BuscarPorZeroConf = false;
+                await BuscadorEquipos.BuscaEquiposAsync();
+                Assert.Empty(BuscadorEquipos.ListaEquipos);
+            }
+            finally
+            {
+                BuscadorEquipos.BuscarPorZeroConf = true;
+                BuscadorEquipos.BuscarPorUDPFinder = true;
+            }
+        }
+
+        [Fact]
         public async Task CliSer_ElClienteConectaYUnaPeticionRecibeSuRespuesta()
         {
             DateTime Hora = new DateTime(2030, 1, 2, 3, 4, 5, DateTimeKind.Utc);

@@ -31,6 +31,10 @@ namespace ZALREBEX.BusquedaEquipos
         // Dir IP de envío de UDPFInder
 		public static string DirEnvioUDPFInder { get; set; } = DatosConfig.ParámetroString("UDPFinder_DirIpEnvío", "255.255.255.255");
 
+        // Búsquedas activas
+		public static bool BuscarPorZeroConf { get; set; } = DatosConfig.ParámetroBool("BuscarPorZeroConf", true);
+		public static bool BuscarPorUDPFinder { get; set; } = DatosConfig.ParámetroBool("BuscarPorUDPFinder", true);
+
 		/// <summary>
 		/// Lista de equipos que han contestado a las llamadas
 		/// </summary>
@@ -85,10 +89,10 @@ namespace ZALREBEX.BusquedaEquipos
             Finder.OnLog += Finder_OnLog;
 
             // Los invocamos para que busquen los equipos "1 thread por objeto"
-            var Tarea1 = Discover.BuscaEquiposAsync();
+            var Tarea1 = BuscarPorZeroConf ? Discover.BuscaEquiposAsync() : Task.CompletedTask;
             // Both searches are started before either is awaited, so they run at the same time.
             // The total wait is roughly the slower of the two timeouts, not their sum.
-            var Tarea2 = Finder.ConsultaEquiposAsync();
+            var Tarea2 = BuscarPorUDPFinder ? Finder.ConsultaEquiposAsync() : Task.CompletedTask;
 
             // Esperamos que todos finalicen antes de seguir
             // El ConfigureAwait false evita que reingresemos al contexto original, con lo que añadimos tiempo a la ejecución en los Tasks. Contraproducente si no necesitamos reingresar (que es lo que creo que
@@ -99,8 +103,7 @@ namespace ZALREBEX.BusquedaEquipos
             if (Discover.EquiposEncontrados.Count > 0)
                 {
                 // ZeroConf results go in first. When a serial number is reported by both methods,
-                // the ZeroConf copy is the one kept. These entries leave Simulado false and
-                // Filtros as "".
+                // the ZeroConf copy is the one kept, with Simulado and Filtros from UDPFinder.
                 foreach (DatosEquipoZeroConf EquipoZeroConf in Discover.EquiposEncontrados)
                     {
                     ListaEquipos.Add(new DatosBasicosEquipo()
@@ -132,13 +135,16 @@ namespace ZALREBEX.BusquedaEquipos
 						Encontrado = EquipoZero != null;
 						if (Encontrado)
 							{
+							// Simulado y Filtros sólo los da UDPFinder
+							EquipoZero.Simulado = EquipoUDPFinder.Simulado;
+							EquipoZero.Filtros = EquipoUDPFinder.Filtros;
 							// Vamos a ver si devuelven datos diferentes
 							if (EquipoZero.DirIP != EquipoUDPFinder.DirIP || EquipoZero.Modelo != EquipoUDPFinder.Modelo || EquipoZero.Modo != EquipoUDPFinder.Modo || EquipoZero.Nombre != EquipoUDPFinder.Nombre ||
                                 EquipoZero.NúmeroSerie != EquipoUDPFinder.NúmeroSerie || EquipoZero.VersiónFirmware != EquipoUDPFinder.VersiónFirmware
 								)
 								{
 								// A conflict is only logged. The ZeroConf data already in the list
-								// stays, and the UDPFinder data is dropped.
+								// stays, and the other UDPFinder data is dropped.
 								Log(NivelesLog.Error, "El equipo con número de serie '" + EquipoZero.NúmeroSerie + "' devuelve datos diferentes por Zeroconf y UDPFinder");
 								}
 							}
@@ -146,8 +152,6 @@ namespace ZALREBEX.BusquedaEquipos
 
                     if (!Encontrado)
                         {
-                        // Only devices found by UDPFinder alone bring Simulado and Filtros into
-                        // the list.
                         ListaEquipos.Add(new DatosBasicosEquipo()
 							{
 							DirIP = EquipoUDPFinder.DirIP,
@@ -343,9 +347,9 @@ namespace ZALREBEX.BusquedaEquipos
             int EquiposOmitidos = 0;
             foreach (DatosEquipoBD EquipoBD in DatosConfig.Equipos.Values)
                 {
-                // Only records whose Filtros contains filtro as a substring take part in paging.
+                // Only records with filtro among their comma-separated Filtros take part in paging.
                 // Non-matching records do not advance the count.
-                if (EquipoBD.Filtros.Contains(filtro))
+                if (EquipoBD.Filtros.Split(',').Contains(filtro))
                     {
                     // numeroPagina starts at 1. With page 3 and 10 per page, the first 20 matches
                     // are skipped, the 21st to 30th are checked, and the loop stops once 30

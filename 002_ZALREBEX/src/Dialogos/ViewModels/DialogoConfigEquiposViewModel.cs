@@ -386,6 +386,7 @@ namespace ZALREBEX.Dialogos.ViewModels
                             VersionFirmware = E.VersiónFirmware.ToString(),
                             Orden = NuevoNum,
                             Simulado = E.Simulado,
+                            Filtros = E.Filtros
                         };
 
                         EquiposBD_Temp.Add(NuevoEquipo);
@@ -471,6 +472,7 @@ namespace ZALREBEX.Dialogos.ViewModels
                         Modo = V.DatosEquipo.Modo,
                         VersionFirmware = V.DatosEquipo.VersiónFirmware.ToString(),
                         Orden = NuevoNum,
+                        Filtros = V.DatosEquipo.Filtros
                     });
                 }
                 else

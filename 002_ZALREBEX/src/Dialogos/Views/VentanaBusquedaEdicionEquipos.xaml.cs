@@ -539,9 +539,11 @@ namespace ZALREBEX.Dialogos.Views
                         Modelo = V.DatosEquipo.Modelo,
                         Modo = V.DatosEquipo.Modo,
                         Orden = Orden,
-                        VersionFirmware = V.DatosEquipo.VersiónFirmware.ToString()
+                        VersionFirmware = V.DatosEquipo.VersiónFirmware.ToString(),
+                        Filtros = V.DatosEquipo.Filtros
                     };
                     EquiposBD_Temp.Add(eq);
+                    NumEquiposEnBD = EquiposBD_Temp.Count;
                     dgEquiposBD.Items.Refresh();
                     btnAceptar.IsEnabled = true;
                 }

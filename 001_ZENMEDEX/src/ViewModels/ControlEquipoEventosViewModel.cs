@@ -82,12 +82,21 @@ namespace ZENMEDEX.ViewModels
                     if (EnviarConfirmado)
                     {
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                        // Enviando and the wait cursor are only cleared after the await succeeds;
-                        // if the send throws, both stay set.
+                        // Enviando and the wait cursor are cleared whether or not the send succeeds.
                         Evento.Enviando = true;
-                        await Equipo.EnviaEventoVirtualAsync(NumEvento);
-                        Evento.Enviando = false;
-                        System.Windows.Input.Mouse.OverrideCursor = null;
+                        try
+                        {
+                            await Equipo.EnviaEventoVirtualAsync(NumEvento);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Log(this, ex);
+                        }
+                        finally
+                        {
+                            Evento.Enviando = false;
+                            System.Windows.Input.Mouse.OverrideCursor = null;
+                        }
                     }
                 }
             }

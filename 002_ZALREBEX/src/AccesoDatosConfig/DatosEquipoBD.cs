@@ -202,6 +202,7 @@ namespace ZALREBEX.AccesoDatosConfig
                 Orden = this.Orden,
                 VersionFirmware = this.VersionFirmware,
                 Simulado = this.Simulado,
+                FirmwareActualizado = this.FirmwareActualizado,
                 Filtros = this.Filtros
             };
         }

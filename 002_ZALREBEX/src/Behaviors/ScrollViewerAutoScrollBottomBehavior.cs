@@ -22,7 +22,7 @@ namespace ZALREBEX.Behaviors
                     scrollViewer.ScrollToEnd();
                     // Without this reset, a second assignment of true would not be a change, and
                     // the callback would not run again.
-                    SetAutoScrollToBottom(o, false);                    
+                    o.SetCurrentValue(AutoScrollToBottomProperty, false);
                 }
             }));
 

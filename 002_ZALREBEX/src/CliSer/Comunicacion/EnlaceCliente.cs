@@ -83,7 +83,7 @@ namespace ZALREBEX.CliSer.Comunicacion
         {
             Thread TareaEster = new Thread(() =>
             {
-                string RemoteEP = SocketEnlace.RemoteEndPoint.ToString();
+                string RemoteEP = RemoteEndPoint?.ToString();
                 IniciaRecepcion();
                 int Resultado = WaitHandle.WaitAny(new WaitHandle[] { MsgConexionRecibido, MsgTestRecibido }, TimeOutEstablecimiento);
                 if (Resultado == 1)
@@ -107,7 +107,11 @@ namespace ZALREBEX.CliSer.Comunicacion
 
             if (SocketEnlace != null)
             {
-                SocketEnlace.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    SocketEnlace.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException) { }
                 SocketEnlace.Close();
                 SocketEnlace.Dispose();
                 SocketEnlace = null;

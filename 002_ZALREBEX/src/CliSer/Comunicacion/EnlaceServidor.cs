@@ -110,6 +110,9 @@ namespace ZALREBEX.CliSer.Comunicacion
                 {
                     if (!Test)
                     {
+                        // El acuse de una conexión anterior rechazada no vale para esta
+                        EstablecimientoConexionTerminado.Reset();
+
                         // Envío del mensaje de conexión
                         MCS_Conexion Msg = new MCS_Conexion();
                         Msg.Inicio = DateTime.Now;
@@ -131,7 +134,7 @@ namespace ZALREBEX.CliSer.Comunicacion
                             Stop();
                         }
                         else
-                            Resultado = true;
+                            Resultado = Conectado;
                     }
                     else
                     {

@@ -39,6 +39,11 @@ namespace ZALREBEX.CliSer.Comunicacion
         protected StringBuilder SbDatosRecibidos = new StringBuilder();
 
 	    /// <summary>
+	    /// Decodificador que conserva los bytes de un carácter partido entre dos recepciones
+	    /// </summary>
+        private readonly Decoder DecodificadorRecepcion = Encoding.UTF8.GetDecoder();
+
+	    /// <summary>
 	    /// Wait handle para que no nos envíen nada más hasta que no hayamos enviado el anterior
 	    /// </summary>
         protected ManualResetEvent EnvioTerminado = new ManualResetEvent(false);
@@ -78,7 +83,7 @@ namespace ZALREBEX.CliSer.Comunicacion
                 string sMensXml = Mensajes.MsgCliSrv.ToXml(Mensaje);
 
 				//Envía definitivamente el mensaje
-                byte[] byteData = Encoding.ASCII.GetBytes(sMensXml);
+                byte[] byteData = Encoding.UTF8.GetBytes(sMensXml);
                 SocketEnlace.BeginSend(byteData, 0, byteData.Length, 0, SendCallback, null);
 
             }
@@ -123,7 +128,7 @@ namespace ZALREBEX.CliSer.Comunicacion
 			            iIndiceFinTrans = Array.IndexOf(Buffer, Mensajes.MsgCliSrv.EndOfTransmission, iIni, iNuevosDatosRecibidos - iIni);
 		                if (iIndiceFinTrans != -1)
 		                {
-			                 SbDatosRecibidos.Append(System.Text.Encoding.ASCII.GetString(Buffer, iIni, iIndiceFinTrans - iIni));
+			                 SbDatosRecibidos.Append(DecodificaRecibido(iIni, iIndiceFinTrans - iIni));
 
 			                //Compruebo el mensaje recibido, creo el objeto mensaje y lo lanzo en un evento
 			                Mensajes.MsgCliSrv Mensaje = Mensajes.MsgCliSrv.FromXml(SbDatosRecibidos.ToString()); //Me cepillo además el carácter final ascii==3
@@ -153,7 +158,7 @@ namespace ZALREBEX.CliSer.Comunicacion
 		                else
 		                {
 			                //No ha llegado el end of transmission
-			                SbDatosRecibidos.Append(System.Text.Encoding.ASCII.GetString(Buffer, iIni, iNuevosDatosRecibidos-iIni));
+			                SbDatosRecibidos.Append(DecodificaRecibido(iIni, iNuevosDatosRecibidos-iIni));
 							bEstamosEnAlgo = false;
 						}
 		            }
@@ -176,6 +181,13 @@ namespace ZALREBEX.CliSer.Comunicacion
         }
 
 	    protected abstract void ProcesaMensaje(Mensajes.MsgCliSrv Mensaje);
+
+	    private string DecodificaRecibido(int iIni, int iLongitud)
+	    {
+		    char[] aChars = new char[DecodificadorRecepcion.GetCharCount(Buffer, iIni, iLongitud)];
+		    int iChars = DecodificadorRecepcion.GetChars(Buffer, iIni, iLongitud, aChars, 0);
+		    return new string(aChars, 0, iChars);
+	    }
 
 	    private void SendCallback(IAsyncResult ar)
         {

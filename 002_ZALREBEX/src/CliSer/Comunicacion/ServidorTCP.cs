@@ -124,6 +124,9 @@ namespace ZALREBEX.CliSer.Comunicacion
         {
             if (!Iniciado)
             {
+                // Espera a que el hilo de escucha anterior haya terminado, como mucho un segundo: su
+                // último log puede esperar al hilo que llama a Start
+                TareaEsperaConexiones?.Join(1000);
                 Cerrando = false;
                // Arranca el hilo de escucha del servidor TCP/IP
                 TareaEsperaConexiones = new Thread(ProcedimientoEsperaNuevasConexiones);
@@ -161,10 +164,13 @@ namespace ZALREBEX.CliSer.Comunicacion
 
         public static void DistribuyeMensajeEquipo(MsgCliSrvEquipo Mensaje)
         {
-            foreach (EnlaceCliente C in ListaClientes)
+            lock (ListaClientes_Lock)
             {
-                if (C.NumsSerieEquiposSuscritos != null && C.NumsSerieEquiposSuscritos.Contains(Mensaje.NumSerieEquipo))
-                    C.Envia(Mensaje);
+                foreach (EnlaceCliente C in ListaClientes)
+                {
+                    if (C.NumsSerieEquiposSuscritos != null && C.NumsSerieEquiposSuscritos.Contains(Mensaje.NumSerieEquipo))
+                        C.Envia(Mensaje);
+                }
             }
         }
 
@@ -289,6 +295,8 @@ namespace ZALREBEX.CliSer.Comunicacion
         private static MCS_AckConexion Cliente_OnValidarConexion(EnlaceCliente Cliente)
         {
             MCS_AckConexion Ack = new MCS_AckConexion();
+            lock (ListaClientes_Lock)
+            {
             if (MaxClientes > 0)
             {
                 if (ListaClientes.Count == MaxClientes)
@@ -320,6 +328,7 @@ namespace ZALREBEX.CliSer.Comunicacion
 
                 LanzaLog(NivelesLog.Info, $"Cliente {Cliente} conectado");
                 return Ack;
+            }
             }
         }
 

@@ -52,9 +52,9 @@ namespace ZALREBEX.Equipo.Config.Calendarios
             for (int i = 0; i < 7; i++)
             {
                 // All weekdays are cleared first so that only the ones listed under "weekday" end
-                // up active. If the list is absent, the loop below never runs, no Dia is marked
-                // DesactivadoPorDiaSemana, and the section still writes back with no weekday list.
-                DiaSemanaActivo[i] = false;
+                // up active. If the list is absent, every weekday stays active, the loop below never
+                // runs and no Dia is marked DesactivadoPorDiaSemana.
+                DiaSemanaActivo[i] = !DefCal.Lists.ContainsKey("weekday");
             }
             if (DefCal.Lists.ContainsKey("weekday"))
             {
@@ -129,11 +129,12 @@ namespace ZALREBEX.Equipo.Config.Calendarios
                 DateTime DI = Conversiones.FromFechaUCI(A[0]);
                 DateTime DF = Conversiones.FromFechaUCI(A[1]);
                 // Range ends are looked up in Dias, which includes the padding days before the
-                // start and after the end; if either end is not found, IndexOf returns -1, so an
-                // unknown start makes the loop begin at -1 and an unknown end makes it run zero
-                // times.
+                // start and after the end; an end that is not found is clamped to the edge of Dias
+                // on its side, so only the overlapping part is applied.
                 int PosDI = Dias.IndexOf(Dias.Find(D => D.IgualA(DI)));
                 int PosDF = Dias.IndexOf(Dias.Find(D => D.IgualA(DF)));
+                if (PosDI == -1) PosDI = Dias.Count > 0 && DI < Dias[0].Date ? 0 : Dias.Count;
+                if (PosDF == -1) PosDF = Dias.Count > 0 && DF < Dias[0].Date ? -1 : Dias.Count - 1;
                 for (int i = PosDI; i <= PosDF; i++)
                 {
                     Dias[i].ActivadoPorUsuario = Activar;

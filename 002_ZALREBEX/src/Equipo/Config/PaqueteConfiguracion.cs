@@ -78,11 +78,12 @@ namespace ZALREBEX.Equipo.Config
             // file's original path, then the "Ficheros/" entries, which look up that path by name.
             PaqueteConfiguracion NuevoPaquete = new PaqueteConfiguracion();
             Dictionary<string, string> DictPaths = new Dictionary<string, string>();
+            ZipFile zip = null;
 
             try
             {
                 // Abrimos el fichero y recorremos la lista de elementos del ZIP recibido
-                ZipFile zip = new ZipFile(File.OpenRead(Archivo));
+                zip = new ZipFile(File.OpenRead(Archivo));
                 foreach (ZipEntry entry in zip)
                 {
                     if (entry.IsFile && entry.Name == "Defs")
@@ -189,6 +190,10 @@ namespace ZALREBEX.Equipo.Config
                 NuevoPaquete.ErrorCreacion = Error;
 
                 Logger.Log("PaqueteConfiguracion.Importar", NivelesLog.Error, Error, "");
+            }
+            finally
+            {
+                if (zip != null) zip.Close();
             }
 
             // A package is returned even on failure; ErrorCreacion is the only sign that it is

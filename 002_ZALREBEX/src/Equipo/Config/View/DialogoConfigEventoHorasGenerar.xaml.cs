@@ -76,10 +76,14 @@ namespace ZALREBEX.Equipo.Config.View
               error = ValidaIntervalo();
             break;
         }
-        // The indexer runs per bound property, so ErrorGeneral holds only the most recently
-        // validated field's result; a valid field checked after an invalid one clears it and
-        // enables Aceptar.
-        ErrorGeneral = error;
+        // The indexer runs per bound property, so ErrorGeneral is recomputed from every field
+        // on each call and Aceptar stays disabled while any field is invalid.
+        string general = Validacion.ValidaHoraMinutos(HoraInicio);
+        if (String.IsNullOrEmpty(general))
+          general = Validacion.ValidaHoraMinutos(HoraFinal);
+        if (String.IsNullOrEmpty(general))
+          general = ValidaIntervalo();
+        ErrorGeneral = general;
         return error;
       }
     }

@@ -491,8 +491,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         {
             if (Inicializado)
             {
-                // Clear raises Reset, not Remove, so CmdEliminaZonas empties the file list but
-                // leaves the zone names inside the groups.
+                // Clear raises Reset, not Remove, so CmdEliminaZonas removes the zones one by one
+                // to have their names taken out of the groups.
                 if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
                 {
                     // Elimina también las Zonas que estén en los grupos
@@ -602,11 +602,11 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 
             buscandoZonas = true;
             Mouse.OverrideCursor = Cursors.Wait;
-            // The search request is awaited before the try block, so an exception from it skips
-            // the reset below, and buscandoZonas stays true and blocks later searches.
-            string res = await Equipo.BuscaZonasConsolaAsync();
+            // The search request is awaited inside the try block, so an exception from it still
+            // reaches the reset below.
             try
             {
+                string res = await Equipo.BuscaZonasConsolaAsync();
                 // An empty reply or the literal NIL, compared case-insensitively, is taken as no
                 // connection to the console.
                 if ((!string.IsNullOrEmpty(res)) && (res.ToUpper() != "NIL"))
@@ -627,6 +627,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             }
             catch (Exception e)
             {
+                Mouse.OverrideCursor = null;
                 Console.WriteLine(e.Message);
             }
 
@@ -673,6 +674,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 nuevasZonas.RemoveAt(nuevasZonas.Count - 1);
             }
 
+            nuevasZonas.RemoveAll(z => string.IsNullOrWhiteSpace(z) || z.StartsWith("NAMELISTALL:"));
+
             // Elimina todas aquellas zonas que ya existan
             foreach (var z in Zonas)
             {
@@ -692,8 +695,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             // Añade aquellas zonas que no existen en la colección
             var diferencia = nuevasZonas;
 
-            // Nothing here drops the NAMELISTALL header piece or the empty pieces, so they are
-            // added as zones along with the real names.
+            // The NAMELISTALL header piece and the empty pieces were dropped above, so only the
+            // real names are added as zones.
             if (diferencia.Count > 0)
             {
                 foreach (string z in diferencia)
@@ -724,7 +727,10 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     mCmdEliminaZonas = new RelayCommand(
                         o =>
                         {
-                            Zonas.Clear();
+                            while (Zonas.Count > 0)
+                            {
+                                Zonas.RemoveAt(Zonas.Count - 1);
+                            }
                         });
                 }
 
@@ -847,9 +853,9 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     if (mZonas == null)
                     {
                         mZonas = new BindingList<string>();
-                        // Built from the zones option split on '|'. An empty option gives one
-                        // empty entry, and SeccGrupo must not be null here.
-                        foreach (string z in SeccGrupo.GetValorOpcion("zones").Split('|'))
+                        // Built from the zones option split on '|'. An empty option gives no
+                        // entries, and SeccGrupo must not be null here.
+                        foreach (string z in SeccGrupo.GetValorOpcion("zones").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             mZonas.Add(z);
                         }
@@ -2085,9 +2091,9 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         {
             ValidaDialogo();
 
-            // Chime files that are on but missing from the device are added directly, and
-            // HayErroresEnDialogo was already set by ValidaDialogo. So these alone do not stop the
-            // check.
+            // Chime files that are on but missing from the device are added directly, without
+            // setting HayErroresEnDialogo: they are reported here but do not disable accepting,
+            // because picking another chime runs no validation that would enable it again.
             if (GetOpcionEnFichero("ipconsole", "general", "start_enabled") == "1")
             {
                 // Comprueba si existe el fichero DingDong Inicial
@@ -2108,7 +2114,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 }
             }
 
-            if (HayErroresEnDialogo)
+            if (ErroresEnDialogo.Count > 0)
             {
                 string Mensaje = DialogoConfigEquipo.msgErrorDatosEnEquipo + "\r\n";
                 Mensaje += string.Join("\r\n", ErroresEnDialogo);

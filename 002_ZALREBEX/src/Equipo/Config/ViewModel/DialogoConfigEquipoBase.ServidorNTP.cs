@@ -65,8 +65,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                 {
                     if (mCmdPedirHora == null)
                     {
-                        // Neither flag is reset before testing, so after a failed and then a good
-                        // test both can be true until the address changes.
+                        // Each test sets both flags from its own result, so at most one of them
+                        // is true.
                         mCmdPedirHora = new RelayCommand(async o =>
                         {
                             Mouse.OverrideCursor = Cursors.Wait;
@@ -75,10 +75,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                             if (Equipo != null)
                             {
                                 bool Ok = await Equipo.Configurador.CheckNTPDateAsync(Direccion);
-                                if (Ok)
-                                    Contesta = true;
-                                else
-                                    NoContesta = true;
+                                Contesta = Ok;
+                                NoContesta = !Ok;
                             }
                             Mouse.OverrideCursor = null;
                         });

@@ -175,9 +175,9 @@ namespace ZALREBEX.Equipo.Config.ViewModel
 		{
 			DatosCambiados = true;
 
-			// The error flag reflects only the hour that raised this change, not every hour in the
-			// list.
-			HayErroresEnDialogo = !string.IsNullOrEmpty(((HoraViewModel)sender).Error);
+			// The error flag reflects every hour in the list, not only the hour that raised this
+			// change.
+			HayErroresEnDialogo = Horas.Any(h => !string.IsNullOrEmpty(h.Error));
 		}
 
 		/// <summary>

@@ -38,8 +38,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         public string Error { get; private set; }
         /// <summary>
         /// IDataErrorInfo indexer, queried by WPF binding validation per property name. Each call
-        /// overwrites Error and HayErroresEnDialogo, so the flag reflects only the most recently
-        /// validated property.
+        /// recomputes HayErroresEnDialogo from the zone name validation.
         /// </summary>
         public string this[string Propiedad]
         {
@@ -54,9 +53,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                         HayErroresEnDialogo = !string.IsNullOrEmpty(Error);
                         return Error;
                     default:
-                        // Any other property name clears the flag, even if NombreZona was invalid
-                        // on the previous call.
-                        HayErroresEnDialogo = false;
+                        // Any other property name keeps the flag in line with the zone name.
+                        HayErroresEnDialogo = !string.IsNullOrEmpty(Validacion.ValidaLongitudYCaracteres(NombreZona, 16, false));
                         return "";
                 }
             }

@@ -554,7 +554,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                     Int32 Idx = Calendarios.IndexOf(CalendarioSeleccionado);
                     Calendarios.Remove(CalendarioSeleccionado);
                     CalendarioEventos TmpCal = new CalendarioEventos(VM.DefCalUCI, PrimerDiaSemana);
-                    TmpCal.Idx = Idx;
+                    TmpCal.Idx = Idx + 1;
                     Calendarios.Insert(Idx, TmpCal);
                     // Si han cambiado el nombre, tendré que hacerlo en los eventos que lo usaban
                     if (TmpCal.Nombre != NombreAnterior)
@@ -746,6 +746,8 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             Dialogo.Filter = Properties.DialogoConfigProgramadorEventos.txtFiltroCalendarios;
             if (Dialogo.ShowDialog() == true)
             {
+                try
+                {
                 UCI_ConfigFile FCal = new UCI_ConfigFile(Dialogo.FileName);
                 // An imported calendar file must hold exactly one section, and it must be of type
                 // calendar. Anything else is logged with the reason and reported to the user with
@@ -775,6 +777,12 @@ namespace ZALREBEX.Equipo.Config.ViewModel
                         DatosCambiados = true;
                         Avisador.AvisaInfo(View, String.Format(CultureInfo.InvariantCulture, Properties.DialogoConfigProgramadorEventos.msgCalendarioImportadoOK, SecCal.GetValorOpcion("name")));
                     }
+                }
+                }
+                catch (Exception Ex)
+                {
+                    Error = true;
+                    Log(NivelesLog.Error, Ex.Message, nameof(ImportarCalendario));
                 }
                 if (Error)
                     Avisador.AvisaError(View, String.Format(CultureInfo.InvariantCulture, Properties.DialogoConfigProgramadorEventos.msgErrImportarCalendario, Dialogo.FileName), nameof(ImportarCalendario));

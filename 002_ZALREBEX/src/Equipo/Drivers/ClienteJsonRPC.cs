@@ -234,6 +234,8 @@ namespace ZALREBEX.Equipo.Drivers
             if (Cliente != null)
             {
                 Cliente?.Dispose();
+                Cliente = null;
+                CreaClienteHttp();
             }
             OnDesconectado?.Invoke(this, EventArgs.Empty);
         }

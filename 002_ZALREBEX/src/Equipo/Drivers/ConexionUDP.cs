@@ -173,17 +173,17 @@ namespace ZALREBEX.Equipo.Drivers {
 			while (!FinTareaRecepción) {
 				try {
 					if (Receiver == null) {
-						// Bound to the sender's local endpoint, so replies addressed to the port
-						// the request left from arrive here.
-						Receiver = new UdpClient(LocalEP);
+						// Uses the sender's socket, so replies addressed to the port the request
+						// left from arrive here.
+						Receiver = Sender;
 					}
 					byte[] Datos = Receiver.Receive(ref RemoteEP);
 					// A count of 2 splits at the first ';' only, so the reply text may itself
 					// contain ';'.
 					string[] RespuestaID = Encoding.ASCII.GetString(Datos, 0, Datos.Length).Split(new char[] { ';' }, 2);
 					// The semaphore's maximum is 1, and releasing only at count 0 avoids
-					// SemaphoreFullException. Any datagram wakes the waiter, but only a matching
-					// id sets Respuesta.
+					// SemaphoreFullException. Only a matching id sets Respuesta and wakes the
+					// waiter.
 					if (EsperandoRespuesta.CurrentCount == 0) {
 						if (RespuestaID[0] == IdEsperada) {
 							this.Conectado = true;
@@ -191,7 +191,6 @@ namespace ZALREBEX.Equipo.Drivers {
 							EsperandoRespuesta.Release();
 						}
 						else {
-							EsperandoRespuesta.Release();
 						}
 					}
 				}

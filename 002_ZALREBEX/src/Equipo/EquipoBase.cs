@@ -1047,7 +1047,7 @@ namespace ZALREBEX.Equipo
                 {
                     Razón = Properties.TextosEquipo.txtErrorInterno;
                 }
-                // Each check below overwrites NuevoEstado, so the last one that matches sets the
+                // Each check below sets NuevoEstado, but a Warning never replaces an Error
                 // level. Razón, by contrast, collects every reason, separated by commas.
                 if (this.Modelo.TieneDetFalloAmpli && this.FalloAmpli)
                 {
@@ -1057,19 +1057,19 @@ namespace ZALREBEX.Equipo
                 if (this.Modelo.EsBocina && this.EstadoSpeaker_160X == EstadosSpeaker160X.Error)
                 {
                     Razón = Razón.AñadeTextoConSeparador(Properties.TextosEquipo.txtFalloSpeaker160X, ",");
-                    NuevoEstado = NivelesAlarma.Warning;
+                    if (NuevoEstado != NivelesAlarma.Error) NuevoEstado = NivelesAlarma.Warning;
                 }
                 if (this.Modelo.IdModelo == IdsModelo.Mod_136X)
                 {
                     if (this.EstadoLinea136X == EstadosLinea136X.Error)
                     {
                         Razón = Razón.AñadeTextoConSeparador(Properties.TextosEquipo.txtFalloLinea136X, ",");
-                        NuevoEstado = NivelesAlarma.Warning;
+                        if (NuevoEstado != NivelesAlarma.Error) NuevoEstado = NivelesAlarma.Warning;
                     }
                     else if (this.EstadoLinea136X == EstadosLinea136X.NoCalibrado)
                     {
                         Razón = Razón.AñadeTextoConSeparador(Properties.TextosEquipo.txtFalloLinea136XNoCalibrada, ",");
-                        NuevoEstado = NivelesAlarma.Warning;
+                        if (NuevoEstado != NivelesAlarma.Error) NuevoEstado = NivelesAlarma.Warning;
                     }
                 }
                 //Miramos si hay algún servicio reproduciendo

@@ -480,6 +480,8 @@ namespace ZALREBEX.Equipo
                     this.Log(NivelesLog.Info, "Comunicación por UDP fallida. Se intenta por Http", "IniciaConexionAsync");
                     ConexionHttpForzada = true;
                     AsignaDriver();//Cambia la asignación
+                    TiempoRefrescoEstado = AccesoDatosConfig.DatosConfig.ParámetroInt("TiempoRefrescoEstado", 20) * 1000;
+                    TimerConsultaEstado.Interval = TiempoRefrescoEstado;
                     await DriverEquipo.ConectaAsync();
                     }
                 await ConsultaEstadoAsync(false);

@@ -38,6 +38,8 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
                 ActualizaOpciones();
 
                 NotifyPropertyChanged();
+                NotifyPropertyChanged(nameof(OpcionesVisibles));
+                NotifyPropertyChanged(nameof(EstadoVisible));
             }
         }
 

@@ -150,6 +150,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 			//Borro lista de actualizadores
 			ListaActualizadoresPag2.Children.Clear();
 			ListaActualizadoresPag3.Children.Clear();
+			ListaUpdaters.Clear();
 
 			//Busco equipos
 			await BuscadorEquipos.BuscaEquiposAsync();
@@ -821,16 +822,6 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 		//------------------------------------------------------------
 		private void MySelf_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			CanceladorEsperas.Cancel();
-			if (Paquete != null)
-			{
-				Paquete.Dispose();
-			}
-			//Destruye los updaters
-			foreach (FirmwareUpdater U in ListaUpdaters)
-			{
-				U.Dispose();
-			}
 			if (Descargando == true)
 			{
 				if (Avisador.PreguntaBool(Properties.TextosWizardFirmwareUpdate.txtCancelarDescarga, false, null))
@@ -840,7 +831,18 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 				else
 				{
 					e.Cancel = true;
+					return;
 				}
+			}
+			CanceladorEsperas.Cancel();
+			if (Paquete != null)
+			{
+				Paquete.Dispose();
+			}
+			//Destruye los updaters
+			foreach (FirmwareUpdater U in ListaUpdaters)
+			{
+				U.Dispose();
 			}
 		}
 
@@ -1017,8 +1019,11 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
 				//Evitar que se eecute el evento tick siempre de presentarse lista vacía
 				LanzaOnLog(NivelesLog.Debug, "Salta timer verificación versión pero no hay pendientes. Se detiene el timer", "");
 				TimerVerificacion.Stop();
-				Actualizando = false;
-				MostrarBotonNueva = true;
+				if (NumActualizados >= NumEquiposActualizar)
+				{
+					Actualizando = false;
+					MostrarBotonNueva = true;
+				}
 				return;
 			}
 

@@ -65,6 +65,7 @@ namespace ZALREBEX.Equipo.SSH_SCP
             // The reader starts before the shell so output produced as the shell starts is picked
             // up.
             TareaRecepción = new Thread(new ThreadStart(ProcesoLectura));
+            TareaRecepción.IsBackground = true;
             TareaRecepción.Start();
             this.shell = ClienteSSH.CreateShell(StreamInput, StreamOutput, StreamExtendedOuput);
             this.shell.Start();
@@ -111,6 +112,23 @@ namespace ZALREBEX.Equipo.SSH_SCP
         {
             // Clearing the flag ends the reader loop after its current pass.
             this.Iniciado = false;
+            if (TareaRecepción != null && TareaRecepción != Thread.CurrentThread)
+            {
+                // Espera acotada: un manejador de DatosRecibidos que espere al hilo que llama a
+                // Dispose no debe bloquearlo para siempre.
+                TareaRecepción.Join(1000);
+            }
+            if (this.shell != null)
+            {
+                if (this.shell.IsStarted)
+                {
+                    this.shell.Stop();
+                }
+                this.shell.Dispose();
+            }
+            outputStreamWriter.Dispose();
+            StreamOutput.Dispose();
+            StreamExtendedOuput.Dispose();
         }
     }
 }

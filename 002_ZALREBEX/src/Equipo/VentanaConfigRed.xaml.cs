@@ -122,8 +122,8 @@ namespace ZALREBEX.Equipo
                 // This reads the same parameter key as the query-all wait time.
                 UF.TimeOutGetNetConfig = DatosConfig.ParámetroInt("UDPFinder_TiempoEsperaQueryAll", -1);
                 UF.DirIpEnvío = DatosConfig.ParámetroString("UDPFinder_DirIpEnvío", "");
-                // The wait cursor is cleared only on the normal path. If ConsultaEquipo throws,
-                // the catch below never resets OverrideCursor.
+                // The wait cursor is cleared on the normal path, and the catch below also resets
+                // OverrideCursor if ConsultaEquipo throws.
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 DatosEquipoUdpFinder DatosEquipo = UF.ConsultaEquipo(NumeroSerie);
                 UF.Dispose();
@@ -151,7 +151,7 @@ namespace ZALREBEX.Equipo
                     ErrorConsulta = true;
                 }
             }
-            catch (Exception e) { LanzaOnLog(NivelesLog.Error, "Excepción inesperada: " + e.Message, "LeeConfiguracion"); }
+            catch (Exception e) { Mouse.OverrideCursor = null; ErrorConsulta = true; LanzaOnLog(NivelesLog.Error, "Excepción inesperada: " + e.Message, "LeeConfiguracion"); }
         }
 
         private void btnCambiar_Click(object sender, RoutedEventArgs e)
@@ -203,8 +203,19 @@ namespace ZALREBEX.Equipo
                     // The log entry is written before sending, so it is recorded even if
                     // CambiaDatosRedEquipo throws.
                     LanzaOnLog(NivelesLog.Info, "Enviada orden cambio configuración de red al equipo con NumeroSerie=" + NumSerie + ": [" + DatosCambio+"]", "");
-                    UF.CambiaDatosRedEquipo(NumSerie, DatosEquipo);
-                    UF.Dispose();
+                    try
+                    {
+                        UF.CambiaDatosRedEquipo(NumSerie, DatosEquipo);
+                    }
+                    catch (Exception ex)
+                    {
+                        LanzaOnLog(NivelesLog.Error, "Excepción inesperada: " + ex.Message, "btnCambiar_Click");
+                        return;
+                    }
+                    finally
+                    {
+                        UF.Dispose();
+                    }
                     // The flag is set after the send call returns. Nothing in this method checks
                     // whether the device applied the change.
                     ConfiguraciónCambiada = true;

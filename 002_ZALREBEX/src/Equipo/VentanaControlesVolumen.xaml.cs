@@ -91,6 +91,7 @@ namespace ZALREBEX.Equipo
 			{
 				this.Equipo = Equipo;
 				this.Equipo.PropertyChanged += Equipo_PropertyChanged;
+				this.Closed += (s, args) => Equipo.PropertyChanged -= Equipo_PropertyChanged;
 
 				// Establecemos el título
 				if (!String.IsNullOrEmpty(this.Equipo.Alias))
@@ -140,6 +141,7 @@ namespace ZALREBEX.Equipo
 			if (Contador == 0)
 			{
 				LanzaOnLog(NivelesLog.Warning, "No hay controles de volumen creados en el equipo.");
+				Equipo.PropertyChanged -= Equipo_PropertyChanged;
 				throw new SinGestoresVolumenExcepcion();
 			}
 		}

@@ -64,9 +64,31 @@ namespace ZALREBEX.Equipo.Views
 
             BeginStoryboard inicioNuevo = new BeginStoryboard();
             inicioNuevo.Storyboard = storyboardNuevo;
-            // This swaps in the rebuilt action.
-            IndicadorActividad.Style.Triggers[0].EnterActions.Clear();
-            IndicadorActividad.Style.Triggers[0].EnterActions.Add(inicioNuevo);
+            // The applied style is sealed, so trigger 0 is rebuilt with the new action in a copy
+            // of the style. Applying the copy starts the new animation if the indicator is
+            // visible; otherwise it starts the next time IsVisible becomes true.
+            IndicadorActividad.Style = CopiaEstiloConInicio(IndicadorActividad.Style, inicioNuevo);
+        }
+
+        /// <summary>
+        /// Copia del estilo con la acción de entrada de su primer trigger cambiada por inicioNuevo
+        /// </summary>
+        internal static Style CopiaEstiloConInicio(Style estiloActual, BeginStoryboard inicioNuevo)
+        {
+            Trigger triggerActual = (Trigger)estiloActual.Triggers[0];
+            Trigger triggerNuevo = new Trigger { Property = triggerActual.Property, Value = triggerActual.Value, SourceName = triggerActual.SourceName };
+            foreach (SetterBase setter in triggerActual.Setters)
+                triggerNuevo.Setters.Add(setter);
+            triggerNuevo.EnterActions.Add(inicioNuevo);
+
+            Style estiloNuevo = new Style(estiloActual.TargetType, estiloActual.BasedOn);
+            estiloNuevo.Resources = estiloActual.Resources;
+            foreach (SetterBase setter in estiloActual.Setters)
+                estiloNuevo.Setters.Add(setter);
+            estiloNuevo.Triggers.Add(triggerNuevo);
+            for (int i = 1; i < estiloActual.Triggers.Count; i++)
+                estiloNuevo.Triggers.Add(estiloActual.Triggers[i]);
+            return estiloNuevo;
         }
     }
 }

@@ -73,10 +73,11 @@ namespace ZALREBEX.Equipo.Views
 
                         BeginStoryboard _NuevoBeginStoryboard = new BeginStoryboard();
                         _NuevoBeginStoryboard.Storyboard = _rStoryboardClonado;
-                        // The old BeginStoryboard is replaced, so the new duration applies the
-                        // next time IsVisible becomes true.
-                        IndicadorActividad.Style.Triggers[0].EnterActions.Clear();
-                        IndicadorActividad.Style.Triggers[0].EnterActions.Add(_NuevoBeginStoryboard); // Ponemos la animación nueva en el mismo trigger
+                        // The applied style is sealed, so trigger 0 is rebuilt with the new
+                        // BeginStoryboard in a copy of the style. Applying the copy starts the new
+                        // animation if the indicator is visible; otherwise it starts the next time
+                        // IsVisible becomes true.
+                        IndicadorActividad.Style = MiniaturaEquipo.CopiaEstiloConInicio(IndicadorActividad.Style, _NuevoBeginStoryboard); // Ponemos la animación nueva en el trigger equivalente
                     }
                 }
             }

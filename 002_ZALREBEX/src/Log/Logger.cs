@@ -496,11 +496,16 @@ namespace ZALREBEX.Log
                 {
                     await PermisoEscrituraFichero.WaitAsync();
 
-                    await mWritter.WriteLineAsync(Linea);
+                    try
+                    {
+                        await mWritter.WriteLineAsync(Linea);
 
-                    // El Flush, va fuera, consultado en StackOverflow parece ralentizar
-
-                    PermisoEscrituraFichero.Release();
+                        // El Flush, va fuera, consultado en StackOverflow parece ralentizar
+                    }
+                    finally
+                    {
+                        PermisoEscrituraFichero.Release();
+                    }
 
                     TamañoFichero += Linea.Length;
                 }

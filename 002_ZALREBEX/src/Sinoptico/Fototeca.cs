@@ -20,9 +20,10 @@ namespace ZALREBEX.Sinoptico
         public List<string> ListaArchivos
         {
             // Each get returns a new copy, so changing the returned list does not change Imagenes.
-            get { return Imagenes.Keys.ToList(); }
+            get { mListaArchivos = Imagenes.Keys.ToList(); return mListaArchivos; }
             set
             {
+                mListaArchivos = new List<string>(value);
                 foreach (var archivo in value)
                 {
                     // The path is plain concatenation, so UbicacionArchivos must already be set

@@ -34,12 +34,12 @@ namespace ZALREBEX.Sinoptico.Interaccion.Estados
             var Estados = ListaEnlaces.Select(E => E.EstadoIndicador.ToUpper()).Distinct().ToList();
             foreach (var Es in Estados)
             {
-                // Only "ACTIVO" gets priority 0. Every other state name, whatever it is, gets
-                // priority 1 and is later shown as Error.
+                // Only "ACTIVO" gets priority 0 and "REPOSO" priority -1. Every other state name,
+                // whatever it is, gets priority 1 and is later shown as Error.
                 ListaActivadoresEstado L = new ListaActivadoresEstado()
                 {
                     Estado = Es,
-                    Prioridad = (Es == "ACTIVO" ? 0 : 1),
+                    Prioridad = (Es == "ACTIVO" ? 0 : (Es == "REPOSO" ? -1 : 1)),
                     Activadores = CreaActivadores(Equipos, ListaEnlaces.FindAll(E => E.EstadoIndicador.ToUpper() == Es))
                 };
                 // A state whose links all lack a device or a valid condition still gets a list,
@@ -83,7 +83,7 @@ namespace ZALREBEX.Sinoptico.Interaccion.Estados
             // en qué estado debe estar el indicador
             foreach (var L in ListasActivadores)
             {
-                // The lists are ordered by descending priority, so non-ACTIVO lists come first.
+                // The lists are ordered by descending priority, so error lists come first and REPOSO lists last.
                 // When an error condition and an active condition hold at once, the indicator
                 // shows Error.
                 foreach (var Ac in L.Activadores)
@@ -94,6 +94,8 @@ namespace ZALREBEX.Sinoptico.Interaccion.Estados
                         // ponemos el indicador en el estado dicho en la lista
                         if (L.Estado.ToUpper() == "ACTIVO")
                             Indicador.Estado = EstadosIndicador.Activo;
+                        else if (L.Estado.ToUpper() == "REPOSO")
+                            Indicador.Estado = EstadosIndicador.Reposo;
                         else
                             Indicador.Estado = EstadosIndicador.Error;
                         // The first active trigger decides the state, and the remaining lists are

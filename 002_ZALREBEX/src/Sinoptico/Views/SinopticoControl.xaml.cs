@@ -462,9 +462,10 @@ namespace ZALREBEX.Sinoptico.Views
             {
                 case AccionesMenu.ArchivoNuevo:
                 case AccionesMenu.ArchivoAbrir:
-                case AccionesMenu.ArchivoGuardarComo:
                 case AccionesMenu.ArchivoSalir:
                     return true;
+                case AccionesMenu.ArchivoGuardarComo:
+                    return (HaySinóptico);
                 case AccionesMenu.ArchivoGuardar:
                     // Saving in place needs a file already known from an open or a Save as, and it
                     // also needs unsaved changes. Otherwise only Save as is available.
@@ -476,7 +477,7 @@ namespace ZALREBEX.Sinoptico.Views
                 case AccionesMenu.ArchivoFinEdición:
                     return (EdicionActiva);
                 case AccionesMenu.PaginaNueva:
-                    return true;
+                    return (HaySinóptico);
                 case AccionesMenu.PaginaNombre:
                 case AccionesMenu.PaginaFondo:
                 case AccionesMenu.PaginaBorrar:
@@ -488,7 +489,7 @@ namespace ZALREBEX.Sinoptico.Views
                 case AccionesMenu.PaginaOrdenMenos:
                     return ((Tabs != null) && (Tabs.SelectedIndex >= 1));
                 case AccionesMenu.FototecaAbrir:
-                    return (true);
+                    return (HaySinóptico);
                 case AccionesMenu.IndicadorNuevo:
                     return ControlPaginaSeleccionado != null;
                 case AccionesMenu.IndicadorPegar:

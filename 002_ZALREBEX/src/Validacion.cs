@@ -115,9 +115,9 @@ namespace ZALREBEX
 		{
 			if (String.IsNullOrEmpty(Valor)) return "";
 			string msg = "";
-			// The pattern is not anchored, so any text containing a valid time such as "x12:30y"
-			// passes; "24:00" fails.
-			string patron = @"([0-1][0-9]|2[0-3]):[0-5][0-9]";
+			// The pattern is anchored, so the whole text must be a valid time; "x12:30y"
+			// and "24:00" fail.
+			string patron = @"^([0-1][0-9]|2[0-3]):[0-5][0-9]$";
 			Match m = Regex.Match(Valor, patron);
 			if (!m.Success) msg = Properties.Validacion.msgErrorHoraMinutos;
 			return msg;

@@ -119,7 +119,9 @@ namespace GARDEMEX
             // Pone el Pipe a cargar
             if (((Gst.Element)Pipeline).SetState(State.Playing) == StateChangeReturn.Failure)
             {
-                // When the pipeline fails to start, this returns with Enviando still true.
+                // When the pipeline fails to start, it is set to Null and Enviando is cleared.
+                Pipeline.SetState(State.Null);
+                Enviando = false;
                 return;
             }
 
@@ -254,10 +256,12 @@ namespace GARDEMEX
                 if (!string.IsNullOrEmpty(AuxIP))
                     Pipe1 = Pipe1 + "bind-address=" + AuxIP;
                 Pipeline = (Pipeline)Parse.Launch(Pipe1);
-                // When the pipeline fails to start, this returns with Enviando still true, which
-                // blocks later EnviaEntradaAudio calls until Stop is called.
+                // When the pipeline fails to start, it is set to Null and Enviando is cleared, so
+                // later EnviaEntradaAudio calls can start a new send.
                 if (Pipeline.SetState(State.Playing) == StateChangeReturn.Failure)
                 {
+                    Pipeline.SetState(State.Null);
+                    Enviando = false;
                     return;
                 }
 
@@ -274,6 +278,7 @@ namespace GARDEMEX
             catch (Exception e)
             {
                 OnError(string.Format("Excepción: {0}", e));
+                Enviando = false;
             }
         }
 

@@ -59,6 +59,20 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public void Calendario_SinListaDiasSemanaYConRangoQueEmpiezaAntes()
+        {
+            // Sin lista weekday todos los días de la semana están activos; el rango excluido empieza antes del calendario
+            CalendarioEventos Cal = new CalendarioEventos(new UCI_ConfigFile("config calendar\n\toption name 'Libre'\n\toption start_date '2026-03-01'\n" +
+                "\toption stop_date '2026-03-31'\n\tlist excluded_dates '2026-02-20/2026-03-03'\n", null).Sections[0], DayOfWeek.Monday);
+            Assert.False(DiaDe(Cal, 3).Activado);
+            Assert.True(DiaDe(Cal, 4).Activado);
+
+            // Al desactivar los domingos se guardan los demás días de la semana
+            Cal.CambiarActivacionDiaSemana(Cal.PosEnSemana(DayOfWeek.Sunday), true);
+            Assert.Equal(new[] { "mon", "tue", "wed", "thu", "fri", "sat" }, Cal.ToUCI_Section().GetList("weekday"));
+        }
+
+        [Fact]
         public void Evento_SeccionIdaYVueltaYSimulacionConFiltros()
         {
             UCI_ConfigFile F = new UCI_ConfigFile(Scheduler, "/etc/config/scheduler");

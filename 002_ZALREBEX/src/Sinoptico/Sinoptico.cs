@@ -241,10 +241,11 @@ namespace ZALREBEX.Sinoptico
             Sinoptico retSinoptico = new Sinoptico();
 
             byte[] Buffer = new byte[4096];
+            ZipFile zf = null;
             // Leemos el fichero ZIP
             try
             {
-                ZipFile zf = new ZipFile(File.OpenRead(Archivo));
+                zf = new ZipFile(File.OpenRead(Archivo));
 
                 foreach (ZipEntry zipEntry in zf) 
                 {
@@ -310,6 +311,11 @@ namespace ZALREBEX.Sinoptico
                 ZALREBEX.Log.Logger.Log("Sinoptico", ZALREBEX.Log.NivelesLog.Error, MsgError, "");
                 ZALREBEX.Avisos.Avisador.AvisaError(MsgError, false);
                 return null;
+            }
+            finally
+            {
+                // Cierra el ZIP y su fichero también cuando la carga falla
+                zf?.Close();
             }
         }
         #endregion

@@ -86,6 +86,15 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public void Validacion_HoraMinutosExigeElTextoEntero()
+        {
+            Assert.Equal("", Validacion.ValidaHoraMinutos("12:30"));
+            // Una hora válida dentro de un texto más largo no vale como HH:mm
+            Assert.NotEqual("", Validacion.ValidaHoraMinutos("12:305"));
+            Assert.NotEqual("", Validacion.ValidaHoraMinutos("112:30"));
+        }
+
+        [Fact]
         public void Conversiones_TextosIdaYVuelta()
         {
             foreach (ModosTrabajo M in Enum.GetValues(typeof(ModosTrabajo)))

@@ -267,6 +267,16 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public void EstadoEquipo_UnFalloDeAltavozNoRebajaUnError()
+        {
+            // Modo cliente sin supervisor ni mixer (error interno) y además el altavoz en fallo
+            var E = new EquipoCli("SN1", "127.0.0.1", "Bocina", "", true, IdsModelo.Mod_1601, ModosTrabajo.Cliente, "", "1.8.2");
+            E.MensajeRecibido(new MCS_Estado { Conectado = true, Accesible = true, Estado = "speaker:ERROR;" });
+            Assert.Equal(NivelesAlarma.Error, E.EstadoInterno);
+            Assert.True(E.FalloGeneral);
+        }
+
+        [Fact]
         public void VersiónFirmware_ComparaNúmeroANúmero()
         {
             Assert.True(new VersiónFirmwareEquipo("0.5.10") > new VersiónFirmwareEquipo("0.5.9"));

@@ -79,5 +79,23 @@ namespace ZALREBEX.Tests
             }
             File.Delete(Wav);
         }
+
+        [Fact]
+        public void EnvioQueNoArranca_NoQuedaEnviando()
+        {
+            using (var Udp = Receptor(out int Puerto))
+            {
+                var Streamer = new AudioStreamer();
+                Streamer.EnviaFicheroMulticast(Path.Combine(Path.GetTempPath(), "gardemex_no_existe.wav"), "127.0.0.1", Puerto);
+                Assert.False(Streamer.Enviando);
+
+                // Un dispositivo de entrada que no se puede abrir
+                Streamer.EnviaEntradaAudio("no-existe", "127.0.0.1:" + Puerto);
+                var Reloj = Stopwatch.StartNew();
+                while (Streamer.Enviando && Reloj.ElapsedMilliseconds < 5000)
+                    Thread.Sleep(10);
+                Assert.False(Streamer.Enviando);
+            }
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace ZALREBEX.Equipo
                     Mouse.OverrideCursor = Cursors.Wait;
                     var Datos = MyFinder.ConsultaEquipo(NumSerie);
                     MyFinder.Dispose();
-                    // The wait cursor is restored only on the normal path.
+                    // The wait cursor is restored here, and in the catch below if the lookup throws.
                     Mouse.OverrideCursor = null;
 
                     if (Datos != null)
@@ -113,6 +113,7 @@ namespace ZALREBEX.Equipo
                 }
                 catch (Exception ex)
                 {
+                    Mouse.OverrideCursor = null;
                     LanzaOnLog(Log.NivelesLog.Error, "Excepción inesperada: " + ex.Message);
                 }
 

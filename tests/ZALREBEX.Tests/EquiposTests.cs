@@ -239,6 +239,25 @@ namespace ZALREBEX.Tests
                 ServidorTCP.Stop();
             }
         }
+
+        [Fact]
+        public async Task CliSer_SiElServidorRechazaLaConexiónStartDevuelveFalse()
+        {
+            ServidorTCP.PuertoEscucha = 32418;
+            ServidorTCP.Start();
+            // Sin usuario el servidor rechaza la conexión
+            var Enlace = new EnlaceServidor("127.0.0.1", ServidorTCP.PuertoEscucha) { Nombre = "Cliente", Usuario = "" };
+            try
+            {
+                await Task.Delay(200);
+                Assert.False(Enlace.Start());
+            }
+            finally
+            {
+                Enlace.Stop();
+                ServidorTCP.Stop();
+            }
+        }
     }
 
     /// <summary>

@@ -258,6 +258,31 @@ namespace ZALREBEX.Tests
                 ServidorTCP.Stop();
             }
         }
+
+        [Fact]
+        public async Task CliSer_ElServidorRecibeElUsuarioYElNombreConAcentos()
+        {
+            // El servidor los anota al validar la conexión, antes de contestar
+            string Recibido = null;
+            EventHandler Anota = (S, E) => Recibido = Recibido ?? ServidorTCP.ListaClientes.Select(C => C.Usuario + "@" + C.Nombre).LastOrDefault();
+            ServidorTCP.PuertoEscucha = 32419;
+            ServidorTCP.NumClientesCambiado += Anota;
+            ServidorTCP.Start();
+            var Enlace = new EnlaceServidor("127.0.0.1", ServidorTCP.PuertoEscucha) { Nombre = "Recepción", Usuario = "Begoña" };
+            try
+            {
+                await Task.Delay(200);
+                Enlace.Start();
+                await RedPruebas.EsperaAsync(() => Recibido != null);
+                Assert.Equal("Begoña@Recepción", Recibido);
+            }
+            finally
+            {
+                Enlace.Stop();
+                ServidorTCP.NumClientesCambiado -= Anota;
+                ServidorTCP.Stop();
+            }
+        }
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 using ZALREBEX.AccesoDatosConfig;
@@ -279,6 +280,32 @@ namespace ZALREBEX.Tests
             finally
             {
                 Enlace.Stop();
+                ServidorTCP.NumClientesCambiado -= Anota;
+                ServidorTCP.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task CliSer_UnClienteQueCortaSinEnviarNadaNoTiraElServidor()
+        {
+            bool Cerrado = false;
+            EventHandler Anota = (S, E) => Cerrado = true;
+            ServidorTCP.PuertoEscucha = 32420;
+            ServidorTCP.NumClientesCambiado += Anota;
+            ServidorTCP.Start();
+            try
+            {
+                await Task.Delay(200);
+                var Cliente = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                Cliente.Connect("127.0.0.1", ServidorTCP.PuertoEscucha);
+                // Sin espera al cerrar, la conexión se corta con un reset
+                Cliente.LingerState = new LingerOption(true, 0);
+                Cliente.Close();
+                // El servidor cierra su enlace con ese cliente y sigue en marcha
+                await RedPruebas.EsperaAsync(() => Cerrado);
+            }
+            finally
+            {
                 ServidorTCP.NumClientesCambiado -= Anota;
                 ServidorTCP.Stop();
             }

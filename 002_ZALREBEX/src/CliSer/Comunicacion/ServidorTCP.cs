@@ -297,38 +297,38 @@ namespace ZALREBEX.CliSer.Comunicacion
             MCS_AckConexion Ack = new MCS_AckConexion();
             lock (ListaClientes_Lock)
             {
-            if (MaxClientes > 0)
-            {
-                if (ListaClientes.Count == MaxClientes)
+                if (MaxClientes > 0)
+                {
+                    if (ListaClientes.Count == MaxClientes)
+                    {
+                        Ack.ConexionAceptada = false;
+                        Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.LimiteAlcanzado;
+
+                        LanzaLog(NivelesLog.Warning, $"Intento de conexión que rebasa el máximo: Cliente {Cliente}");
+                        return Ack;
+                    }
+                }
+
+                // Antes de meterlo en la lista valido el mensaje de establecimiento
+                if (string.IsNullOrEmpty(Cliente.Nombre) || string.IsNullOrEmpty(Cliente.Usuario))
                 {
                     Ack.ConexionAceptada = false;
-                    Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.LimiteAlcanzado;
+                    Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.ClienteOUsuarioVacios;
 
-                    LanzaLog(NivelesLog.Warning, $"Intento de conexión que rebasa el máximo: Cliente {Cliente}");
+                    LanzaLog(NivelesLog.Error, $"Intento de conexión de cliente sin nombre o usuario: Cliente {Cliente}");
                     return Ack;
                 }
-            }
+                else
+                {
+                    Ack.ConexionAceptada = true;
+                    Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.Ninguno;
 
-            // Antes de meterlo en la lista valido el mensaje de establecimiento
-            if (string.IsNullOrEmpty(Cliente.Nombre) || string.IsNullOrEmpty(Cliente.Usuario))
-            {
-                Ack.ConexionAceptada = false;
-                Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.ClienteOUsuarioVacios;
+                    ListaClientes.Add(Cliente);
+                    InformaListaClientesCambiada();
 
-                LanzaLog(NivelesLog.Error, $"Intento de conexión de cliente sin nombre o usuario: Cliente {Cliente}");
-                return Ack;
-            }
-            else
-            {
-                Ack.ConexionAceptada = true;
-                Ack.MotivoDenegacion = MCS_AckConexion.MotivosDenegacion.Ninguno;
-
-                ListaClientes.Add(Cliente);
-                InformaListaClientesCambiada();
-
-                LanzaLog(NivelesLog.Info, $"Cliente {Cliente} conectado");
-                return Ack;
-            }
+                    LanzaLog(NivelesLog.Info, $"Cliente {Cliente} conectado");
+                    return Ack;
+                }
             }
         }
 

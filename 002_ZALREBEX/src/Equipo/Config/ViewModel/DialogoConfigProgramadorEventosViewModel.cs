@@ -748,36 +748,36 @@ namespace ZALREBEX.Equipo.Config.ViewModel
             {
                 try
                 {
-                UCI_ConfigFile FCal = new UCI_ConfigFile(Dialogo.FileName);
-                // An imported calendar file must hold exactly one section, and it must be of type
-                // calendar. Anything else is logged with the reason and reported to the user with
-                // the file name.
-                if ((FCal == null) || (FCal.Sections.Count != 1))
-                {
-                    Error = true;
-                    Log(NivelesLog.Error, "Fichero de calendario no existe o con varias secciones", nameof(ImportarCalendario));
-                }
-                else
-                {
-                    UCI_Section SecCal = FCal.Sections[0];
-                    if (SecCal.Type != "calendar")
+                    UCI_ConfigFile FCal = new UCI_ConfigFile(Dialogo.FileName);
+                    // An imported calendar file must hold exactly one section, and it must be of type
+                    // calendar. Anything else is logged with the reason and reported to the user with
+                    // the file name.
+                    if ((FCal == null) || (FCal.Sections.Count != 1))
                     {
                         Error = true;
-                        Log(NivelesLog.Error, "Primera sección fichero calendario no es 'calendar'", nameof(ImportarCalendario));
+                        Log(NivelesLog.Error, "Fichero de calendario no existe o con varias secciones", nameof(ImportarCalendario));
                     }
-                    else // Todo ok
+                    else
                     {
-                        // The name is made unique before the calendar is built, so an import never
-                        // collides with an existing name, and the message below shows the final
-                        // name.
-                        SecCal.Options["name"].Value = NombreCalendarioSinDuplicar(SecCal.Options["name"].Value, 0);
-                        CalendarioEventos Cal = new CalendarioEventos(SecCal, PrimerDiaSemana);
-                        Calendarios.Add(Cal); 
-                        CalendarioSeleccionado = Cal;
-                        DatosCambiados = true;
-                        Avisador.AvisaInfo(View, String.Format(CultureInfo.InvariantCulture, Properties.DialogoConfigProgramadorEventos.msgCalendarioImportadoOK, SecCal.GetValorOpcion("name")));
+                        UCI_Section SecCal = FCal.Sections[0];
+                        if (SecCal.Type != "calendar")
+                        {
+                            Error = true;
+                            Log(NivelesLog.Error, "Primera sección fichero calendario no es 'calendar'", nameof(ImportarCalendario));
+                        }
+                        else // Todo ok
+                        {
+                            // The name is made unique before the calendar is built, so an import never
+                            // collides with an existing name, and the message below shows the final
+                            // name.
+                            SecCal.Options["name"].Value = NombreCalendarioSinDuplicar(SecCal.Options["name"].Value, 0);
+                            CalendarioEventos Cal = new CalendarioEventos(SecCal, PrimerDiaSemana);
+                            Calendarios.Add(Cal); 
+                            CalendarioSeleccionado = Cal;
+                            DatosCambiados = true;
+                            Avisador.AvisaInfo(View, String.Format(CultureInfo.InvariantCulture, Properties.DialogoConfigProgramadorEventos.msgCalendarioImportadoOK, SecCal.GetValorOpcion("name")));
+                        }
                     }
-                }
                 }
                 catch (Exception Ex)
                 {

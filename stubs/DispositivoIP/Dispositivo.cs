@@ -182,8 +182,7 @@ namespace DispositivoIP
                 DateTime Local = DateTime.ParseExact(Parámetros.Substring(3).Trim('\''), "yyyy-M-d H:m:s", CultureInfo.InvariantCulture);
                 DesfaseHora = Local - ZonaHoraria - DateTime.UtcNow;
             }
-            bool Utc = Parámetros.Contains("-u");
-            TimeSpan Zona = Utc ? TimeSpan.Zero : ZonaHoraria;
+            TimeSpan Zona = Parámetros.Contains("-u") ? TimeSpan.Zero : ZonaHoraria;
             DateTime Hora = DateTime.UtcNow + DesfaseHora + Zona;
             return Hora.ToString("ddd, dd MMM yyyy HH:mm:ss ", CultureInfo.InvariantCulture) + (Zona < TimeSpan.Zero ? "-" : "+") + Zona.ToString("hhmm");
         }

@@ -190,8 +190,6 @@ namespace ZALREBEX.Equipo.Drivers {
 							this.Respuesta = RespuestaID[1];
 							EsperandoRespuesta.Release();
 						}
-						else {
-						}
 					}
 				}
 				catch (SocketException excepcion) {

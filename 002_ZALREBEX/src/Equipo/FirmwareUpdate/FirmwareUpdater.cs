@@ -245,8 +245,7 @@ namespace ZALREBEX.Equipo.FirmwareUpdate
                     // No se espera su fin (p. ej. un reinicio que corta la conexión): se le da un momento
                     // para arrancar y se ignora su resultado.
                     LanzaOnLog(NivelesLog.Debug, "Ejecuta: " + Texto);
-                    Task<ResultadoComando> Tarea = Cliente.EjecutaComandoAsync(Texto);
-                    await Task.WhenAny(Tarea, Task.Delay(2000, Token));
+                    await Task.WhenAny(Cliente.EjecutaComandoAsync(Texto), Task.Delay(2000, Token));
                     break;
                 case "EJECUTAYESPERA":
                     LanzaOnLog(NivelesLog.Debug, "Ejecuta y espera: " + Texto);

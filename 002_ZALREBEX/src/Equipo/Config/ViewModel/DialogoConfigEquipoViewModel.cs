@@ -115,7 +115,7 @@ namespace ZALREBEX.Equipo.Config.ViewModel
         internal void ConfiguraServicio(DialogoConfigServicioBaseViewModel VM, Window Dialogo)
         {
             UCI_ConfigFile Fichero = GetFicheroServicio(VM.NombreFicheroUCI);
-            VM.FicheroUCI = Fichero != null ? (UCI_ConfigFile)Fichero.Clone() : new UCI_ConfigFile("", "/etc/config/" + VM.NombreFicheroUCI);
+            VM.FicheroUCI = Fichero != null ? (UCI_ConfigFile)Fichero.Clone() : new UCI_ConfigFile("", ConfigEquipo.CarpetaConfig + VM.NombreFicheroUCI);
             Dialogo.Owner = View;
             Dialogo.Title = DatosConfig.TituloDialogos;
             Dialogo.DataContext = VM;

@@ -51,9 +51,9 @@ namespace ZALREBEX.Equipo.Config.Calendarios
             //Ahora tendremos que carcar los días desactivados por diferente configuración de UCI
             for (int i = 0; i < 7; i++)
             {
-                // All weekdays are cleared first so that only the ones listed under "weekday" end
-                // up active. If the list is absent, every weekday stays active, the loop below never
-                // runs and no Dia is marked DesactivadoPorDiaSemana.
+                // With a "weekday" list, all weekdays are cleared first so that only the listed ones
+                // end up active. Without it every weekday is active, the loop below never runs and
+                // no Dia is marked DesactivadoPorDiaSemana.
                 DiaSemanaActivo[i] = !DefCal.Lists.ContainsKey("weekday");
             }
             if (DefCal.Lists.ContainsKey("weekday"))

@@ -19,7 +19,8 @@ namespace ZALREBEX.Sinoptico
         [XmlArrayItem("Archivo")]
         public List<string> ListaArchivos
         {
-            // Each get returns a new copy, so changing the returned list does not change Imagenes.
+            // Each get returns a new copy, kept in mListaArchivos: changing it does not change Imagenes,
+            // and the names the serializer adds to it are the ones Importa() loads.
             get { mListaArchivos = Imagenes.Keys.ToList(); return mListaArchivos; }
             set
             {

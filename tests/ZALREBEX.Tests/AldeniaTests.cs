@@ -31,13 +31,7 @@ namespace ZALREBEX.Tests
 
         public void Dispose()
         {
-            if (DatosConfig.BdConfig != null)
-            {
-                DatosConfig.Cierra();
-                DatosConfig.BdConfig = null;
-            }
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(Carpeta, true);
+            DatosConfigTests.CierraYBorra(Carpeta);
         }
 
         /// <summary>

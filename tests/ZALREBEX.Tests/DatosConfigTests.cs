@@ -29,6 +29,14 @@ namespace ZALREBEX.Tests
 
         public void Dispose()
         {
+            CierraYBorra(Carpeta);
+        }
+
+        /// <summary>
+        /// Cierra la base de datos abierta por una prueba y borra su carpeta temporal
+        /// </summary>
+        internal static void CierraYBorra(string Carpeta)
+        {
             if (DatosConfig.BdConfig != null)
             {
                 DatosConfig.Cierra();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -162,10 +161,7 @@ namespace ZALREBEX.Tests
             }
             finally
             {
-                DatosConfig.Cierra();
-                DatosConfig.BdConfig = null;
-                SQLiteConnection.ClearAllPools();
-                Directory.Delete(Carpeta, true);
+                DatosConfigTests.CierraYBorra(Carpeta);
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -33,13 +32,7 @@ namespace ZALREBEX.Tests
 
         public void Dispose()
         {
-            if (DatosConfig.BdConfig != null)
-            {
-                DatosConfig.Cierra();
-                DatosConfig.BdConfig = null;
-            }
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(Carpeta, true);
+            DatosConfigTests.CierraYBorra(Carpeta);
         }
 
         /// <summary>

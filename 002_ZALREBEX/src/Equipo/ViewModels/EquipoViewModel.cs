@@ -141,7 +141,7 @@ namespace ZALREBEX.Equipo.ViewModels
         public bool VolumenApagado => VolumenGeneralAnterior >= 0;
         public string ToolTipOnOff => VolumenApagado ? TextosMiniaturaEquipo.btnOnOffToolTip_On : TextosMiniaturaEquipo.btnOnOffToolTip_Off;
 
-        public bool EsBocina160X => Equipo != null && DefModelos.Bocinas.Contains(Equipo.Modelo.IdModelo);
+        public bool EsBocina160X => Equipo != null && Equipo.Modelo.EsBocina;
         public bool TieneLinea136X => Equipo != null && Equipo.EstadoLinea136X != EstadosLinea136X.NoAplicable && Equipo.EstadoLinea136X != EstadosLinea136X.Desconocido;
 
         /// <summary>

@@ -18,7 +18,6 @@ namespace ZALREBEX.Equipo.Drivers {
 		private Thread TareaRecepción;
 		private string Respuesta;
 		private IPEndPoint RemoteEP;
-		private IPEndPoint LocalEP;
 		private int MensajesNoRespondidos;
 		private Task<string> TareaEnvioPendiente;
 
@@ -79,7 +78,6 @@ namespace ZALREBEX.Equipo.Drivers {
 						Sender.Dispose();
 					}
 					Sender = new UdpClient(URI, Puerto);
-					LocalEP = (IPEndPoint)Sender.Client.LocalEndPoint;
 					RemoteEP = (IPEndPoint)Sender.Client.RemoteEndPoint;
 					if (TareaRecepción != null) {
 						// The flag is set before Abort so the old loop cannot start another pass.

@@ -20,7 +20,6 @@ namespace ZALREBEX.Equipo.Drivers {
 		private bool Cerrando;
 		private string Respuesta;
 		private IPEndPoint RemoteEP;
-		private IPEndPoint LocalEP;
 		private IPEndPoint ReceiverEP;
 		private int MensajesNoRespondidos;
 		private IPAddress DirIp;
@@ -57,7 +56,6 @@ namespace ZALREBEX.Equipo.Drivers {
 		public event EventHandler OnFalloConexión;
 
 		private SemaphoreSlim DatosRecibidos = new SemaphoreSlim(0, 1);
-		private ManualResetEvent ConexionEstablecida = new ManualResetEvent(false);
 		private ManualResetEvent EnvioTerminado = new ManualResetEvent(false);
 		private byte[] BufferRecepcion = new byte[1024];
 		private object ReceiveLock = new object();
@@ -93,8 +91,6 @@ namespace ZALREBEX.Equipo.Drivers {
 					// A datagram connect only fixes the peer, so it is done at once (Mono never
 					// completes BeginConnect on a datagram socket).
 					Sender.Connect(RemoteEP);
-					// Read after the connect, once the local port has been assigned.
-					LocalEP = (IPEndPoint)Sender.LocalEndPoint;
 				}
 				catch (Exception) {
 				}
@@ -121,15 +117,6 @@ namespace ZALREBEX.Equipo.Drivers {
 		}
 		public void Desconecta() {
 			Cierra();
-		}
-		private void SenderConnectCallback(IAsyncResult ar) {
-			try {
-				Sender.EndConnect(ar);
-				ConexionEstablecida.Set();
-			}
-			catch (Exception ex) {
-				this.Log(ZALREBEX.Log.NivelesLog.Error, "ConnectCallBack-->Excepción:" + ex.ToString());
-			}
 		}
 		private void SendCallback(IAsyncResult ar) {
 			if (Sender != null) {

@@ -71,7 +71,7 @@ namespace ZENMEDEX.ViewModels
         if (mBuscarAlInicio != value)
         {
           mBuscarAlInicio = value;
-          NotifyPropertyChanged(nameof(BuscarAlInicio));
+          NotifyPropertyChanged();
         }
       }
     }
@@ -96,7 +96,7 @@ namespace ZENMEDEX.ViewModels
         if (mComprobacionTerminada != value)
         {
           mComprobacionTerminada = value;
-          NotifyPropertyChanged(nameof(ComprobacionTerminada));
+          NotifyPropertyChanged();
         }
       }
     }
@@ -112,7 +112,7 @@ namespace ZENMEDEX.ViewModels
         if (mBtnBuscarHabilitado != value)
         {
           mBtnBuscarHabilitado = value;
-          NotifyPropertyChanged(nameof(BtnBuscarHabilitado));
+          NotifyPropertyChanged();
         }
       }
     }
@@ -128,7 +128,7 @@ namespace ZENMEDEX.ViewModels
         if (mTxtNumEquipos != value)
         {
           mTxtNumEquipos = value;
-          NotifyPropertyChanged(nameof(TxtNumEquipos));
+          NotifyPropertyChanged();
         }
       }
     }
@@ -191,7 +191,7 @@ namespace ZENMEDEX.ViewModels
         if (mIndiceEquipoSeleccionado != value)
         {
           mIndiceEquipoSeleccionado = value;
-          NotifyPropertyChanged(nameof(IndiceEquipoSeleccionado));
+          NotifyPropertyChanged();
         }
       }
     }

@@ -16,7 +16,7 @@ namespace ZALREBEX.Tests
     public class DatosConfigTests : IDisposable
     {
         private const string BdRES = "001_ZENMEDEX/src/ZALREBEX_RES_Data.db";
-        private const string BdLite = "003_AldeNia/src/AldeNia_Data.db";
+        internal const string BdLite = "003_AldeNia/src/AldeNia_Data.db";
 
         private readonly string Carpeta = Path.Combine(Path.GetTempPath(), "DatosConfig_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 
@@ -46,7 +46,7 @@ namespace ZALREBEX.Tests
             Directory.Delete(Carpeta, true);
         }
 
-        private static string RutaRepo(string Relativa)
+        internal static string RutaRepo(string Relativa)
         {
             DirectoryInfo D = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(D.FullName, "ZALREBEX.sln")))

@@ -143,9 +143,7 @@ namespace ZALREBEX.Tests
             DatosConfig.PathFicheroConfig = Carpeta;
             DatosConfig.NombreFicheroConfig = "Datos.db";
             DatosConfig.Password = "";
-            DirectoryInfo Raíz = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(Raíz.FullName, "ZALREBEX.sln"))) { Raíz = Raíz.Parent; }
-            File.Copy(Path.Combine(Raíz.FullName, "003_AldeNia/src/AldeNia_Data.db"), DatosConfig.FicheroConfig);
+            File.Copy(DatosConfigTests.RutaRepo(DatosConfigTests.BdLite), DatosConfig.FicheroConfig);
             try
             {
                 DatosConfig.Abre("Lite_V5");

@@ -92,9 +92,7 @@ namespace ZALREBEX.Tests
             DatosConfig.Cierra();
             Arranca();
             DatosConfig.GuardaParámetro("UDPFinder_DirIpEnvío", "127.0.0.1");
-            BuscadorEquipos.DirEnvioUDPFInder = "127.0.0.1";
             BuscadorEquipos.TiempoEsperaUDPFinder = 300;
-            BuscadorEquipos.TiempoEsperaZeroConf = 1;
             BuscadorEquipos.ReintentosZeroConf = 1;
             BuscadorEquipos.TiempoReintentosZeroConf = 1;
 

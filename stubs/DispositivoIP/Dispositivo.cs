@@ -273,27 +273,27 @@ namespace DispositivoIP
             var B = new List<byte> { Q[0], Q[1], 0x84, 0, 0, 0, 0, 4, 0, 0, 0, 0 };
             Registro(B, Servicio, 12, NombreDns(Instancia));
             Registro(B, Instancia, 33, new byte[] { 0, 0, 0, 0, 0, 80 }.Concat(NombreDns(Host)).ToArray());
-            var Txt = new List<byte>();
-            foreach (string T in new[] { "Version=" + Versión, "sn=" + NúmeroSerie, "model=" + Modelo, "mode=" + Modo, "name=" + Nombre })
-            {
-                byte[] Bytes = Encoding.UTF8.GetBytes(T);
-                Txt.Add((byte)Bytes.Length);
-                Txt.AddRange(Bytes);
-            }
-            Registro(B, Instancia, 16, Txt.ToArray());
+            Registro(B, Instancia, 16, Cadenas(new[] { "Version=" + Versión, "sn=" + NúmeroSerie, "model=" + Modelo, "mode=" + Modo, "name=" + Nombre }).ToArray());
             Registro(B, Host, 1, IPAddress.Parse(DirIP).GetAddressBytes());
             return B.ToArray();
         }
 
-        private static byte[] NombreDns(string Texto)
+        // Cada texto precedido de su longitud: etiquetas de un nombre DNS y cadenas de un registro TXT
+        private static List<byte> Cadenas(IEnumerable<string> Textos)
         {
             var B = new List<byte>();
-            foreach (string E in Texto.Split('.'))
+            foreach (string T in Textos)
             {
-                byte[] Bytes = Encoding.UTF8.GetBytes(E);
+                byte[] Bytes = Encoding.UTF8.GetBytes(T);
                 B.Add((byte)Bytes.Length);
                 B.AddRange(Bytes);
             }
+            return B;
+        }
+
+        private static byte[] NombreDns(string Texto)
+        {
+            List<byte> B = Cadenas(Texto.Split('.'));
             B.Add(0);
             return B.ToArray();
         }

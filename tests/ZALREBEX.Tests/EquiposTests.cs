@@ -332,6 +332,17 @@ namespace ZALREBEX.Tests
         }
 
         [Fact]
+        public async Task EquipoCli_UnEnvioQueFallaNoHaceFallarLosSiguientes()
+        {
+            var E = new EquipoCli() { NúmeroSerie = "SN7" };
+            int Envíos = 0;
+            E.EnviarMensaje += (S, M) => { if (Envíos++ == 0) throw new InvalidOperationException("Enlace caído"); };
+            await Assert.ThrowsAsync<InvalidOperationException>(() => E.EnviaEventoVirtualAsync(1));
+            Assert.True(await E.EnviaEventoVirtualAsync(2));
+            Assert.Equal(2, Envíos);
+        }
+
+        [Fact]
         public void EstadoEquipo_UnFalloDeAltavozNoRebajaUnError()
         {
             // Modo cliente sin supervisor ni mixer (error interno) y además el altavoz en fallo

@@ -72,8 +72,8 @@ namespace ZALREBEX.Equipo
 			Mensaje.Id = IdMsg++;
 			Mensaje.NumSerieEquipo = this.NúmeroSerie;
 
-			// The task field is reassigned before ProcEnvioAsync checks it, so the await inside
-			// ProcEnvioAsync mostly sees the task of this same send rather than the earlier one.
+			// ProcEnvioAsync runs up to its first await before the field is reassigned, so it
+			// checks the task of the earlier send.
 			TareaEnvioPendiente = ProcEnvioAsync(Mensaje);
 
 			await TareaEnvioPendiente;
@@ -83,10 +83,10 @@ namespace ZALREBEX.Equipo
 
 		async Task ProcEnvioAsync(MsgCliSrvEquipo Mensaje)
 		{
-			// Only RanToCompletion counts as finished, so a faulted or cancelled earlier send is
-			// awaited again and its exception is rethrown.
+			// Only a send still running is awaited. One that already ended, even faulted or
+			// cancelled, is not awaited again, so its exception reaches only its own caller.
 			if (TareaEnvioPendiente != null && 
-			    TareaEnvioPendiente.Status != TaskStatus.RanToCompletion)
+			    !TareaEnvioPendiente.IsCompleted)
 			{
 				await TareaEnvioPendiente;
 			}
@@ -98,8 +98,12 @@ namespace ZALREBEX.Equipo
 				if (Mensaje.EsperarRespuesta)
 				{
 					// The message must be registered before it is raised, so that a reply arriving
-					// synchronously still finds it.
-					MensajesPendientesRespuesta.Add(Mensaje);
+					// synchronously still finds it. Replies may be handled on the thread pool
+					// (MensajeRecibidoAsync), so the list is locked.
+					lock (MensajesPendientesRespuesta)
+					{
+						MensajesPendientesRespuesta.Add(Mensaje);
+					}
 				}
 				
 				EnviarMensaje(this, Mensaje);				
@@ -116,16 +120,20 @@ namespace ZALREBEX.Equipo
 			{
 				bool Encontrado = false;
 
-				// Matched entries stay in the list after release. A second reply with the same Id
-				// releases the semaphore again.
-				foreach (var MsgCliSrv in MensajesPendientesRespuesta)
+				// A matched entry leaves the list, so a second reply with the same Id is reported
+				// as not expected.
+				lock (MensajesPendientesRespuesta)
 				{
-					if (MsgCliSrv.Id == Mensaje.Id)
+					foreach (var MsgCliSrv in MensajesPendientesRespuesta)
 					{
-						Encontrado = true;
-						MsgCliSrv.Respuesta = Mensaje;
-						MsgCliSrv.RespuestaRecibida.Release();
-						break;
+						if (MsgCliSrv.Id == Mensaje.Id)
+						{
+							Encontrado = true;
+							MsgCliSrv.Respuesta = Mensaje;
+							MsgCliSrv.RespuestaRecibida.Release();
+							MensajesPendientesRespuesta.Remove(MsgCliSrv);
+							break;
+						}
 					}
 				}
 
@@ -271,6 +279,10 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
+				lock (MensajesPendientesRespuesta)
+				{
+					MensajesPendientesRespuesta.Remove(Msg);
+				}
 				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetHoraUTC'", "GetHoraUtcAsync");
 			}
 
@@ -298,6 +310,10 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
+				lock (MensajesPendientesRespuesta)
+				{
+					MensajesPendientesRespuesta.Remove(Msg);
+				}
 				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_LeeEstadoIO'", "LeeEstadoIOAsync");
 			}
 
@@ -383,6 +399,10 @@ namespace ZALREBEX.Equipo
 			}
 			else
 			{
+				lock (MensajesPendientesRespuesta)
+				{
+					MensajesPendientesRespuesta.Remove(Msg);
+				}
 				this.Log(ZALREBEX.Log.NivelesLog.Error, "Sin respuesta a 'MCS_GetUrlManualUsuario'", "UrlManualUsuarioAsync");
 			}
 			

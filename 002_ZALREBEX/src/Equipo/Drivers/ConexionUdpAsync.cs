@@ -119,9 +119,12 @@ namespace ZALREBEX.Equipo.Drivers {
 			Cierra();
 		}
 		private void SendCallback(IAsyncResult ar) {
-			if (Sender != null) {
-                    Sender.EndSend(ar);
+			// The send ends on the socket that began it, which Cierra or Conecta may have closed
+			// or replaced meanwhile.
+			try {
+                    ((Socket)ar.AsyncState).EndSend(ar);
 				}
+			catch (ObjectDisposedException) { }
 			  EnvioTerminado.Set();
 		}
 
@@ -165,7 +168,7 @@ namespace ZALREBEX.Equipo.Drivers {
 				byte[] DatosEnvio = Encoding.UTF8.GetBytes(IdEsperada + ";" + Orden);
 				if (Sender != null) {
 					// Not awaited, so the reply wait starts at once.
-					Sender.BeginSend(DatosEnvio, 0, DatosEnvio.Length, SocketFlags.None, SendCallback, null);
+					Sender.BeginSend(DatosEnvio, 0, DatosEnvio.Length, SocketFlags.None, SendCallback, Sender);
 				}
 				if (await EsperaRespuestaAsync()) {
 					this.OnMensajeRespondido();

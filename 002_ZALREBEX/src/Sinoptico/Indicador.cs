@@ -1393,6 +1393,8 @@ namespace ZALREBEX.Sinoptico
                 Nombre = Nombre,
                 Link = Link,
 
+                // The square flag goes before the sizes, so a non-square icon keeps both sides.
+                IconoCuadrado = IconoCuadrado,
                 AltoIcono = AltoIcono,
                 AnchoIcono = AnchoIcono,
                 ColorActivo = ColorActivo,
@@ -1422,7 +1424,6 @@ namespace ZALREBEX.Sinoptico
                 PathIconoError = PathIconoError,
                 PathIconoReposo = PathIconoReposo,
                 PosicionNombre = PosicionNombre,
-                IconoCuadrado = IconoCuadrado,
                 PosicionIcono = PosicionIcono,
                 ResaltarAutomáticamente = ResaltarAutomáticamente,
                 TamañoNombre = TamañoNombre,
@@ -1450,6 +1451,7 @@ namespace ZALREBEX.Sinoptico
             Destino.Nombre = Nombre;
             Destino.Link = Link;
 
+            Destino.IconoCuadrado = IconoCuadrado;
             Destino.AltoIcono = AltoIcono;
             Destino.AnchoIcono = AnchoIcono;
             Destino.ColorActivo = ColorActivo;
@@ -1479,7 +1481,6 @@ namespace ZALREBEX.Sinoptico
             Destino.PathIconoError = PathIconoError;
             Destino.PathIconoReposo = PathIconoReposo;
             Destino.PosicionNombre = PosicionNombre;
-            Destino.IconoCuadrado = IconoCuadrado;
             Destino.PosicionIcono = PosicionIcono;
             Destino.ResaltarAutomáticamente = ResaltarAutomáticamente;
             Destino.TamañoNombre = TamañoNombre;
@@ -2268,11 +2269,11 @@ namespace ZALREBEX.Sinoptico
                         // Each non-empty piece must contain a comma. Otherwise coords[1] throws
                         // IndexOutOfRangeException.
                         string[] coords = instr.Split(',');
-                        // NumberStyles.AllowDecimalPoint accepts digits and '.' only. The text
-                        // must follow the format written by VerticesToDatosPath: a command letter,
-                        // then "x,y" with no spaces. A value that fails to parse is stored as 0.
-                        double.TryParse(coords[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double x);
-                        double.TryParse(coords[1], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out double y);
+                        // NumberStyles.Float reads what VerticesToDatosPath writes: a sign, a
+                        // decimal point and an exponent. The text must follow its format: a
+                        // command letter, then "x,y". A value that fails to parse is stored as 0.
+                        double.TryParse(coords[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x);
+                        double.TryParse(coords[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y);
                         Point v = new Point(x, y);
                         Vertices.Add(v);
                         MarcasVertices.Add(NuevaMarcaVertice(v, Vertices.Count - 1));
@@ -2760,6 +2761,7 @@ namespace ZALREBEX.Sinoptico
                             break;
                         case AccionesEdicion.MoviendoIndicador:
                         case AccionesEdicion.MoviendoNombre:
+                        case AccionesEdicion.MoviendoIcono:
                             SeleccionaAcciónEdición(AccionesEdicion.Reposo);
                             Seleccionado = false;
                             break;

@@ -459,10 +459,13 @@ namespace ZALREBEX.Dialogos.ViewModels
                 // The next Orden is computed even when the device is rejected; in that case the
                 // value is not used.
                 NuevoNum++;
-                if (!YaEstaba)
+                // With a limit set, a full list takes no more devices, as the search does not.
+                if (NumMaxEquipos > 0 && EquiposBD_Temp.Count >= NumMaxEquipos)
                 {
-                    // Devices added here do not set DatosCambiados, and no limit check is made on
-                    // NumMaxEquipos.
+                    Avisador.AvisaError(string.Format(TextosVentanaBúsqueda.ErrNumEquiposRebasado, NumMaxEquipos), false);
+                }
+                else if (!YaEstaba)
+                {
                     EquiposBD_Temp.Add(new DatosEquipoBD()
                     {
                         NumeroSerie = V.DatosEquipo.NúmeroSerie,
@@ -474,6 +477,7 @@ namespace ZALREBEX.Dialogos.ViewModels
                         Orden = NuevoNum,
                         Filtros = V.DatosEquipo.Filtros
                     });
+                    DatosCambiados = true;
                 }
                 else
                 {

@@ -244,7 +244,7 @@ namespace ZALREBEX.Dialogos.Views
                     EquiposBD_Temp.Add(eq);
                 }
 
-                NumEquiposEnBD = NumEquipos;
+                NumEquiposEnBD = EquiposBD_Temp.Count;
                 dgEquiposBD.ItemsSource = EquiposBD_Temp;
                 Mouse.OverrideCursor = null;
                 Espera.Close();
@@ -274,7 +274,7 @@ namespace ZALREBEX.Dialogos.Views
                     EquiposBD_Temp.Add(eq);
                 }
 
-                NumEquiposEnBD = NumEquipos;
+                NumEquiposEnBD = EquiposBD_Temp.Count;
                 dgEquiposBD.ItemsSource = EquiposBD_Temp;
                 // Column 0 is Encontrado, which has no meaning when no search was made.
                 dgEquiposBD.Columns[0].Visibility = Visibility.Hidden;

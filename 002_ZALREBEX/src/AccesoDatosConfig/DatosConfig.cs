@@ -295,6 +295,8 @@ namespace ZALREBEX.AccesoDatosConfig
             catch (System.Exception ex)
             {
                 LanzaOnLog(Log.NivelesLog.Error, "Excepción: " + ex.Message);
+                // Sin el campo la actualización no sigue: Abre no guarda la versión nueva y la base queda cerrada
+                throw;
             }
         }
 

@@ -55,26 +55,35 @@ namespace AldeNia
                 isWorkingBackup = true;
                 // The database is copied into the chosen folder before any device is contacted. It
                 // overwrites a file of the same name already there.
-                CreaCopiaSeguridadDB();
-                int index = 1;
-                foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
+                try
                 {
-                    // Each EquipoIP gets the clone, not the entry held in DatosConfig.Equipos.
-                    DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
-
-                    EquipoIP Equipo = new EquipoIP(NuevosDatos);
-                    lblDescargando.Content = string.Format(Properties.TextosVentanaInstalacion.txtCreandoBackup, index, DatosConfig.Equipos.Count());
-                    index++;
-                    Equipo.Start();
-                    await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
-                    ExportarConfiguracion(Equipo);
-                    // Checked after the export, not before it, so a cancel still lets the current
-                    // device finish writing its package. A cancelled run also skips the success
-                    // notice but still resets the label and isWorkingBackup.
-                    if (stopBackup)
+                    CreaCopiaSeguridadDB();
+                    int index = 1;
+                    foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
                     {
-                        break;
+                        // Each EquipoIP gets the clone, not the entry held in DatosConfig.Equipos.
+                        DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
+
+                        EquipoIP Equipo = new EquipoIP(NuevosDatos);
+                        lblDescargando.Content = string.Format(Properties.TextosVentanaInstalacion.txtCreandoBackup, index, DatosConfig.Equipos.Count());
+                        index++;
+                        Equipo.Start();
+                        await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
+                        ExportarConfiguracion(Equipo);
+                        // Checked after the export, not before it, so a cancel still lets the current
+                        // device finish writing its package. A cancelled run also skips the success
+                        // notice but still resets the label and isWorkingBackup.
+                        if (stopBackup)
+                        {
+                            break;
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // Un fallo detiene la tarea como una cancelación: se avisa del error y no del final correcto
+                    stopBackup = true;
+                    Avisador.AvisaError(this, ex.Message, nameof(CargayExportaEquiposAsync));
                 }
                 Mouse.OverrideCursor = null;
                 if (!stopBackup)
@@ -97,21 +106,30 @@ namespace AldeNia
                 Mouse.OverrideCursor = Cursors.Wait;
                 stopBackup = false;
                 isWorkingBackup = true;
-                int index = 1;
-                foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
+                try
                 {
-                    DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
-
-                    EquipoIP Equipo = new EquipoIP(NuevosDatos);
-                    lblCargando.Content = string.Format(Properties.TextosVentanaInstalacion.txtCreandoBackup, index, DatosConfig.Equipos.Count());
-                    index++;
-                    Equipo.Start();
-                    await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
-                    await ImportarConfiguracion(Equipo);
-                    if (stopBackup)
+                    int index = 1;
+                    foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
                     {
-                        break;
+                        DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
+
+                        EquipoIP Equipo = new EquipoIP(NuevosDatos);
+                        lblCargando.Content = string.Format(Properties.TextosVentanaInstalacion.txtCreandoBackup, index, DatosConfig.Equipos.Count());
+                        index++;
+                        Equipo.Start();
+                        await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
+                        await ImportarConfiguracion(Equipo);
+                        if (stopBackup)
+                        {
+                            break;
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // Un fallo detiene la tarea como una cancelación: se avisa del error y no del final correcto
+                    stopBackup = true;
+                    Avisador.AvisaError(this, ex.Message, nameof(RestauraEquiposAsync));
                 }
                 Mouse.OverrideCursor = null;
                 if (!stopBackup)
@@ -310,27 +328,36 @@ namespace AldeNia
             Mouse.OverrideCursor = Cursors.Wait;
             stopBackup = false;
             isWorkingBackup = true;
-            int index = 1;
-            foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
+            try
             {
-                DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
-
-                EquipoIP Equipo = new EquipoIP(NuevosDatos);
-                lblSincronizando.Content = string.Format(Properties.TextosVentanaInstalacion.txtSincronizandoEquipos, index, DatosConfig.Equipos.Count());
-                index++;
-                Equipo.Start();
-                await Equipo.Configurador.ConectaClienteConfigAsync();
-                // The time is read per device, right before sending. Each device gets the current
-                // UTC time, not the time when the run started.
-                DateTime FechaDesdeMenu = DateTime.UtcNow;
-                await Equipo.Configurador.SetDateTimeUTCAsync(FechaDesdeMenu);
-                // Each device is disconnected before the next is contacted, so only one
-                // configuration client is open at a time.
-                Equipo.Configurador.DesconectaClienteConfig();
-                if (stopBackup)
+                int index = 1;
+                foreach (DatosEquipoBD DatosEquipo in DatosConfig.Equipos.Values)
                 {
-                    break;
+                    DatosEquipoBD NuevosDatos = (DatosEquipoBD)DatosEquipo.Clone();
+
+                    EquipoIP Equipo = new EquipoIP(NuevosDatos);
+                    lblSincronizando.Content = string.Format(Properties.TextosVentanaInstalacion.txtSincronizandoEquipos, index, DatosConfig.Equipos.Count());
+                    index++;
+                    Equipo.Start();
+                    await Equipo.Configurador.ConectaClienteConfigAsync();
+                    // The time is read per device, right before sending. Each device gets the current
+                    // UTC time, not the time when the run started.
+                    DateTime FechaDesdeMenu = DateTime.UtcNow;
+                    await Equipo.Configurador.SetDateTimeUTCAsync(FechaDesdeMenu);
+                    // Each device is disconnected before the next is contacted, so only one
+                    // configuration client is open at a time.
+                    Equipo.Configurador.DesconectaClienteConfig();
+                    if (stopBackup)
+                    {
+                        break;
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                // Un fallo detiene la tarea como una cancelación: se avisa del error y no del final correcto
+                stopBackup = true;
+                Avisador.AvisaError(this, ex.Message, nameof(PonerHoraEquiposAsync));
             }
             Mouse.OverrideCursor = null;
             if (!stopBackup)

@@ -145,7 +145,8 @@ namespace ZENMEDEX
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(Idioma);
 
                 #region Login usario
-                if (NivelAcceso != NivelesAcceso.Desarrollador)
+                // Con control de usuarios, el modo desarrollador pedido al arrancar también pasa por la clave
+                if (NivelAcceso != NivelesAcceso.Desarrollador || DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
                 {
                     if (DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
                     {
@@ -168,9 +169,13 @@ namespace ZENMEDEX
                         bool? Logeão = VA.ShowDialog();
                         if (Logeão == true)
                         {
-                            NivelAcceso = VA.NivelAcceso;
+                            // y sólo se mantiene con la clave de administrador
+                            if (NivelAcceso != NivelesAcceso.Desarrollador || VA.NivelAcceso != NivelesAcceso.Admin)
+                            {
+                                NivelAcceso = VA.NivelAcceso;
+                            }
 
-                            if (NivelAcceso == NivelesAcceso.Admin)
+                            if (VA.NivelAcceso == NivelesAcceso.Admin)
                             {
                                 DatosConfig.GuardaParámetro("UltimoAcceso", "Admin", true);
                             }

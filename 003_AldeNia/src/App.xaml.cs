@@ -113,7 +113,8 @@ namespace AldeNia
 				//-------------------------------------------------------------
 				//      Muestra la ventana de verificación de usuario
 				//-------------------------------------------------------------
-				if (NivelAcceso != ZALREBEX.Definiciones.NivelesAcceso.Desarrollador)
+				// Con control de usuarios, el modo desarrollador pedido al arrancar también pasa por la clave
+				if (NivelAcceso != ZALREBEX.Definiciones.NivelesAcceso.Desarrollador || ZALREBEX.AccesoDatosConfig.DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
 				{
 					if (ZALREBEX.AccesoDatosConfig.DatosConfig.ParámetroBool("ActivarControlUsuarios", false))
 					{
@@ -130,8 +131,10 @@ namespace AldeNia
 						var R = V_Acceso.ShowDialog();
 						if (R == true)
 						{
-							NivelAcceso = V_Acceso.NivelAcceso;
-							if (NivelAcceso == NivelesAcceso.Admin)
+							// y sólo se mantiene con la clave de administrador
+							if (NivelAcceso != NivelesAcceso.Desarrollador || V_Acceso.NivelAcceso != NivelesAcceso.Admin)
+								NivelAcceso = V_Acceso.NivelAcceso;
+							if (V_Acceso.NivelAcceso == NivelesAcceso.Admin)
 								DatosConfig.GuardaParámetro("UltimoAcceso", "Admin", true);
 							else
 								DatosConfig.GuardaParámetro("UltimoAcceso", "User", true);

@@ -229,7 +229,9 @@ namespace GARDEMEX
             wc.DownloadFileCompleted += (s, ev) =>
             {
                 completed.Set();
-                Dispatcher.Invoke(() => BtnActualizar.Visibility = Visibility.Visible);
+                // Sólo una descarga completa ofrece instalar
+                if (ev.Error == null && !ev.Cancelled)
+                    Dispatcher.Invoke(() => BtnActualizar.Visibility = Visibility.Visible);
             };
 
             completed.WaitOne();

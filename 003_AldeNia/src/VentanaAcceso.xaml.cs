@@ -20,7 +20,7 @@ namespace AldeNia
 
             /// <summary>
             /// Index 0 is Administrador and 1 is Usuario; any other index, such as -1 with nothing
-            /// selected, reads as Ninguno.
+            /// selected, reads as Desconocido.
             /// </summary>
             public NivelesAcceso NivelAcceso
             {

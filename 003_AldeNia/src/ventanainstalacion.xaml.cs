@@ -69,7 +69,11 @@ namespace AldeNia
                         index++;
                         Equipo.Start();
                         await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
-                        ExportarConfiguracion(Equipo);
+                        // Sin configuración leída no se escribe el paquete, que taparía uno bueno anterior
+                        if (Equipo.Configurador.ConfigLeida)
+                            ExportarConfiguracion(Equipo);
+                        else
+                            AvisaConfigNoLeida(Equipo);
                         // Checked after the export, not before it, so a cancel still lets the current
                         // device finish writing its package. A cancelled run also skips the success
                         // notice but still resets the label and isWorkingBackup.
@@ -118,7 +122,10 @@ namespace AldeNia
                         index++;
                         Equipo.Start();
                         await Equipo.Configurador.LeeConfiguraciónAsync(false, true);
-                        await ImportarConfiguracion(Equipo);
+                        if (Equipo.Configurador.ConfigLeida)
+                            await ImportarConfiguracion(Equipo);
+                        else
+                            AvisaConfigNoLeida(Equipo);
                         if (stopBackup)
                         {
                             break;
@@ -139,6 +146,12 @@ namespace AldeNia
                 lblCargando.Content = Properties.TextosVentanaInstalacion.lblCargarBackup;
                 isWorkingBackup = false;
             }
+        }
+
+        /// <summary>Avisa de que no se ha podido leer la configuración de un equipo</summary>
+        private void AvisaConfigNoLeida(EquipoIP Equipo)
+        {
+            Avisador.AvisaError(this, Equipo.Nombre + ": " + ZALREBEX.Properties.TextosEquipoConfig.msgErroresConfig + "\n" + string.Join("\n", Equipo.Configurador.ErroresConfiguración));
         }
 
         /// <summary>Exporta la configuración de un equipo</summary>
@@ -343,7 +356,8 @@ namespace AldeNia
                     // The time is read per device, right before sending. Each device gets the current
                     // UTC time, not the time when the run started.
                     DateTime FechaDesdeMenu = DateTime.UtcNow;
-                    await Equipo.Configurador.SetDateTimeUTCAsync(FechaDesdeMenu);
+                    if (!await Equipo.Configurador.SetDateTimeUTCAsync(FechaDesdeMenu))
+                        Avisador.AvisaError(this, Equipo.Nombre + ": " + ZALREBEX.Properties.TextosEquipoConfig.errEnviandoConfig, nameof(PonerHoraEquiposAsync));
                     // Each device is disconnected before the next is contacted, so only one
                     // configuration client is open at a time.
                     Equipo.Configurador.DesconectaClienteConfig();

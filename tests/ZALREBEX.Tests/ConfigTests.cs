@@ -106,9 +106,12 @@ namespace ZALREBEX.Tests
         [Fact]
         public void UCI_AlmohadillaEntreComillasNoEsComentario()
         {
-            UCI_ConfigFile F = new UCI_ConfigFile("config general # comentario\n\toption name 'Sala #2' # otro\n\toption it it's#no\n", null);
+            UCI_ConfigFile F = new UCI_ConfigFile("config general # comentario\n\toption name 'Sala #2' # otro\n\toption it it's#no\n" +
+                "\toption horario 'Horario \"verano\" 2024'\n\toption bar 'Bar d'Ana #2'\n", null);
             Assert.Equal("Sala #2", F.GetValorOpcion("general", "name"));
             Assert.Equal("it's", F.GetValorOpcion("general", "it"));
+            Assert.Equal("Horario \"verano\" 2024", F.GetValorOpcion("general", "horario"));
+            Assert.Equal("Bar d'Ana #2", F.GetValorOpcion("general", "bar"));
         }
 
         [Fact]

@@ -89,7 +89,8 @@ namespace ZALREBEX.Equipo.Config.UCI
                     for (int i = 0; i < LineaTrabajar.Length && PosComen < 0; i++)
                     {
                         char c = LineaTrabajar[i];
-                        if (Comilla != '\0') { if (c == Comilla) Comilla = '\0'; }
+                        // As in Separa, only the opening quote closes, and only before a space or the end.
+                        if (Comilla != '\0') { if (c == Comilla && (i + 1 == LineaTrabajar.Length || LineaTrabajar[i + 1] == ' ')) Comilla = '\0'; }
                         else if ((c == '\'' || c == '"') && (i == 0 || LineaTrabajar[i - 1] == ' ')) Comilla = c;
                         else if (c == '#') PosComen = i;
                     }
@@ -176,7 +177,7 @@ namespace ZALREBEX.Equipo.Config.UCI
 
         /// <summary>
         /// Splits on single spaces, honouring ' or " quotes. A quote only opens at the start of the
-        /// line or after a space, and only closes before a space or the end of the line. Example:
+        /// line or after a space, and only the same quote closes it, before a space or the end of the line. Example:
         /// option name 'a b' gives "option", "name", "a b".
         /// </summary>
         private static IEnumerable<string> Separa(string Linea)
@@ -192,6 +193,7 @@ namespace ZALREBEX.Equipo.Config.UCI
             char DespuesCaracter = '\0';
             char CaracterLeido = '\0';
             bool EntreDelimitadores = false;
+            char DelimitadorAbierto = '\0';
             StringBuilder Parte = new StringBuilder();
             for (int i = 0; i < Linea.Length; i++)
             {
@@ -221,13 +223,14 @@ namespace ZALREBEX.Equipo.Config.UCI
                         if (!EntreDelimitadores)
                         {
                             EntreDelimitadores = true;
+                            DelimitadorAbierto = CaracterLeido;
                             continue;
                         }
                     }
                 }
                 // The closing quote is dropped; an opening quote never reaches here because the
                 // branch above continues.
-                if (Delimitadores.Contains(CaracterLeido) && ((DespuesCaracter == '\0') || (DespuesCaracter == Separador)) && EntreDelimitadores)
+                if ((CaracterLeido == DelimitadorAbierto) && ((DespuesCaracter == '\0') || (DespuesCaracter == Separador)) && EntreDelimitadores)
                 {
                     EntreDelimitadores = false;
                 }

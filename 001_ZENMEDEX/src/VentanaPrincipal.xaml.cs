@@ -363,9 +363,12 @@ namespace ZENMEDEX
             }
         }
 
-        private void BtnRefrescar_Click(object sender, RoutedEventArgs e)
+        private async void BtnRefrescar_Click(object sender, RoutedEventArgs e)
         {
-            CargaEquiposAsync(true);
+            // Cada carga añade todos los equipos: no se pide otra hasta que acaba la que está en marcha
+            ((Button)sender).IsEnabled = false;
+            await CargaEquiposAsync(true);
+            ((Button)sender).IsEnabled = true;
         }
 
         private void LnkLogo_RequestNavigate(object sender, RequestNavigateEventArgs e)

@@ -882,6 +882,9 @@ namespace AldeNia
       web1.DownloadFileCompleted += (s, ev) =>
       {
         completed.Set();
+        // Sólo una descarga completa ofrece instalar
+        if (ev.Error != null || ev.Cancelled)
+          return;
         JoinableTaskFactory joinableTaskFactory = new JoinableTaskFactory(joinableTaskContext);
         joinableTaskFactory.Run(async delegate
         {

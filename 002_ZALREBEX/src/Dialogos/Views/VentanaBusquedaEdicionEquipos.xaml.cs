@@ -369,7 +369,8 @@ namespace ZALREBEX.Dialogos.Views
             // ItemsSource.
             foreach (DefEquipoAmpliada DefEq in EquiposEncontrados)
             {
-                if (DefEq.Seleccionado)
+                // A checked device that is already in the working list is not added twice.
+                if (DefEq.Seleccionado && !EquiposBD_Temp.Any(ebd => ebd.NumeroSerie == DefEq.NúmeroSerie))
                 {
                     Orden++;
                     EquipoBDAmpliada eq = new EquipoBDAmpliada()

@@ -2192,9 +2192,9 @@ namespace ZALREBEX.Sinoptico
         /// </summary>
         private void RecalculaMarcasVertices()
         {
-            // Old marks are taken off the layer only while they are shown. A layer is needed
-            // whenever MostrarMarcasVertices is true.
-            if (MostrarMarcasVertices)
+            // Old marks are taken off the layer only while they are shown on one. With no layer
+            // (a copy not yet placed) the marks are only rebuilt, and the Capa setter adds them.
+            if (MostrarMarcasVertices && Capa != null)
             {
                 foreach (Ellipse MarcaVertice in MarcasVertices)
                 {
@@ -2214,7 +2214,7 @@ namespace ZALREBEX.Sinoptico
                 {
                     Ellipse mv = NuevaMarcaVertice(Vertices[n], n);
                     MarcasVertices.Add(mv);
-                    if (MostrarMarcasVertices)
+                    if (MostrarMarcasVertices && Capa != null)
                     {
                         Capa.Añade(mv);
                     }

@@ -87,6 +87,8 @@ namespace ZALREBEX.Tests
         [Fact]
         public async Task EquipoIP_PorUdp_SeConectaLeeEstadoYEnviaEventoVirtual()
         {
+            string NombreAntes = D.Nombre;
+            D.Nombre = "Recepción";
             using (EquipoIP E = CreaEquipo("1.8.2"))
             {
                 E.Start();
@@ -107,6 +109,7 @@ namespace ZALREBEX.Tests
                 Assert.True(await E.SetDateAsync(Nueva));
                 Assert.InRange((await E.GetHoraUtcAsync() - Nueva).TotalSeconds, 0, 5);
             }
+            D.Nombre = NombreAntes;
         }
 
         [Fact]

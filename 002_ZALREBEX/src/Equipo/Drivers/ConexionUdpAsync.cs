@@ -244,7 +244,7 @@ namespace ZALREBEX.Equipo.Drivers {
 						EndPoint RemoteEP = ReceiverEP;
 						int Bytes = Receiver.EndReceiveFrom(ar, ref RemoteEP);
 						if (Bytes > 0) {
-							MensajeRecibido = Encoding.ASCII.GetString(BufferRecepcion, 0, Bytes);
+							MensajeRecibido = Encoding.UTF8.GetString(BufferRecepcion, 0, Bytes);
 						}
 						else {
 							MensajeRecibido = null;
